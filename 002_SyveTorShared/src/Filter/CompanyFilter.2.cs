@@ -1,0 +1,52 @@
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using SyveTor.Shared.Types;
+
+namespace SyveTor.Shared.Filter;
+
+/// <summary>
+/// Specifies the searchable fields in Company
+/// </summary>
+[Flags]
+public enum CompanyFilterType
+{
+    /// <summary>
+    /// Name
+    /// </summary>
+    [Display(Name="Name")]
+    Name = 1,
+    
+    /// <summary>
+    /// The main address
+    /// </summary>
+    [Display(Name="Adresse")]
+    Address = 2,
+    
+    /// <summary>
+    /// The zip code of the main address
+    /// </summary>
+    [Display(Name="PLZ")]
+    ZipCode = 4,
+    
+    /// <summary>
+    /// The city of the main address
+    /// </summary>
+    [Display(Name="Stadt")]
+    City = 8
+}
+
+/// <summary>
+/// This is a base interface for filter-sets
+/// </summary>
+public interface IFilter
+{
+    /// <summary>
+    /// Raised when a filter value changes, so listeners can rerun the search.
+    /// </summary>
+    event PropertyChangedEventHandler PropertyChanged;
+    
+    /// <summary>
+    /// True once any filter value differs from its initial state.
+    /// </summary>
+    bool IsModified { get; }
+}

@@ -1,0 +1,10 @@
+namespace SyveTor.Shared.States;
+
+/// <summary>
+/// Holds the last and next run times for the clean-up service.
+/// </summary>
+public class CleanUpStateProvider : HostedServiceStateProviderBase
+{
+    public DateTime LastImport { get; set; }
+    public DateTime NextImport { get; set; }
+}

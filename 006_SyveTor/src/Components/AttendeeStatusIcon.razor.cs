@@ -1,0 +1,26 @@
+using Microsoft.AspNetCore.Components;
+using SyveTor.Shared.Entities;
+using SyveTor.Shared.Helpers;
+
+namespace SyveTor.Components
+{
+    public partial class AttendeeStatusIcon : ComponentBase
+    {
+        [Parameter] public AttendanceState State { get; set; }
+
+        private string GetIconCssClass()
+        {
+            // Missing and any unlisted state share the same red question icon, so unknown values
+            // still render.
+            return State switch
+            {
+                AttendanceState.Expected => "fas fa-stopwatch text-info",
+                AttendanceState.Invited => "fas fa-registered text-info",
+                AttendanceState.Arrived => "fas fa-door-open text-success",
+                AttendanceState.Departed => "fas fa-door-closed text-warning",
+                AttendanceState.Missing => "fas fa-question text-danger",
+                _ => "fas fa-question text-danger",
+            };
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using Microsoft.AspNetCore.Components;
+using SyveTor.Shared.Entities;
+using SyveTor.Shared.Helpers;
+
+namespace SyveTor.Components
+{
+    public partial class EventStatusIcon : ComponentBase
+    {
+        [Parameter] public EventStatus State { get; set; }
+        [Parameter] public bool ShowDescription { get; set; }
+
+        private string _stateName = "";
+        private string _stateDesc = "";
+        private string _cssClass = "";
+
+        /// <summary>
+        /// Text and classes are computed here, not in markup, so they follow parameter changes.
+        /// </summary>
+        protected override void OnParametersSet()
+        {
+            _stateName = State.GetDisplayName();
+            _stateDesc = ShowDescription ? State.GetDiscription() : "";
+
+            // Unlisted states fall back to the regular-style calendar outline.
+            _cssClass = State switch
+            {
+                EventStatus.Scheduled => "fas fa-calendar",
+                EventStatus.Canceled => "fas fa-calendar-times",
+                EventStatus.Closed => "fas fa-calendar-check",
+                _ => "fa-regular fa-calendar"
+            };
+
+            // Colour is appended separately; Scheduled and unlisted states get no colour class.
+            _cssClass += State switch
+            {
+                EventStatus.Canceled => " text-danger",
+                EventStatus.Closed => " text-success",
+                _ => ""
+            };
+        }
+    }
+}
