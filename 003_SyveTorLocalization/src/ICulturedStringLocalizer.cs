@@ -10,3 +10,10 @@ public interface ICulturedStringLocalizer : IStringLocalizer
     /// </summary>
     LocalizedString this[string name, CultureInfo? culture] { get; }
 }
+
+/// <summary>
+/// The typed form that components inject, one per resource class.
+/// </summary>
+public interface ICulturedStringLocalizer<out T> : ICulturedStringLocalizer, IStringLocalizer<T>
+{
+}

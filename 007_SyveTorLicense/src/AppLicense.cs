@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using FluentValidation;
 using SyveTor.License.Validation;
 
 namespace SyveTor.License
