@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using SyveTor.Shared.Types;
 
 namespace SyveTor.Shared.Filter;
 

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using SyveTor.Shared.Entities;
 
 namespace SyveTor.Shared.TransferObjects;

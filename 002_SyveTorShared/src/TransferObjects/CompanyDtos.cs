@@ -1,4 +1,2 @@
-using SyveTor.Shared.Types;
-using PersonMergeMode=SyveTor.Shared.Types.PersonMergeMode;
 
 namespace SyveTor.Shared.TransferObjects;

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.Results;
 

@@ -1,5 +1,3 @@
 using Mapster;
-using SyveTor.Shared.Types;
-using SalutationType=SyveTor.Shared.Types.SalutationType;
 
 namespace SyveTor.Shared.TransferObjects;

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 namespace SyveTor.Shared.TransferObjects;
 
 /// <summary>

@@ -23,10 +23,11 @@ public class ContextFactory : IDbContextFactory<ApplicationDbContext>
 
         switch (config.Provider)
         {
-            // "mssql" and "sqlserver" are accepted aliases; any other value, including null,
+            // "mssql" and "sqlserver" are accepted aliases, "sqlite" stands in for SQL Server; any other value, including null,
             // throws instead of returning a context.
             case "mssql":
             case "sqlserver":
+            case "sqlite":
                 return new ApplicationDbContext(options);
             default:
                 throw new InvalidOperationException(

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
+using Microsoft.EntityFrameworkCore.Query;
 using SyveTor.Shared.AppSettings;
 using System.Diagnostics;
 
@@ -51,6 +52,11 @@ public static class DbContextOptionsFactory
                 // can opt back with AsSingleQuery.
                 m.UseQuerySplittingBehavior(QuerySplittingBehavior.SplitQuery);
             });
+        }
+        else if (provider is "sqlite")
+        {
+            builder.UseSqlite(config.DefaultConnection, m => m.MigrationsAssembly("SyveTor.Data"));
+            builder.ReplaceService<IMethodCallTranslatorProvider, SqliteDateDiffTranslatorProvider>();
         }
 
         // Debug-Infos nur im Debug-Build aktivieren

@@ -17,7 +17,6 @@ using SyveTor.Services;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.Filter;
 using SyveTor.Shared.TransferObjects;
-using SyveTor.Shared.Types;
 
 namespace SyveTor.Components.Pages;
 
