@@ -41,6 +41,6 @@ public class SharedRulesTests
         Assert.DoesNotContain(values, v => v.Type == FieldType.Internal);
         Assert.Equal("Ja/Nein", values.Single(v => v.Type == FieldType.Checkbox).DisplayText);
         Assert.Equal("Nein", Answer.No.GetDisplayName());
-        Assert.Equal(nameof(DateFilterMode.Week), DateFilterMode.Week.GetDisplayName());
+        Assert.Equal(nameof(SyveTor.Shared.Results.ResultStatus.Warning), SyveTor.Shared.Results.ResultStatus.Warning.GetDisplayName());
     }
 }

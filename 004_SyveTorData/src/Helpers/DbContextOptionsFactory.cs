@@ -1,6 +1,8 @@
+using EntityFrameworkCore.Triggered;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Query;
+using SyveTor.Data.Triggers;
 using SyveTor.Shared.AppSettings;
 using System.Diagnostics;
 
@@ -58,6 +60,9 @@ public static class DbContextOptionsFactory
             builder.UseSqlite(config.DefaultConnection, m => m.MigrationsAssembly("SyveTor.Data"));
             builder.ReplaceService<IMethodCallTranslatorProvider, SqliteDateDiffTranslatorProvider>();
         }
+
+        // Saving a person fills its Soundex fields.
+        builder.UseTriggers(o => o.AddTrigger<PersonAfterSaveTrigger>());
 
         // Debug-Infos nur im Debug-Build aktivieren
         builder.AddDebugInfos();

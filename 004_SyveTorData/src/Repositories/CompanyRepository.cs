@@ -73,6 +73,13 @@ public class CompanyRepository
 			.ExecuteDeleteAsync(ct);
 	}
 
+	public async Task<int> SoftDeleteAsync(int id, CancellationToken ct = default)
+	{
+		await using var context = await _contextFactory.CreateDbContextAsync(ct);
+		return await context.Companies.Where(p => p.Id == id)
+			.ExecuteUpdateAsync(p => p.SetProperty(x => x.IsDeleted, true), ct);
+	}
+
 	public async Task<int> CountActiveCompanies(CancellationToken ct)
 	{
 		await using var context = await _contextFactory.CreateDbContextAsync(ct);

@@ -1,10 +1,14 @@
 using Microsoft.EntityFrameworkCore;
 using SyveTor.Shared.Entities;
+using SyveTor.Shared.Filter;
 
 namespace SyveTor.Data.Repositories;
 
 public static class PersonQueryExtensions
 {
+    public static IQueryable<Person> ApplyFilter(this IQueryable<Person> query, PersonFilter filter) =>
+        PersonRepository.ApplyFilter(query, filter);
+
     /// <summary>
     /// Each filter applies only when given; with both null this just checks the id exists,
     /// including deleted or blocked people.
@@ -37,7 +41,7 @@ public static class PersonQueryExtensions
    /// </summary>
    public static async Task<int> SoftDeletePersonAsync(this ApplicationDbContext context, int id, CancellationToken cancellationToken = default)
    {
-      return await context.People
+      return await context.Persons
          .Where(p => p.Id == id && p.IsDeleted == false)  // Update only non-deleted records
          .ExecuteUpdateAsync(updates => updates
                                  .SetProperty(p => p.IsDeleted, true)
