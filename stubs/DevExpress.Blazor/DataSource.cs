@@ -90,7 +90,7 @@ internal static class GridQuery
     internal static IQueryable ContainsText(IQueryable q, IEnumerable<string> fields, string text)
     {
         var x = Expression.Parameter(q.ElementType, "x");
-        var value = DevExpress.Data.Filtering.CriteriaOperator.Value(text.ToLowerInvariant(), typeof(string));
+        var value = DevExpress.Data.Filtering.CriteriaOperator.Parameter(text.ToLowerInvariant(), typeof(string));
         Expression? any = null;
         foreach (var field in fields)
         {

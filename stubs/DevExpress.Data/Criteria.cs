@@ -32,7 +32,7 @@ public abstract class CriteriaOperator
         path.Split('.').Aggregate(item, Expression.PropertyOrField);
 
     /// <summary>A value as a captured variable of the given type, so a database provider sends it as a parameter.</summary>
-    internal static Expression Value(object? value, Type type)
+    internal static Expression Parameter(object? value, Type type)
     {
         var target = Nullable.GetUnderlyingType(type) ?? type;
         if (value is not null && !target.IsInstanceOfType(value))
@@ -90,7 +90,7 @@ public class BinaryOperator : CriteriaOperator
     internal override Expression ToExpression(ParameterExpression item)
     {
         var left = LeftOperand.ToExpression(item);
-        var right = RightOperand is OperandValue v ? Value(v.Value, left.Type) : RightOperand.ToExpression(item);
+        var right = RightOperand is OperandValue v ? Parameter(v.Value, left.Type) : RightOperand.ToExpression(item);
         return OperatorType switch
         {
             BinaryOperatorType.Equal => Expression.Equal(left, right),
