@@ -93,6 +93,7 @@ public partial class DxGrid : ComponentBase, IGrid, IAsyncDisposable
         if (!ReferenceEquals(Data, _lastData)) { _lastData = Data; _source = GridQuery.ToSource(Data); _needsLoad = true; }
         if (PageSize != _lastPageSize) { _lastPageSize = _pageSize = PageSize; _needsLoad = true; }
         if (SearchText != _lastSearchText) { _lastSearchText = _searchText = SearchText; _needsLoad = true; }
+        SelectedDataItems ??= [];
         if (!Equals(SelectedDataItem, _lastSelected)) SelectedDataItems = SelectedDataItem is null ? [] : [SelectedDataItem];
         else if (!ReferenceEquals(SelectedDataItems, _lastSelectedItems)) SelectedDataItem = SelectedDataItems.FirstOrDefault();
         (_lastSelected, _lastSelectedItems) = (SelectedDataItem, SelectedDataItems);

@@ -2,8 +2,9 @@
 using DevExpress.Data.Filtering;
 using Microsoft.AspNetCore.Components;
 
-namespace DevExpress.Blazor.Internal { }
-namespace DevExpress.Blazor.Localization { }
+// A namespace only exists in an assembly through a type, hence the empty markers.
+namespace DevExpress.Blazor.Internal { internal static class NamespaceMarker { } }
+namespace DevExpress.Blazor.Localization { internal static class NamespaceMarker { } }
 
 namespace DevExpress.Blazor
 {
