@@ -81,9 +81,9 @@ public class SaltoPlugin : IAccessPlugin
 		int num = 0;
 		foreach (BadgeReferenceDto badgeReference in data.BadgeReferences)
 		{
-			// With exportOnBooking set, only visitors marked Arrived are granted; others are
+			// With exportOnBooking set, only visitors marked Present are granted; others are
 			// skipped and not counted.
-			if (!exportOnBooking || badgeReference.Status == AttendanceState.Arrived)
+			if (!exportOnBooking || badgeReference.Status == AttendanceState.Present)
 			{
 				SaltoUser saltoUser = new SaltoUser
 				{

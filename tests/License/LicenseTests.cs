@@ -69,8 +69,8 @@ public class LicenseTests : IDisposable
     }
 
     [Theory]
-    [InlineData(-1, LicenseState.Expired)]
-    [InlineData(1, LicenseState.Ok)]
+    [InlineData(-1, LicenseState.ValidityExpired)]
+    [InlineData(1, LicenseState.Valid)]
     public void LoadedLicense_PastExpiry_IsRefused(int expiresInDays, LicenseState expected)
     {
         var license = NewLicense();

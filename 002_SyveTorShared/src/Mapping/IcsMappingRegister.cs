@@ -10,8 +10,8 @@ public class IcsMappingRegister : IRegister
     public void Register(TypeAdapterConfig config)
     {
         config.ForType<CalendarEvent, EditEventDto>()
-            .Map(dest => dest.StartDate, src => src.DtStart.AsSystemLocal)
-            .Map(dest => dest.EndDate, src => src.DtEnd.AsSystemLocal)
+            .Map(dest => dest.StartDate, src => src.DtStart.AsUtc.ToLocalTime())
+            .Map(dest => dest.EndDate, src => src.DtEnd.AsUtc.ToLocalTime())
             .Map(dest => dest.ExtUid, src => src.Uid)
             .Map(dest => dest.Status, src => GetEventStatus(src))
             .Ignore(dest => dest.Attendees, src => src.Attendees)
@@ -26,7 +26,7 @@ public class IcsMappingRegister : IRegister
     {
         editEventDto.Comment = MapToComment(calendarEvent.Description);
         editEventDto.Description = MapToDescription(calendarEvent.Summary);
-        editEventDto.IcsModDate = calendarEvent.LastModified?.AsSystemLocal;
+        editEventDto.IcsModDate = calendarEvent.LastModified?.AsUtc.ToLocalTime();
     }
 
     private static string MapToComment(string? source)

@@ -35,7 +35,7 @@ namespace SyveTor.Shared.States
         }
         public IEnumerable<EditFieldDto> GetFreeFields(FieldTarget target)
         {
-            return _definitions.Where(p => p.FieldTarget == target && p.IsFreeField && p.Type != FieldType.Internal);
+            return _definitions.Where(p => p.FieldTarget == target && p.IsFreeField && p.Type != Entities.FieldType.Internal);
         }
         /// <summary>
         /// Inactive or unknown fields count as not required, because FirstOrDefault on an empty
