@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Reflection;
 using SyveTor.Shared.Entities;
-using SyveTor.Shared.Services;
+using SyveTor.Shared.Helpers;
 using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System.Linq;

@@ -4,9 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using SyveTor.Shared.Filter;
 using SyveTor.Shared.TransferObjects;
 using SyveTor.Data;
-using SyveTor.Shared.GridState;
 using SyveTor.Shared.Entities;
-using SyveTor.Shared.Extensions;
 
 /// <summary>
 /// defines the extension methods for IQueryable

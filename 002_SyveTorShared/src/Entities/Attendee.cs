@@ -33,6 +33,11 @@ public class Attendee : Entity, IAuditable
     [IgnoreChangeLog]
     public DateTime? LastBooking { get; set; }
 
+    [IgnoreChangeLog]
+    public DateTime? RecentUpdate { get; set; }
+
+    public bool IsDemo { get; set; }
+
     [Required]
     [Display(Name = "Status")]
     [DefaultValue(AttendanceState.Expected)]

@@ -30,7 +30,7 @@ public static class EntityExtensions
         return GetDisplayName<TEntity>(memberExpression.Member is PropertyInfo ? memberExpression.Member.Name : null);
     }
 
-    public static string GetDisplayName(string? propertyName, Type type)
+    public static string GetDisplayName(this string? propertyName, Type type)
     {
         if (propertyName == null)
             return null;

@@ -124,6 +124,8 @@ public class Person : AddressEntity, IAuditable, IFreeField
 	[DefaultValue(false)]
     public bool IsDeleted { get; set; }
 
+    public DateTime? DeletedAt { get; set; }
+
 #pragma warning disable CA1819
     /// <summary>
     /// The current status of the person.
@@ -144,6 +146,9 @@ public class Person : AddressEntity, IAuditable, IFreeField
     /// </summary>
     [IgnoreChangeLog]
     public DateTime? LastBooking { get; set; }
+
+    [IgnoreChangeLog]
+    public DateTime? LastPresenceUpdate { get; set; }
 
     [IgnoreChangeLog]
     public int? LastBookingLocationId { get; set; }

@@ -5,7 +5,7 @@ using FluentValidation.Results;
 namespace SyveTor.Shared.States
 {
     /// <summary>
-    /// Starts in the NoLicense state with an empty license until SetLicense is called.
+    /// Starts in the Error state with an empty license until SetLicense is called.
     /// </summary>
     public sealed class LicenseStateProvider
     {
@@ -41,7 +41,7 @@ namespace SyveTor.Shared.States
         {
             if (_validationResult.Errors.Count > 0)
             {
-                return LicenseState.NoLicense;
+                return LicenseState.Other;
             }
             if (License.ExpirationDate < DateTime.Now)
             {

@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using SyveTor.Data.Helpers;
 using SyveTor.Shared.Entities;
+using SyveTor.Shared.Helpers;
 #pragma warning disable CS1591
 
 namespace SyveTor.Data.EntityConfiguration;

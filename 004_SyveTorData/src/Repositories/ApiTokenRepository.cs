@@ -79,7 +79,7 @@ public class ApiTokenRepository
         await using var context = await _contextFactory.CreateDbContextAsync();
         
         // Stamps local server time on every row with this token, whether active or revoked.
-        await context.ApiTokens.Where(p => p.Token == token).ExecuteUpdateAsync(setter => setter.SetProperty(p => p.LastUsedDate, DateTime.Now));
+        await context.ApiTokens.Where(p => p.Token == token).ExecuteUpdateAsync(setter => setter.SetProperty(p => p.UseDate, DateTime.Now));
         
         await context.SaveChangesAsync();
     }

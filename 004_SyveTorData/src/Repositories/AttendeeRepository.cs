@@ -75,7 +75,7 @@ namespace SyveTor.Data.Repositories
 
             await _context.Attendees
                 .Where(p => p.Id == attendeeId)
-                .ExecuteUpdateAsync(p => p.SetProperty(x => x.InviteSendAt, inviteDate), cancellationToken: ct);
+                .ExecuteUpdateAsync(p => p.SetProperty(x => x.InvitationDate, inviteDate), cancellationToken: ct);
         }
 
         public async Task<bool> AnyAsync(int id, CancellationToken ct = default)
@@ -155,12 +155,12 @@ namespace SyveTor.Data.Repositories
                 return;
 
             // Changes every non-demo booking of the same person whose event span contains
-            // bookingDateTime, with both ends inclusive. A booking exactly at Event.End still
+            // bookingDateTime, with both ends inclusive. A booking exactly at Event.EndDate still
             // matches.
             await _context.Attendees
                 .Where(p => p.PersonId == personId
-                    && p.Event.Start <= bookingDateTime
-                    && p.Event.End >= bookingDateTime
+                    && p.Event.StartDate <= bookingDateTime
+                    && p.Event.EndDate >= bookingDateTime
                     && p.IsDemo == false)
                 .ExecuteUpdateAsync(p => p.SetProperty(a => a.Status, state), cancellationToken: ct);
         }

@@ -35,7 +35,7 @@ public class DocumentRepository
                 Document = item,
                 PersonDocument = await context.PersonDocument
                                               .OrderByDescending(a => a.ValidUntil)
-                                              .FirstOrDefaultAsync(a => a.State== Attendee.Data.AttendeeState.OK && a.PersonId == attendee.PersonId && a.DocumentId == item.Id)
+                                              .FirstOrDefaultAsync(a => a.State== PersonDocumentState.Valid && a.PersonId == attendee.PersonId && a.DocumentId == item.Id)
             };
             docs.Add(dto);
         }
@@ -203,7 +203,7 @@ public class DocumentRepository
             var mandDocIds = context.PersonDocument
                                     .Where(p => typeDocIds.Contains(p.DocumentId)
                                                 && p.PersonId == personId
-                                                && p.State == Attendee.Data.AttendeeState.OK
+                                                && p.State == PersonDocumentState.Valid
                                                 && p.ValidUntil > DateTime.Now)
                                     .Select(p => p.DocumentId);
             // A document drops out only if the person has an OK record still valid now; an expired

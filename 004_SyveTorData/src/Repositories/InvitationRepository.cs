@@ -45,7 +45,7 @@ public class InvitationRepository
     {
         await using var context = await _contextFactory.CreateDbContextAsync(ct);
         return await context.Invitations.Where(p => p.InvitationCode == invitationCode)
-            .ExecuteUpdateAsync(s => s.SetProperty(c => c.Used, true), ct);
+            .ExecuteUpdateAsync(s => s.SetProperty(c => c.IsUsed, true), ct);
     }
 
     public async Task<bool> CodeExistsAsync(string invitationCode, CancellationToken ct = default)

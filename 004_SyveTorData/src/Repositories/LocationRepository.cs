@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using SyveTor.Data;
 using SyveTor.Shared.Entities;
-using SyveTor.Shared.Extensions;
 using SyveTor.Shared.Filter;
 using SyveTor.Shared.TransferObjects;
 

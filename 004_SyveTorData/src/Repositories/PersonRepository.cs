@@ -70,7 +70,7 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
                 .SetProperty(p => p.Status, state)
                 .SetProperty(p => p.LastPresenceUpdate, DateTime.Now)
                 .SetProperty(p => p.LastBooking, bookingDateTime)
-                .SetProperty(p => p.LastLocationId, locationId), cancellationToken: ct);
+                .SetProperty(p => p.LastBookingLocationId, locationId), cancellationToken: ct);
     }
 
     public async Task<PersonBlockStatus> GetBlockStatusAsync(int id, CancellationToken ct = default)
@@ -391,8 +391,8 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
 
         // The latest import-related activity for this person, or null when there is none.
         var activityEntry = context.ActivityLog
-            .Where(p => p.ObjectType == SyncObjectType.Person && p.ObjectReferenceId == value.Id &&
-                        (p.Action == SyncAction.AutomaticImportUpdate || p.Action == SyncAction.InsertOrUpdateImportPerson))
+            .Where(p => p.ObjectType == ObjectType.Person && p.ObjectReferenceId == value.Id &&
+                        (p.Action == Activity.Edit || p.Action == Activity.Create))
             .OrderByDescending(p => p.DateTime).FirstOrDefault();
 
         return (value, activityEntry!);

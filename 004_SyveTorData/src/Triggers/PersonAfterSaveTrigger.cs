@@ -1,6 +1,7 @@
 using EntityFrameworkCore.Triggered;
 using SyveTor.Data.Helpers;
 using SyveTor.Shared.Entities;
+using SyveTor.Shared.Helpers;
 
 namespace SyveTor.Data.Triggers;
 
