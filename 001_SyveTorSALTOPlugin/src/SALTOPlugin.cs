@@ -83,7 +83,7 @@ public class SaltoPlugin : IAccessPlugin
 		{
 			// With exportOnBooking set, only visitors marked Arrived are granted; others are
 			// skipped and not counted.
-			if (!exportOnBooking || badgeReference.Status == AttendanceState.Arrived)
+			if (!exportOnBooking || badgeReference.Status == AttendanceState.Present)
 			{
 				SaltoUser saltoUser = new SaltoUser
 				{

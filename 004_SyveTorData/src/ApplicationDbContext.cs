@@ -417,7 +417,7 @@ namespace SyveTor.Data
                     // first save.
                     cEntry = new ChangeEntry
                     {
-                        Action = ChangeAction.New,
+                        Action = ChangeAction.Create,
                         NewValue = CropString(Convert.ToString(prop.CurrentValue), MAX_VALUE_LENGTH),
                         IsAdded = true,
                         Entity = entry.Entity,
@@ -428,7 +428,7 @@ namespace SyveTor.Data
                 {
                     cEntry = new ChangeEntry
                     {
-                        Action = ChangeAction.Change,
+                        Action = ChangeAction.Edit,
                         User = userName
                     };
 

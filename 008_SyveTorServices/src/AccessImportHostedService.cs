@@ -167,7 +167,7 @@ public class AccessImportHostedService : IHostedService, IDisposable
             jobId = await jobService.AddAccessImportJob(ct);
             await Import(scope, ct);
             if (jobId > 0)
-                await jobService.UpdateJobAsync(jobId, JobStatus.Completed, "Salto Import durchgeführt.", ct);
+                await jobService.UpdateJobAsync(jobId, JobStatus.Success, "Salto Import durchgeführt.", ct);
         }
         catch (Exception ex)
         {
@@ -176,7 +176,7 @@ public class AccessImportHostedService : IHostedService, IDisposable
             // already set up by OnTimerElapsed still fires.
             _accessSettings.Value.PeriodicImportActive = false;
             if (jobId > 0)
-                await jobService.UpdateJobAsync(jobId, JobStatus.Faulted, ex.Message, ct);
+                await jobService.UpdateJobAsync(jobId, JobStatus.Failed, ex.Message, ct);
         }
 
         // Reached after both success and failure because the catch swallows every exception.

@@ -140,7 +140,7 @@ public class ActivityLogService(IDbContextFactory<ApplicationDbContext> contextF
 
         var entry = new ActivityEntry
         {
-            Action = Activity.EventDeleted,
+            Action = Activity.Delete,
             ObjectType = ObjectType.Event,
             PersonName = value.Description,
             CompanyName = $"Termin {value.StartDate:g}",

@@ -37,7 +37,7 @@ public class AttendeeService
             throw new ServiceException($"No attendee was given for id {attendeeId}");
         }
 
-        if (attendee.Status == AttendanceState.PreRegistered)
+        if (attendee.Status == AttendanceState.Expected)
         {
             await Repository.SetStatusAsync(attendeeId, AttendanceState.Registered)
                 .ConfigureAwait(false);

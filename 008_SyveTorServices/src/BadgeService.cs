@@ -309,7 +309,7 @@ public class BadgeService
         if (newBadge == null)
             return Result.Fail("Es wurde kein gültiger Ausweis angegeben.");
 
-        if (attendee.Status == AttendanceState.CheckedIn)
+        if (attendee.Status == AttendanceState.Present)
             return Result.Fail($"{attendee.FullName} ist \"anwesend\". Bitte zuvor Abmelden!");
 
         // If the badge still belongs to someone checked in, it is refused. AttendeeId > 0 is false
@@ -318,7 +318,7 @@ public class BadgeService
         {
             newBadge.Attendee = await _attendeeRepository.LoadAsync(newBadge.AttendeeId.Value);
             // Ist der Ausweis abgemeldet?
-            if (newBadge.Attendee.Status == AttendanceState.CheckedIn)
+            if (newBadge.Attendee.Status == AttendanceState.Present)
             {
                 return Result.Fail($"Der Ausweis ist zu {newBadge.Attendee.FullName} zugewiesen und der Status ist \"anwesend\". Bitte zuvor Abmelden!");
             }
@@ -372,7 +372,7 @@ public class BadgeService
         await _badgeRepository.SaveEditDto(badge.Id, dto);
 
         // Aktivität anlegen
-        await _activityLogService.AddAttendeeEntryAsync(attendeeId, Activity.BadgeUnassigned, userName, $"{badge.ExternalBadgeRef} entzogen");
+        await _activityLogService.AddAttendeeEntryAsync(attendeeId, Activity.BadgeRevoked, userName, $"{badge.ExternalBadgeRef} entzogen");
         await _jobService.AddRevokeAccessExportJob(badge.Id);
 
         return Result.Success();

@@ -71,7 +71,7 @@ public class BlockService
         // The reason is stored as the log entry's message. GetPersonBlockCommentAsync later reads
         // it back. The entry is written after the flag changes, so if this call fails the new
         // block state stays without a log entry.
-        await _activityLogService.AddPersonEntryAsync(personId, block ? Activity.Sperre : Activity.Entsperre, userName, reason, cancellationToken);
+        await _activityLogService.AddPersonEntryAsync(personId, block ? Activity.Blocked : Activity.Unblocked, userName, reason, cancellationToken);
     }
 
     public async Task BlockCompanyAsync(int id, string reason, string userName, bool block = true, CancellationToken cancellationToken = default)
@@ -119,12 +119,12 @@ public class BlockService
 
         // The reason becomes the log message returned by GetCompanyBlockCommentAsync. The flag has
         // already changed when this runs.
-        await _activityLogService.AddCompanyEntryAsync(id, block ? Activity.Sperre : Activity.Entsperre, userName, reason, cancellationToken);
+        await _activityLogService.AddCompanyEntryAsync(id, block ? Activity.Blocked : Activity.Unblocked, userName, reason, cancellationToken);
     }
     
     public async Task<string> GetPersonBlockCommentAsync(int personId, bool blockedState, CancellationToken cancellationToken = default)
     {
-        var action = blockedState ? Activity.Sperre : Activity.Entsperre;
+        var action = blockedState ? Activity.Blocked : Activity.Unblocked;
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
 
         // Takes the newest entry for the requested action, by DateTime. For example, with two
@@ -144,7 +144,7 @@ public class BlockService
     /// </summary>
     public async Task<string> GetCompanyBlockCommentAsync(int personId, bool blockedState, CancellationToken cancellationToken = default)
     {
-        var action = blockedState ? Activity.Sperre : Activity.Entsperre;
+        var action = blockedState ? Activity.Blocked : Activity.Unblocked;
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
 
         var comment = await context.ActivityLog

@@ -126,7 +126,7 @@ public class BookingService
 
         // Badge has been created now (or already existed), because we are making a booking!
         // Let's check for the direction of the booking.
-        direction ??= attendee.Status == AttendanceState.Booked ? Direction.OUT : Direction.IN;
+        direction ??= attendee.Status == AttendanceState.Present ? Direction.Out : Direction.In;
 
         // Now that we have a badge, we can finally create a booking.
         return await CreateBookingAsync(badgeId, locationId, direction.Value, ct);
@@ -143,9 +143,9 @@ public class BookingService
         if (badgeId > 0)
             return await CreateBookingAsync(badgeId, locationId, direction, ct);
 
-        if (direction == Direction.OUT)
+        if (direction == Direction.Out)
         {
-            await BookPersonAsync(personId, locationId, PresenceState.Out, ct);
+            await BookPersonAsync(personId, locationId, PresenceState.Absent, ct);
             return new ResultCollection();
         }
 
@@ -206,23 +206,23 @@ public class BookingService
         }
 
         // Entering
-        if (direction == Direction.IN)
+        if (direction == Direction.In)
         {
             if (badge.AttendeeId.HasValue)
             {
                 // CancellationToken.None is used so a booking that passed its checks is not
                 // cancelled halfway between the database update and the presence update.
-                await BookAttendeeAsync(badge.AttendeeId.Value, AttendanceState.Booked, CancellationToken.None);
+                await BookAttendeeAsync(badge.AttendeeId.Value, AttendanceState.Present, CancellationToken.None);
                 // The loaded badge entity is updated too, because the export job decision below
                 // reads Attendee.Status from it.
                 badge.Attendee!.LastBooking = DateTime.Now;
-                badge.Attendee.Status = AttendanceState.Booked;
+                badge.Attendee.Status = AttendanceState.Present;
             }
             else if (badge.PersonId.HasValue)
             {
-                await BookPersonAsync(badge.PersonId.Value, locationId, PresenceState.In, CancellationToken.None);
+                await BookPersonAsync(badge.PersonId.Value, locationId, PresenceState.Present, CancellationToken.None);
                 badge.Person!.LastBooking = DateTime.Now;
-                badge.Person.Status = PresenceState.In;
+                badge.Person.Status = PresenceState.Present;
             }
             else
             {
@@ -230,19 +230,19 @@ public class BookingService
             }
         }
         // Leaving
-        else if (direction == Direction.OUT)
+        else if (direction == Direction.Out)
         {
             if (badge.AttendeeId.HasValue)
             {
-                await BookAttendeeAsync(badge.AttendeeId.Value, AttendanceState.NotBooked, CancellationToken.None);
+                await BookAttendeeAsync(badge.AttendeeId.Value, AttendanceState.CheckedOut, CancellationToken.None);
                 badge.Attendee!.LastBooking = DateTime.Now;
-                badge.Attendee.Status = AttendanceState.NotBooked;
+                badge.Attendee.Status = AttendanceState.CheckedOut;
             }
             else if (badge.PersonId.HasValue)
             {
-                await BookPersonAsync(badge.PersonId.Value, locationId, PresenceState.Out, CancellationToken.None);
+                await BookPersonAsync(badge.PersonId.Value, locationId, PresenceState.Absent, CancellationToken.None);
                 badge.Person!.LastBooking = DateTime.Now;
-                badge.Person.Status = PresenceState.Out;
+                badge.Person.Status = PresenceState.Absent;
             }
             else
             {
@@ -251,7 +251,7 @@ public class BookingService
         }
 
         // Create the ACTIVITY!
-        var activity = direction == Direction.IN ? Activity.Entering : Activity.Leaving;
+        var activity = direction == Direction.In ? Activity.CheckIn : Activity.CheckOut;
         // _userName is asserted non-null; a request without a current user reaches here with null.
         await _activityLogService.AddBadgeEntryAsync(badge.Id, activity, _userName!);
 
@@ -269,7 +269,7 @@ public class BookingService
         if (_settingsContainer.Value.ExportActive && _settingsContainer.Value.PermissionOnlyPresent && badge.AttendeeId != null && badge.ExternalPersonRef != null)
         {
             // Booked means grant access by attendee; anything else revokes by badge.
-            if (badge.Attendee?.Status == AttendanceState.Booked)
+            if (badge.Attendee?.Status == AttendanceState.Present)
                 await _jobService.AddAccessExportJob(badge.AttendeeId.GetValueOrDefault(), ct);
             else
                 await _jobService.AddRevokeAccessExportJob(badge.Id, ct);
@@ -283,12 +283,12 @@ public class BookingService
     {
         await _personRepository.UpdateBookingStatusAsync(personId, locationId, newState, DateTime.Now, ct);
 
-        if (newState == PresenceState.Out)
+        if (newState == PresenceState.Absent)
         {
             // change to Out, remove from presence view
             _presenceService.RemovePersonEntry(personId);
         }
-        else if (newState == PresenceState.In)
+        else if (newState == PresenceState.Present)
         {
             await _presenceService.AddPersonEntry(personId);
         }
@@ -302,12 +302,12 @@ public class BookingService
     {
         await _attendeeRepository.UpdateBookingsStatusAsync(attendeeId, newState, DateTime.Now, ct);
 
-        if (newState == AttendanceState.NotBooked)
+        if (newState == AttendanceState.CheckedOut)
         {
             // change to NotBooked, remove from presence view
             _presenceService.RemoveAttendeeEntry(attendeeId);
         }
-        else if (newState == AttendanceState.Booked)
+        else if (newState == AttendanceState.Present)
         {
             // when redirected to In, add to list
             await _presenceService.AddAttendeeEntry(attendeeId);

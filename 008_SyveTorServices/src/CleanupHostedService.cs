@@ -170,14 +170,14 @@ public class CleanUpHostedService : IHostedService, IDisposable
             jobId = await jobService.AddCleanUpJob(ct);
             await CleanUp(ct);
             if (jobId > 0)
-                await jobService.UpdateJobAsync(jobId, JobStatus.Completed, "CleanUp durchgeführt.", ct);
+                await jobService.UpdateJobAsync(jobId, JobStatus.Success, "CleanUp durchgeführt.", ct);
         }
         catch (Exception ex)
         {
             // The exception is swallowed so the state reset below always runs.
             _logger.LogError("CleanUp Error: " + ex.Message);
             if (jobId > 0)
-                await jobService.UpdateJobAsync(jobId, JobStatus.Faulted, ex.Message, ct);
+                await jobService.UpdateJobAsync(jobId, JobStatus.Failed, ex.Message, ct);
         }
 
         _stateProvider.IsRunning = false;

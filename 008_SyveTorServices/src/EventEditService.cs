@@ -240,7 +240,7 @@ public class EventEditService
 
         await _activityLogService.AddEventEntryAsync(
                                                     data.Id,
-                                                    id == 0 ? Activity.CreateEvent : Activity.ModifyEvent,
+                                                    id == 0 ? Activity.Create : Activity.Edit,
                                                     userName,
                                                     "Termin gespeichert",
                                                     ct
@@ -466,7 +466,7 @@ public class EventEditService
             throw new ArgumentNullException("Attendees");
         
         // An attendee who is currently attending cannot be removed.
-        if (attendee.Status == AttendanceState.Attending)
+        if (attendee.Status == AttendanceState.Present)
             throw new ServiceException($"Der Teilnehmer '{attendee.FullName}' ist noch answesend.");
         
         if (@event.Attendees.Count == 0 || !@event.Attendees.Contains(attendee))

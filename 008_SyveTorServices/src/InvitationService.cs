@@ -240,7 +240,7 @@ public class InvitationService(IDbContextFactory<ApplicationDbContext> contextFa
   private static string CreateIcs(InviteDto data){
     var tzd = new VTimeZone("Europe/Berlin");
     var c = new Calendar{
-      Method = data.Status== EventStatus.Aborted? "CANCEL":"PUBLISH",
+      Method = data.Status== EventStatus.Cancelled? "CANCEL":"PUBLISH",
       ProductId = "SmartEntryVisit",
       TimeZones = { tzd },
       Version = "2.0",
@@ -261,10 +261,10 @@ public class InvitationService(IDbContextFactory<ApplicationDbContext> contextFa
       Description = data.Comment,
       Uid = data.ExtUid,
       Sequence = data.Sequence,
-      Status = data.Status== EventStatus.Aborted? "CANCELLED": "CONFIRMED"
+      Status = data.Status== EventStatus.Cancelled? "CANCELLED": "CONFIRMED"
     };
 
-    if (data.Status!= EventStatus.Aborted){
+    if (data.Status!= EventStatus.Cancelled){
       // The reminder fires one day before the start.
       ce.Alarms.Add(new Alarm{
         Trigger = new Trigger(new TimeSpan(-1, 0, 0, 0)),
@@ -298,7 +298,7 @@ public class InvitationService(IDbContextFactory<ApplicationDbContext> contextFa
   {
     var tzd = new VTimeZone("Europe/Berlin");
     var c = new Calendar{
-      Method = data.Status == EventStatus.Aborted ? "CANCEL" : "PUBLISH",
+      Method = data.Status == EventStatus.Cancelled ? "CANCEL" : "PUBLISH",
       ProductId = "SmartEntryVisit",
       TimeZones = { tzd },
       Version = "2.0",
@@ -321,10 +321,10 @@ public class InvitationService(IDbContextFactory<ApplicationDbContext> contextFa
       Description = data.Comment,
       Uid = data.ExtUid,
       Sequence = data.IcsSequence,
-      Status = data.Status == EventStatus.Aborted ? "CANCELLED" : "CONFIRMED"
+      Status = data.Status == EventStatus.Cancelled ? "CANCELLED" : "CONFIRMED"
     };
 
-    if (data.Status != EventStatus.Aborted)
+    if (data.Status != EventStatus.Cancelled)
     {
       ce.Alarms.Add(new Alarm
       {

@@ -96,10 +96,10 @@ public class JobService
 
         var job = new Job
         {
-            Type = JobType.Badge,
+            Type = JobType.PrintJob,
             EntitySource = "Badge",
             SourceId = badgeId,
-            Status = JobStatus.New,
+            Status = JobStatus.Pending,
             TargetId = layoutId,
             EntityTarget = printerName
         };
@@ -119,7 +119,7 @@ public class JobService
                 // only for badges bound to an attendee.
                 _attendeeService.SetPrintStatus(attendeeId, true);
                 await _attendeeService.SetRegisteredStatus(attendeeId);
-                await _activityLogService.AddBadgeEntryAsync(badgeId, Activity.BadgePrintJobCreated, identityName, string.Empty, ct);
+                await _activityLogService.AddBadgeEntryAsync(badgeId, Activity.BadgePrinted, identityName, string.Empty, ct);
             }
         }
         else
@@ -154,7 +154,7 @@ public class JobService
             Type = JobType.AccessExport,
             EntitySource = "Attendee",
             SourceId = attendeeId,
-            Status = JobStatus.New
+            Status = JobStatus.Pending
         };
 
         if (await _repository.SaveJobAsync(job, ct) > 0)
@@ -174,11 +174,11 @@ public class JobService
     /// <summary>
     /// Status defaults to New but can be passed in, so a mail job can be stored in any state.
     /// </summary>
-    public async Task<int> AddMailJob(string subject, JobStatus status = JobStatus.New, CancellationToken ct = default)
+    public async Task<int> AddMailJob(string subject, JobStatus status = JobStatus.Pending, CancellationToken ct = default)
     {
         var job = new Job
         {
-            Type = JobType.Mail,
+            Type = JobType.MailJob,
             Status = status,
             Information = subject
         };
@@ -202,8 +202,8 @@ public class JobService
     {
         var job = new Job
         {
-            Type = JobType.Ics,
-            Status = JobStatus.New,
+            Type = JobType.IcsJob,
+            Status = JobStatus.Pending,
             Information = $"Subject: '{subject}', From: '{sender}'"
         };
 
@@ -276,7 +276,7 @@ public class JobService
             Type = JobType.AccessExport,
             EntitySource = "Event",
             SourceId = eventId,
-            Status = JobStatus.New
+            Status = JobStatus.Pending
         };
 
         if (await _repository.SaveJobAsync(job, ct) > 0)
@@ -314,7 +314,7 @@ public class JobService
             Type = JobType.AccessExport,
             EntitySource = "Badge",
             SourceId = badgeId,
-            Status = JobStatus.New
+            Status = JobStatus.Pending
         };
 
         if (await _repository.SaveJobAsync(job, ct) > 0)

@@ -70,7 +70,7 @@ public class MailReceiverHostedService : IHostedService, IDisposable
             return;
 
         // The license is checked on every start, including starts triggered by a settings change.
-        if (!_licenseState.License.HasModule(ApplicationModule.ModuleSeIcs))
+        if (!_licenseState.License.HasModule(ApplicationModule.IcsImport))
         {
             _logger.LogWarning("Trying to run ICS Service without valid license! Aborting.");
             return;

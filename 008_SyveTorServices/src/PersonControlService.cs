@@ -73,7 +73,7 @@ public class PersonControlService
             BadgeId = badge.Id,
             ExternalPersonRef = externalBooking.ExternalPersonRef,
             Sender = externalBooking.Sender,
-            Status = externalBooking.NotAllowed ? ControlEntryStatus.Failed : ControlEntryStatus.Successful,
+            Status = externalBooking.NotAllowed ? ControlEntryStatus.Failed : ControlEntryStatus.Validated,
             DateTime = DateTime.Now,
             LocationId = externalBooking.LocationId
         };
@@ -300,7 +300,7 @@ public class PersonControlService
         foreach (var neededDoc in neededDocs)
         {
             if (neededDoc.PersonDocument is null)
-                return DocumentNeededStatusResult.Fail(DocumentNeededStatus.Missing, $"{neededDoc.Document?.Name} nicht zugewiesen");
+                return DocumentNeededStatusResult.Fail(DocumentNeededStatus.NotAssigned, $"{neededDoc.Document?.Name} nicht zugewiesen");
 
             // Whole days left until ValidUntil. For example, ValidUntil 10.03 checked on 08.03
             // gives 2 days, and checked on 10.03 gives 0, so it counts as expired on the day

@@ -89,12 +89,12 @@ public class PersonDocumentService
             if (!attendee.PersonId.HasValue)
                 return Result.Fail("Dokument entziehen -> Für temporäre Datensätze können keine Dokumente entzogen werden.");
 
-            var personDocument = await Repository.CreateEditDto(attendee.PersonId.GetValueOrDefault(), documentId, PersonDocumentState.Signed);
+            var personDocument = await Repository.CreateEditDto(attendee.PersonId.GetValueOrDefault(), documentId, PersonDocumentState.Valid);
 
             // Setting the date to yesterday makes the document count as expired in date-based
             // checks right away, not only through its state.
             personDocument.ValidUntil = DateTime.Today.AddDays(-1);
-            personDocument.State = PersonDocumentState.Expired;
+            personDocument.State = PersonDocumentState.Invalid;
 
             await Repository.SaveEditDto(personDocument.Id, personDocument);
 
@@ -146,7 +146,7 @@ public class PersonDocumentService
             var userName = string.IsNullOrWhiteSpace(user) ? "Unknown" : user;
 
             await _activityLogService.AddPersonEntryAsync(attendee.PersonId.Value,
-                                                          Activity.DocumentAssigned,
+                                                          Activity.Signed,
                                                           userName,
                                                           $"{sourceInfo}: {data.DocumentName} bis {personDocument.ValidUntil:d} für {attendee.FullName}");
 
@@ -197,7 +197,7 @@ public class PersonDocumentService
             PersonId = data.PersonId,
             DocumentId = data.DocumentId,
             Timestamp = DateTime.Now,
-            State = PersonDocumentState.Signed,
+            State = PersonDocumentState.Valid,
             ValidUntil = GetValidityDate(data.ValidityTime)
         };
 

@@ -62,7 +62,7 @@ namespace SyveTor.Services
             // Logs data.Id rather than id, so the entry refers to the id held in the DTO after
             // saving; id == 0 marks the save as an addition.
             await _activityLogService.AddPersonEntryAsync(data.Id,
-                id == 0 ? Activity.Added : Activity.Changed,
+                id == 0 ? Activity.Create : Activity.Edit,
                 userName,
                 string.Empty,
                 ct);
@@ -100,7 +100,7 @@ namespace SyveTor.Services
             // A person currently present (last state Entry) must not be deleted; any other state
             // passes this check.
             var presenceState = await _personRepository.GetStateAsync(id, ct);
-            if (presenceState == PresenceState.Entry)
+            if (presenceState == PresenceState.Present)
             {
                 throw new ServiceException($"Die Person {{Id: {id}}} kann nicht gelöscht werden, da sie anwesend ist.");
             }
@@ -113,7 +113,7 @@ namespace SyveTor.Services
             // The deletion is logged before the soft delete runs, so a failure in the delete still
             // leaves a Deleted entry.
             await _activityLogService.AddPersonEntryAsync(id,
-                Activity.Deleted,
+                Activity.Delete,
                 userName, string.Empty,
                 ct);
 

@@ -147,7 +147,7 @@ namespace SyveTor.Services
         public async Task InitState()
         {
             State.Clear();
-            var attendees = await _attendeeRepository.LoadAllAsync(AttendanceState.Confirmed);
+            var attendees = await _attendeeRepository.LoadAllAsync(AttendanceState.Present);
             var persons = await _personRepository.GetAllPresentAsync();
             AddToState(persons);
             foreach (var a in attendees)

@@ -86,7 +86,7 @@ public class PrintJobBackgroundService(IServiceProvider serviceProvider, PrintJo
         {
             var jobDescription = $"Ausweis (LayoutId {job.LayoutId}, QuelleId {job.SourceId})";
 
-            await jobService.UpdateJobAsync(job.Id, Shared.Entities.JobStatus.InProcess,
+            await jobService.UpdateJobAsync(job.Id, Shared.Entities.JobStatus.Running,
                 jobDescription, ct);
             _logger.LogInformation("PrintJobQueue: Started printing job (Id: {Id}, LayoutId: {LayoutId})",
                 job.Id, job.LayoutId);
@@ -98,7 +98,7 @@ public class PrintJobBackgroundService(IServiceProvider serviceProvider, PrintJo
                 .PrintReport(job, ct)
                 .TimeoutAfter(TimeSpan.FromSeconds(10));
 
-            await jobService.UpdateJobAsync(job.Id, Shared.Entities.JobStatus.Completed, jobDescription, ct);
+            await jobService.UpdateJobAsync(job.Id, Shared.Entities.JobStatus.Success, jobDescription, ct);
             _logger.LogInformation("PrintJobQueue: Finished printing job (Id: {Id}, LayoutId: {LayoutId})",
                 job.Id, job.LayoutId);
         }
@@ -106,7 +106,7 @@ public class PrintJobBackgroundService(IServiceProvider serviceProvider, PrintJo
         {
             // Uses the same token, so if cancellation caused the failure this update can itself
             // throw and the Faulted status may never be saved.
-            await jobService.UpdateJobAsync(job.Id, Shared.Entities.JobStatus.Faulted, ex.Message, ct);
+            await jobService.UpdateJobAsync(job.Id, Shared.Entities.JobStatus.Failed, ex.Message, ct);
             // Pass exception to calling context to inform the requesting client.
             throw;
         }

@@ -147,7 +147,7 @@ public sealed class StateInitializer : IDisposable
                         IsActive = !isFreeField,
                         IsRequired = isRequired,
                         IsFreeField = isFreeField,
-                        Type = isFreeField ? FieldType.Text : FieldType.PropertyReference,
+                        Type = isFreeField ? FieldType.Text : FieldType.Internal,
                         FieldTarget = FieldTarget.Person
                     },
                     FieldTarget.Company => new CompanyFreeField
@@ -157,7 +157,7 @@ public sealed class StateInitializer : IDisposable
                         IsActive = !isFreeField,
                         IsRequired = isRequired,
                         IsFreeField = isFreeField,
-                        Type = isFreeField ? FieldType.Text : FieldType.PropertyReference,
+                        Type = isFreeField ? FieldType.Text : FieldType.Internal,
                         FieldTarget = FieldTarget.Company
                     },
                     FieldTarget.Event => new EventFreeField
@@ -167,7 +167,7 @@ public sealed class StateInitializer : IDisposable
                         IsActive = !isFreeField,
                         IsRequired = isRequired,
                         IsFreeField = isFreeField,
-                        Type = isFreeField ? FieldType.Text : FieldType.PropertyReference,
+                        Type = isFreeField ? FieldType.Text : FieldType.Internal,
                         FieldTarget = FieldTarget.Event
                     },
 #pragma warning restore CS0618
@@ -202,13 +202,13 @@ public sealed class StateInitializer : IDisposable
             if (job.Type is JobType.PrintJob) continue; 
             
             var oldSate = job.Status;
-            job.Status = JobStatus.Error;
+            job.Status = JobStatus.Failed;
 
             // Persists the error status; the in-memory assignment above only affects the logged
             // old and new values.
-            await jobService.UpdateJobAsync(job.Id, JobStatus.Error, string.Empty, token);
+            await jobService.UpdateJobAsync(job.Id, JobStatus.Failed, string.Empty, token);
             _logger.LogWarning( 
-                $"Job Status for Job {{Id: {job.Id}, Type: {job.Type}}} set to '{JobStatus.Error}', was '{oldSate}'.");
+                $"Job Status for Job {{Id: {job.Id}, Type: {job.Type}}} set to '{JobStatus.Failed}', was '{oldSate}'.");
         }
         _logger.LogInformation("Init Job Status finished.");
     }

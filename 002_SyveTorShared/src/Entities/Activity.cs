@@ -59,6 +59,9 @@ namespace SyveTor.Shared.Entities
         PasswordChanged,
 
         [Display(Name = "Zutritt geändert")]
-        AccessChanged
+        AccessChanged,
+
+        [Display(Name = "Dokument entzogen")]
+        DocumentRetracted
     }
 }

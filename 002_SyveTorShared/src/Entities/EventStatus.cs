@@ -24,6 +24,10 @@ namespace SyveTor.Shared.Entities
 
         [Display(Name = "Erledigt")]
 		[Description("Der Termin ist erledigt")]
-		Completed
+		Completed,
+
+        [Display(Name = "Verschoben")]
+        [Description("Der Termin ist verschoben")]
+        Postponed
     }
 }

@@ -35,5 +35,5 @@ public class PersonDocument : Entity
     /// This compares against local time with a strict less-than, so a document stops being valid at
     /// exactly ValidUntil. A state other than Ok is never valid, whatever the date.
     /// </summary>
-    public bool IsValid => State == PersonDocumentState.Ok && DateTime.Now < ValidUntil;
+    public bool IsValid => State == PersonDocumentState.Valid && DateTime.Now < ValidUntil;
 }

@@ -12,6 +12,7 @@ namespace SyveTor.Shared.Entities
         /// Not yet used anywhere in this data model.
         /// </summary>
         Valid,
-        Invalid	// has been superceded
+        Invalid,	// has been superceded
+        Plan
     }
 }

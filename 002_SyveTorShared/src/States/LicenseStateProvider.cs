@@ -14,7 +14,7 @@ namespace SyveTor.Shared.States
 
         public string DeviceId { get; private set; } = string.Empty;
         public IAppLicense License { get; private set; } = new AppLicense();
-        public LicenseState State { get; private set; } = LicenseState.Error;
+        public LicenseState State { get; private set; } = LicenseState.NoLicense;
         private const int MAX_VERSION_DIFF = 30;
 
         public void SetDeviceId(string deviceId)
@@ -41,11 +41,11 @@ namespace SyveTor.Shared.States
         {
             if (_validationResult.Errors.Count > 0)
             {
-                return LicenseState.Error;
+                return LicenseState.Other;
             }
             if (License.ExpirationDate < DateTime.Now)
             {
-                return LicenseState.Expired;
+                return LicenseState.ValidityExpired;
             }
 
             // Reads the assembly version as a year and month, so version 2024.5 maps to 1 May
@@ -58,10 +58,10 @@ namespace SyveTor.Shared.States
             // 2024.5, a subscription dated 31 March 2024 gives -31 days and fails.
             if (diff.Days < -MAX_VERSION_DIFF)
             {
-                return LicenseState.ObsoleteLicense;
+                return LicenseState.SubscriptionExpired;
             }
 
-            return LicenseState.Ok;
+            return LicenseState.Valid;
         }
     }
 }

@@ -32,6 +32,7 @@ public enum DeviceTargetAction
     CheckOut,
     Invitation,
     Signature,
+    BadgeCode,
 }
 
 /// <summary>

@@ -10,4 +10,5 @@ public enum DocumentNeededStatus
     Expired,
     NotAssigned,
     AlmostExpired,
+    NotChecked,
 }

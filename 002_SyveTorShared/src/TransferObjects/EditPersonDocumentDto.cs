@@ -25,5 +25,5 @@ public class EditPersonDocumentDto : BaseDto
     /// Valid only when accepted and the current local time is before ValidUntil. A document stops
     /// being valid at exactly ValidUntil.
     /// </summary>
-    public bool IsValid => State == PersonDocumentState.Accepted && DateTime.Now < ValidUntil;
+    public bool IsValid => State == PersonDocumentState.Valid && DateTime.Now < ValidUntil;
 }

@@ -28,7 +28,7 @@ public static class FreeFieldUtils
             // A property that is missing or not a string gives an empty value.
             var value = property?.GetValue(source) as string ?? "";
 
-            if (field.Type == FieldType.Bool)
+            if (field.Type == FieldType.Checkbox)
             {
                 // Matching is exact and case-sensitive; "True" or an empty value shows as
                 // "Undefiniert".

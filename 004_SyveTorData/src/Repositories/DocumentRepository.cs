@@ -56,8 +56,8 @@ public class DocumentRepository
 
         var docs = new List<Document>();
         // Person documents come before Health documents in the result, one query each.
-        docs.AddRange(await InternalNeededDocuments(context, attendee, DocumentType.Person, true).ToListAsync(ct));
-        docs.AddRange(await InternalNeededDocuments(context, attendee, DocumentType.Health, true).ToListAsync(ct));
+        docs.AddRange(await InternalNeededDocuments(context, attendee, DocumentType.SignSafetyInstructions, true).ToListAsync(ct));
+        docs.AddRange(await InternalNeededDocuments(context, attendee, DocumentType.CovidCheck, true).ToListAsync(ct));
         return docs;
     }
     /// <summary>
@@ -73,8 +73,8 @@ public class DocumentRepository
         await using var context = _contextFactory.CreateDbContext();
 
         var docs = new List<Document>();
-        docs.AddRange(await InternalNeededDocuments(context, attendeeTypeId, personId, DocumentType.Person, true).ToListAsync(ct));
-        docs.AddRange(await InternalNeededDocuments(context, attendeeTypeId, personId, DocumentType.Health, true).ToListAsync(ct));
+        docs.AddRange(await InternalNeededDocuments(context, attendeeTypeId, personId, DocumentType.SignSafetyInstructions, true).ToListAsync(ct));
+        docs.AddRange(await InternalNeededDocuments(context, attendeeTypeId, personId, DocumentType.CovidCheck, true).ToListAsync(ct));
         return docs;
     }
     public async Task<int> SaveEditDto(int id, EditDocumentDto data, CancellationToken ct = default)
@@ -150,7 +150,7 @@ public class DocumentRepository
         var type = await query.Select(p => p.Type).FirstAsync(ct);
         // Only Person documents get a file name; other types come back with FileName left unset
         // and raise no error.
-        if (type != DocumentType.Person) return data; // nur für Personen Dokumente soll der Dateiname zusammengesetzt werden.
+        if (type != DocumentType.SignSafetyInstructions) return data; // nur für Personen Dokumente soll der Dateiname zusammengesetzt werden.
 
         // Falls back to the default language when no language is given (0 or less) or no file
         // exists in the requested one. The file name is therefore looked up in exactly one

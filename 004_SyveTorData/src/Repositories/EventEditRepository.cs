@@ -145,7 +145,7 @@ public class EventEditRepository(IDbContextFactory<ApplicationDbContext> context
         // Events from the Material source never bump IcsSequence. For other events, a time or
         // attendee change increments it. For example, 3 becomes 4, written to both the DTO and the
         // entity.
-        if (value.Source != Shared.Enums.EventSource.Material)
+        if (value.Source != Shared.Enums.EventSource.Ics)
         {
             if (changes.IsTimeChanged || changes.IsAttendeeChanged)
             {
@@ -246,14 +246,14 @@ public class EventEditRepository(IDbContextFactory<ApplicationDbContext> context
             // false.
             if ((statusCurrent == EventStatus.Cancelled
                 || statusCurrent == EventStatus.Postponed)
-                && (statusOriginal == EventStatus.Active
-                || statusOriginal == EventStatus.New))
+                && (statusOriginal == EventStatus.Prepared
+                || statusOriginal == EventStatus.Created))
             {
                 state.IsStateChanged = true;
             }
 
-            if ((statusCurrent == EventStatus.New
-                || statusCurrent == EventStatus.Active)
+            if ((statusCurrent == EventStatus.Created
+                || statusCurrent == EventStatus.Prepared)
                 && (statusOriginal == EventStatus.Postponed
                 || statusOriginal == EventStatus.Cancelled))
             {

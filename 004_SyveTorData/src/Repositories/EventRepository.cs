@@ -183,24 +183,24 @@ namespace SyveTor.Data.Repositories
             // time of day never excludes it on its boundary day.
             switch (filter.DateFilterMode)
             {
-                case DateFilterMode.AtDate:
+                case DateFilterMode.Day:
                     // AtDate keeps events whose span covers filter.StartDate: one running from the
                     // 3rd to the 5th matches a filter date of the 4th.
                     query = query.Where(p => p.StartDate.Date <= filter.StartDate && p.EndDate.Date >= filter.StartDate);
                     break;
-                case DateFilterMode.AtWeek:
+                case DateFilterMode.Week:
                     DateTime startOfWeek = DateTimeHelper.FirstDateOfWeek(filter.Year, filter.WeekNumber);
                     DateTime endOfWeek = DateTimeHelper.LastDateOfWeek(filter.Year, filter.WeekNumber);
                     // Overlap test: an event from Sunday to Tuesday still matches the week that
                     // begins on Monday, because only one of its days has to fall inside.
                     query = query.Where(p => p.StartDate.Date <= endOfWeek && p.EndDate.Date >= startOfWeek);
                     break;
-                case DateFilterMode.StartAndEnd:
+                case DateFilterMode.TimeSpan:
                     // Unlike AtDate and AtWeek, this keeps only events lying wholly within the
                     // range; an event that starts one day before filter.StartDate is excluded.
                     query = query.Where(p => p.StartDate.Date >= filter.StartDate && p.EndDate.Date <= filter.EndDate);
                     break;
-                case DateFilterMode.None:
+                case DateFilterMode.All:
                     break;
                 // Any DateFilterMode value not handled above throws rather than silently returning
                 // an unfiltered query.

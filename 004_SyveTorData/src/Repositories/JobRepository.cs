@@ -23,7 +23,7 @@ public class JobRepository
         return await context.Jobs.AnyAsync(a => a.EntitySource == entitySource
             && a.Type == jobType
             && a.SourceId == id
-            && a.Status == JobStatus.Created, ct);
+            && a.Status == JobStatus.Pending, ct);
     }
 
     public async Task<int> SaveJobAsync(Job job, CancellationToken ct = default)
@@ -58,7 +58,7 @@ public class JobRepository
     public async Task<List<Job>> GetAllOpenJobs(JobType jobType, CancellationToken ct = default)
     {
         await using var context = _contextFactory.CreateDbContext();
-        return await context.Jobs.Where(a => a.Type == jobType && a.Status == JobStatus.Created).ToListAsync(ct);
+        return await context.Jobs.Where(a => a.Type == jobType && a.Status == JobStatus.Pending).ToListAsync(ct);
     }
 
     public async Task<Job?> GetNextOpenJob(JobType jobType, CancellationToken ct = default)
@@ -66,7 +66,7 @@ public class JobRepository
         await using var context = _contextFactory.CreateDbContext();
         // Descending order picks the most recently created open job, not the oldest.
         return await context.Jobs.OrderByDescending(p => p.CreatedAt)
-            .FirstOrDefaultAsync(a => a.Type == jobType && a.Status == JobStatus.Created, ct);
+            .FirstOrDefaultAsync(a => a.Type == jobType && a.Status == JobStatus.Pending, ct);
     }
 
     public async Task<List<Job>> GetAllUnfinishedJobs(CancellationToken ct = default)
@@ -74,7 +74,7 @@ public class JobRepository
         await using var context = _contextFactory.CreateDbContext();
         // Every status other than Done and Error counts as unfinished, so Created and any
         // in-progress states are included.
-        return await context.Jobs.Where(p => p.Status != JobStatus.Done && p.Status != JobStatus.Error)
+        return await context.Jobs.Where(p => p.Status != JobStatus.Success && p.Status != JobStatus.Failed)
             .ToListAsync(ct);
     }
 

@@ -137,7 +137,7 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
     {
         var returnValue = new Attendee
         {
-            EventId = eventId, AttendeeTypeId = typeId, PersonId = personId, Status = AttendanceState.Invited
+            EventId = eventId, AttendeeTypeId = typeId, PersonId = personId, Status = AttendanceState.Expected
         };
         await using var context = await contextFactory.CreateDbContextAsync(ct);
 
@@ -467,9 +467,9 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
             var type = filter.FilterType;
 
             query = query.Where(p =>
-                (type.HasFlag(PersonFilterType.EmailAddress) &&
+                (type.HasFlag(PersonFilterType.Email) &&
                  p.EmailAddress.Contains(filter.FilterText))
-                || (type.HasFlag(PersonFilterType.CompanyName) && p.Company!.Name.Contains(filter.FilterText))
+                || (type.HasFlag(PersonFilterType.Company) && p.Company!.Name.Contains(filter.FilterText))
                 || (type.HasFlag(PersonFilterType.FirstName) && p.FirstName.Contains(filter.FilterText))
                 || (type.HasFlag(PersonFilterType.LastName) && p.LastName.Contains(filter.FilterText)));
         }

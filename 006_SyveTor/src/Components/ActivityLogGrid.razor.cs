@@ -300,13 +300,13 @@ public class ActivityLogGrid : ComponentBase, IDisposable
                 // Only these types have an edit page to link to.
                 var isEditable = entry.ObjectType == ObjectType.Person
                     || entry.ObjectType == ObjectType.Company
-                    || entry.ObjectType == ObjectType.Visit;
+                    || entry.ObjectType == ObjectType.Event;
 
                 if (!isFilteredObject && isEditable)
                 {
                     cell.OpenElement(0, "a");
-                    // Relative link built from the lowercased enum name, so ObjectType.Visit with
-                    // id 42 gives "edit/visit/42".
+                    // Relative link built from the lowercased enum name, so ObjectType.Event with
+                    // id 42 gives "edit/event/42".
                     cell.AddAttribute(1, "href", $"edit/{entry.ObjectType.ToString().ToLower()}/{entry.ObjectReferenceId}");
                     cell.AddContent(2, typeName);
                     cell.CloseElement();

@@ -230,7 +230,7 @@ public class AssignPersonDocumentDialog : ComponentBase
         {
             if (item.Document != null)
             {
-                if (item.Document.Type == DocumentType.Signed || item.Document.Type == DocumentType.Both)
+                if (item.Document.Type == DocumentType.SignSafetyInstructions || item.Document.Type == DocumentType.VideoSafetyInstructions)
                 {
                     if (item.PersonDocument is not { IsValid: true })
                     {
@@ -302,7 +302,7 @@ public class AssignPersonDocumentDialog : ComponentBase
                 builder.AddComponentParameter(10, "CssClass", "mr-2 mb-2");
                 builder.AddComponentParameter(11, "Text", item.Name);
                 builder.AddComponentParameter(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, _ => StartDevice(item.Id)));
-                builder.AddComponentParameter(13, "Enabled", item.DeviceStatus == DeviceStatus.Idle && DocumentsNeeded());
+                builder.AddComponentParameter(13, "Enabled", item.DeviceStatus == DeviceStatus.Available && DocumentsNeeded());
                 builder.CloseComponent();
             }
         }

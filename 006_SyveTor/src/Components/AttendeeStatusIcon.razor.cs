@@ -15,10 +15,10 @@ namespace SyveTor.Components
             return State switch
             {
                 AttendanceState.Expected => "fas fa-stopwatch text-info",
-                AttendanceState.Invited => "fas fa-registered text-info",
-                AttendanceState.Arrived => "fas fa-door-open text-success",
-                AttendanceState.Departed => "fas fa-door-closed text-warning",
-                AttendanceState.Missing => "fas fa-question text-danger",
+                AttendanceState.Registered => "fas fa-registered text-info",
+                AttendanceState.Present => "fas fa-door-open text-success",
+                AttendanceState.CheckedOut => "fas fa-door-closed text-warning",
+                AttendanceState.Absent => "fas fa-question text-danger",
                 _ => "fas fa-question text-danger",
             };
         }

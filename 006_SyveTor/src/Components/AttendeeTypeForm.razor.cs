@@ -184,7 +184,7 @@ public class AttendeeTypeForm : ComponentBase
         // reason RenderAccessTab opens its own tab page instead of being listed beside the other
         // two.
         builder.OpenComponent<LicenseView>(6);
-        builder.AddComponentParameter(7, "Module", ApplicationModule.Access);
+        builder.AddComponentParameter(7, "Module", ApplicationModule.SaltoConnect);
         builder.AddAttribute(8, "ChildContent", (RenderFragment)RenderAccessTab);
         builder.CloseComponent();
     }

@@ -229,13 +229,13 @@ public class BookingPopup : ComponentBase
             // Check-in is offered only when the attendee is not already checked in. Check-out is
             // offered only when the attendee is. For a given status, exactly one of the two is
             // enabled.
-            footer.AddComponentParameter(112, "Enabled", _bookingModel != null && _bookingModel.Attendee.Status != AttendanceState.CheckedIn);
+            footer.AddComponentParameter(112, "Enabled", _bookingModel != null && _bookingModel.Attendee.Status != AttendanceState.Present);
             footer.AddComponentParameter(113, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, CheckinPerson));
             footer.CloseComponent();
 
             footer.OpenComponent<DxButton>(115);
             footer.AddComponentParameter(116, "Text", "Ausbuchen");
-            footer.AddComponentParameter(117, "Enabled", _bookingModel != null && _bookingModel.Attendee.Status == AttendanceState.CheckedIn);
+            footer.AddComponentParameter(117, "Enabled", _bookingModel != null && _bookingModel.Attendee.Status == AttendanceState.Present);
             footer.AddComponentParameter(118, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, CheckoutPerson));
             footer.CloseComponent();
 

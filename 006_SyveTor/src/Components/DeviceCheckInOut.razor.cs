@@ -90,7 +90,7 @@ public class DeviceCheckInOut : ComponentBase
                 return false;
             }
 
-            if (invitation.IsUsed && ProcessItem.BookingDirection == Direction.Check_in)
+            if (invitation.IsUsed && ProcessItem.BookingDirection == Direction.In)
             {
                 Error = "Die Einladung wurde bereits verwendet.";
                 return false;
@@ -107,8 +107,8 @@ public class DeviceCheckInOut : ComponentBase
 
     private void StartRegister()
     {
-        ProcessItem.TargetAction = DeviceTargetAction.Register;
-        ProcessItem.CurrentStep = DeviceProcessState.ScanBadge;
+        ProcessItem.TargetAction = DeviceTargetAction.Registration;
+        ProcessItem.CurrentStep = DeviceProcessState.Badge;
         ProcessFinished.InvokeAsync();
     }
 

@@ -141,7 +141,7 @@ namespace SyveTor.Components
             __builder.CloseComponent();
             // The no-badge button appears only on the deregister path and only when the device
             // allows self-registration; a null UseSelfRegistration counts as off.
-            if (ProcessItem.TargetAction == DeviceTargetAction.Deregister)
+            if (ProcessItem.TargetAction == DeviceTargetAction.CheckIn)
             {
                 if (ProcessItem.Device.UseSelfRegistration == true)
                 {

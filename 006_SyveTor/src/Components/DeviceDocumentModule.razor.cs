@@ -46,7 +46,7 @@ namespace SyveTor.Components
             _documents = this.ProcessItem.Documents;
             if (_documents.Count < 1)
             {
-                this.ProcessItem.CurrentStep = DeviceProcessState.Finished;
+                this.ProcessItem.CurrentStep = DeviceProcessState.Finish;
             }
             _documentsEnumerator = _documents.GetEnumerator();
 
@@ -109,7 +109,7 @@ namespace SyveTor.Components
 
                 if (!_documentsEnumerator!.MoveNext())
                 {
-                    ProcessItem.CurrentStep = DeviceProcessState.Finished;
+                    ProcessItem.CurrentStep = DeviceProcessState.Finish;
                     await this.ProcessFinished.InvokeAsync();
 
                     return;

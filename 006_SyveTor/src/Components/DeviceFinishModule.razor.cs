@@ -14,7 +14,7 @@ public class DeviceFinishModule : ComponentBase {
     private DeviceProcessItem ProcessItem { get; set; } = default!;
     [Inject]
     private ICulturedStringLocalizer<App> Locale { get; set; } = default!;
-    private string Title => ProcessItem.Device.Role == DeviceRole.Register ? Locale["device_register_finish_title", ProcessItem.UiCulture] : Locale["device_finish_title", ProcessItem.UiCulture];
+    private string Title => ProcessItem.Device.Role == DeviceRole.SelfCheckin ? Locale["device_register_finish_title", ProcessItem.UiCulture] : Locale["device_finish_title", ProcessItem.UiCulture];
 
     protected override void BuildRenderTree(RenderTreeBuilder builder) {
         builder.OpenComponent<DeviceViewContainer>(0);

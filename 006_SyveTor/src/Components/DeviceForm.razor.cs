@@ -246,7 +246,7 @@ public class DeviceForm : ComponentBase
             item.AddComponentParameter(49, "CheckType", CheckType.Checkbox);
             // Self-registration, badge printing, printer and timeout only apply to Terminal
             // devices; for other roles they stay disabled but keep their stored values.
-            item.AddComponentParameter(50, "Enabled", Enabled && _value.Role == DeviceRole.Terminal);
+            item.AddComponentParameter(50, "Enabled", Enabled && _value.Role == DeviceRole.SelfCheckin);
             item.AddComponentParameter(51, "Checked", _value.UseSelfRegistration);
             item.AddComponentParameter(52, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => _value.UseSelfRegistration = value));
             item.AddComponentParameter(53, "CheckedExpression", (Expression<Func<bool>>)(() => _value.UseSelfRegistration));
@@ -291,7 +291,7 @@ public class DeviceForm : ComponentBase
         AddTemplate(builder, 83, item =>
         {
             item.OpenComponent<DxCheckBox<bool>>(84);
-            item.AddComponentParameter(85, "Enabled", Enabled && _value.Role == DeviceRole.Terminal);
+            item.AddComponentParameter(85, "Enabled", Enabled && _value.Role == DeviceRole.SelfCheckin);
             item.AddComponentParameter(86, "Checked", _value.EnableBadgePrinting);
             item.AddComponentParameter(87, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => _value.EnableBadgePrinting = value));
             item.AddComponentParameter(88, "CheckedExpression", (Expression<Func<bool>>)(() => _value.EnableBadgePrinting));
@@ -305,11 +305,11 @@ public class DeviceForm : ComponentBase
         builder.AddComponentParameter(95, "ColSpanMd", 6);
         // The layout item is disabled for non-terminal roles even when Enabled is true, on top of
         // the editor's own Enabled check.
-        builder.AddComponentParameter(96, "Enabled", _value.Role == DeviceRole.Terminal);
+        builder.AddComponentParameter(96, "Enabled", _value.Role == DeviceRole.SelfCheckin);
         AddTemplate(builder, 97, item =>
         {
             item.OpenComponent<PrinterSelector>(98);
-            item.AddComponentParameter(99, "Enabled", Enabled && _value.Role == DeviceRole.Terminal);
+            item.AddComponentParameter(99, "Enabled", Enabled && _value.Role == DeviceRole.SelfCheckin);
             item.AddComponentParameter(100, "Value", _value.BadgePrinterId);
             item.AddComponentParameter(101, "ValueChanged", EventCallback.Factory.Create<int>(this, value => _value.BadgePrinterId = value));
             item.CloseComponent();
@@ -321,11 +321,11 @@ public class DeviceForm : ComponentBase
         builder.AddComponentParameter(107, "Caption", "Timeout");
         builder.AddComponentParameter(108, "ColSpanMd", 6);
         builder.AddComponentParameter(109, "BeginRow", true);
-        builder.AddComponentParameter(110, "Enabled", _value.Role == DeviceRole.Terminal);
+        builder.AddComponentParameter(110, "Enabled", _value.Role == DeviceRole.SelfCheckin);
         AddTemplate(builder, 111, item =>
         {
             item.OpenComponent<DxCheckBox<bool>>(112);
-            item.AddComponentParameter(113, "Enabled", Enabled && _value.Role == DeviceRole.Terminal);
+            item.AddComponentParameter(113, "Enabled", Enabled && _value.Role == DeviceRole.SelfCheckin);
             item.AddComponentParameter(114, "Checked", _value.EnableTimeout);
             item.AddComponentParameter(115, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => _value.EnableTimeout = value));
             item.AddComponentParameter(116, "CheckedExpression", (Expression<Func<bool>>)(() => _value.EnableTimeout));
@@ -337,13 +337,13 @@ public class DeviceForm : ComponentBase
         builder.OpenComponent<DxFormLayoutItem>(121);
         builder.AddComponentParameter(122, "Caption", "Timeout Zeit in Sek.");
         builder.AddComponentParameter(123, "ColSpanMd", 6);
-        builder.AddComponentParameter(124, "Enabled", _value.Role == DeviceRole.Terminal);
+        builder.AddComponentParameter(124, "Enabled", _value.Role == DeviceRole.SelfCheckin);
         AddTemplate(builder, 125, item =>
         {
             item.OpenComponent<DxSpinEdit<int>>(126);
             // MinValue 0 stops negative timeouts in the spin editor; 0 itself is allowed.
             item.AddComponentParameter(127, "MinValue", 0);
-            item.AddComponentParameter(128, "Enabled", Enabled && _value.Role == DeviceRole.Terminal);
+            item.AddComponentParameter(128, "Enabled", Enabled && _value.Role == DeviceRole.SelfCheckin);
             item.AddComponentParameter(129, "Value", _value.TimeoutInSeconds);
             item.AddComponentParameter(130, "ValueChanged", EventCallback.Factory.Create<int>(this, value => _value.TimeoutInSeconds = value));
             item.AddComponentParameter(131, "ValueExpression", (Expression<Func<int>>)(() => _value.TimeoutInSeconds));

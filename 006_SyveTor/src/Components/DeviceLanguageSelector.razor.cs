@@ -83,7 +83,7 @@ public class DeviceLanguageSelector : ComponentBase
                 content.AddAttribute(10, "class", "mb-1");
                 content.CloseElement();
 
-                if (ProcessItem.TargetAction == DeviceTargetAction.Information)
+                if (ProcessItem.TargetAction == DeviceTargetAction.Signature)
                 {
                     content.OpenElement(11, "h4");
                     content.AddContent(12, culture.NativeName);

@@ -75,7 +75,7 @@ public partial class DocumentForm : ComponentBase
     {
         // Only these three types are offered for new documents; existing ones show their type
         // read-only.
-        List<DocumentType> types = new List<DocumentType> { DocumentType.Privacy, DocumentType.Report, DocumentType.Video };
+        List<DocumentType> types = new List<DocumentType> { DocumentType.ManualSafetyInstructions, DocumentType.SignSafetyInstructions, DocumentType.VideoSafetyInstructions };
 
         // Init Typen
         DocumentTypeValues = EnumWrapper<DocumentType>.GetValues(types);

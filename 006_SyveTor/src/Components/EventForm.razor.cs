@@ -208,7 +208,7 @@ namespace SyveTor.Components
                 {
                     return;
                 }
-                Enabled = Value.Status is not (EventStatus.Cancelled or EventStatus.Fulfilled);
+                Enabled = Value.Status is not (EventStatus.Cancelled or EventStatus.Completed);
             }
             catch (ServiceException ex)
             {
@@ -300,7 +300,7 @@ namespace SyveTor.Components
         private async Task AddAttendee(PersonListDto person)
         {
             var result = await EventService.AddAttendee(Value, person.Id);
-            if (result.Status == ResultStatus.Ok)
+            if (result.Status == ResultStatus.Success)
             {
                 _editContext.NotifyFieldChanged(_editContext.Field(nameof(Value.Attendees)));
                 _attendeeListComponent.Refresh();

@@ -24,17 +24,17 @@ namespace SyveTor.Components
             // Unlisted states fall back to the regular-style calendar outline.
             _cssClass = State switch
             {
-                EventStatus.Scheduled => "fas fa-calendar",
-                EventStatus.Canceled => "fas fa-calendar-times",
-                EventStatus.Closed => "fas fa-calendar-check",
+                EventStatus.Created => "fas fa-calendar",
+                EventStatus.Cancelled => "fas fa-calendar-times",
+                EventStatus.Completed => "fas fa-calendar-check",
                 _ => "fa-regular fa-calendar"
             };
 
             // Colour is appended separately; Scheduled and unlisted states get no colour class.
             _cssClass += State switch
             {
-                EventStatus.Canceled => " text-danger",
-                EventStatus.Closed => " text-success",
+                EventStatus.Cancelled => " text-danger",
+                EventStatus.Completed => " text-success",
                 _ => ""
             };
         }

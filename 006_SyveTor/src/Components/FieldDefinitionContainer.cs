@@ -57,7 +57,7 @@ public class FieldDefinitionContainer<TModel> : ComponentBase, IDisposable
         else if (typeof(TModel) == typeof(EventFreeField))
             qry = qry.Where(p => p.FieldTarget == FieldTarget.Event);
         else
-            qry = qry.Where(p => p.FieldTarget == FieldTarget.Visitor);
+            qry = qry.Where(p => p.FieldTarget == FieldTarget.Person);
         // A new data source is built from the query; GridReloadData calls this again so the grid
         // reads the saved values back from the database.
         GridDataSource = new GridDevExtremeDataSource<TModel>(qry);

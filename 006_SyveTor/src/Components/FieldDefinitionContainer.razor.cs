@@ -53,7 +53,7 @@ public class FieldDefinitionContainer : ComponentBase, IDisposable
         // side with PAGE_SIZE rows per page.
         var data = _dbContext.PersonFreeFields.Where(a =>
             a.IsFreeField &&
-            (a.FieldTarget == FieldTarget.PeronnelBase));
+            (a.FieldTarget == FieldTarget.Person));
 
         GridDataSource = new GridDevExtremeDataSource<PersonFreeField>(data);
     }

@@ -36,7 +36,7 @@ public partial class FieldEdit : ComponentBase
     /// </summary>
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        if (Field.Type == FieldType.Boolean)
+        if (Field.Type == FieldType.Checkbox)
         {
             builder.OpenComponent<DxComboBox<BoolValue, string>>(0);
             builder.AddComponentParameter(1, "Value", Value);
@@ -50,7 +50,7 @@ public partial class FieldEdit : ComponentBase
             return;
         }
 
-        if (Field.Type == FieldType.Integer)
+        if (Field.Type == FieldType.Number)
         {
             builder.OpenComponent<DxSpinEdit<int>>(8);
             builder.AddComponentParameter(9, "Value", _valueInt);
@@ -98,7 +98,7 @@ public partial class FieldEdit : ComponentBase
     {
         // Non-numeric or empty Value shows as 0, e.g. "abc" or "" gives 0, "42" gives 42; the
         // string Value is not changed until the user edits.
-        if (Field.Type == FieldType.Integer) _valueInt = int.TryParse(Value, out _valueInt) ? _valueInt : 0;
+        if (Field.Type == FieldType.Number) _valueInt = int.TryParse(Value, out _valueInt) ? _valueInt : 0;
         // Choices come from a semicolon list with empty parts dropped, e.g. "A;;B;" gives A and B.
         if (Field.Type == FieldType.Dropdown) _values = Field.Values.Split(";", StringSplitOptions.RemoveEmptyEntries);
     }

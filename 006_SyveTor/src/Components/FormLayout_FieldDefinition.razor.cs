@@ -17,5 +17,5 @@ public partial class FormLayout_FieldDefinition<TModel> : ComponentBase where TM
     /// Checkbox fields count as internal: the razor makes name read-only and disables active, type
     /// and required.
     /// </summary>
-    private bool IsInternalField => Field.Type == FieldType.BoolCheckbox;
+    private bool IsInternalField => Field.Type == FieldType.Checkbox;
 }

@@ -95,7 +95,7 @@ namespace SyveTor.Components
                 }));
                 builder.CloseComponent();
             }
-            else if (state == LicenseState.Expired)
+            else if (state == LicenseState.ValidityExpired)
             {
                 builder.OpenComponent<Alert>(36);
                 builder.AddComponentParameter(37, "Level", Alert.AlertLevel.Danger);

@@ -106,7 +106,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
     {
         ProcessItem.BookingDirection = Direction.In;
         ProcessItem.TargetAction = DeviceTargetAction.CheckIn;
-        ChangeStep(DeviceProcessState.SearchAttendee);
+        ChangeStep(DeviceProcessState.Badge);
     }
 
     private void StartCheckOut()
@@ -114,7 +114,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
         ProcessItem.BookingDirection = Direction.Out;
         ProcessItem.TargetAction = DeviceTargetAction.CheckOut;
 
-        ChangeStep(DeviceProcessState.SearchAttendee);
+        ChangeStep(DeviceProcessState.Badge);
     }
 
     private void ShowAbortRequest()
@@ -152,7 +152,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
     {
         if (string.IsNullOrEmpty(code))
         {
-            ProcessItem.TargetAction = DeviceTargetAction.New;
+            ProcessItem.TargetAction = DeviceTargetAction.Registration;
             // With no code the visitor registers as new; the attendee type must be picked first
             // unless the device has a fixed type above 0.
             ChangeStep(ProcessItem.Device.AttendeeTypeId is not > 0
@@ -307,7 +307,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
             {
                 if (ProcessItem.Documents.Any())
                 {
-                    ChangeStep(DeviceProcessState.DocumentOverview);
+                    ChangeStep(DeviceProcessState.Documents);
                 }
                 else if (ProcessItem.NeedsSignature)
                 {
@@ -456,7 +456,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
     {
         try
         {
-            ChangeStep(DeviceProcessState.Saving);
+            ChangeStep(DeviceProcessState.Finish);
 
             // Registration is saved before the booking so that a new attendee has an id when
             // CreateCheckInOutBookingAsync uses Attendee.Id.
@@ -482,7 +482,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
 
                 // Badges are ensured and printed only for new registrations or badge scans, not
                 // for invitation check-ins.
-                if (ProcessItem.TargetAction is DeviceTargetAction.New or DeviceTargetAction.BadgeCode)
+                if (ProcessItem.TargetAction is DeviceTargetAction.Registration or DeviceTargetAction.BadgeCode)
                 {
                     var badgeId = await BadgeService.EnsureBadgeExists(ProcessItem.PersonModel.Attendee);
 
@@ -572,7 +572,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
         // Device must be set before initialization, since the process item and status are built
         // from it.
         ProcessItem = new DeviceProcessItem(Device);
-        DeviceService.State.SetStatus(Device, DeviceStatus.Idle);
+        DeviceService.State.SetStatus(Device, DeviceStatus.Available);
     }
 
     public void Dispose()
@@ -644,7 +644,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
     {
         switch (ProcessItem.CurrentStep)
         {
-            case DeviceProcessState.Start:
+            case DeviceProcessState.StartScreen:
                 builder.OpenComponent<DeviceCheckinStartscreen>(5);
                 builder.AddComponentParameter(6, "Abort", EventCallback.Factory.Create(this, ResetDevice));
                 builder.AddComponentParameter(7, "CheckinClicked", EventCallback.Factory.Create(this, StartCheckIn));
@@ -652,16 +652,16 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
                 builder.CloseComponent();
                 break;
 
-            case DeviceProcessState.Saving:
+            case DeviceProcessState.Finish:
                 builder.OpenComponent<DeviceFinishModule>(9);
                 builder.CloseComponent();
                 break;
 
-            case DeviceProcessState.LanguageSelection:
+            case DeviceProcessState.LanguageSelect:
                 builder.OpenComponent<DeviceLanguageSelector>(10);
                 builder.AddComponentParameter(11, "Abort", EventCallback.Factory.Create(this, Abort));
                 builder.AddComponentParameter(12, "ProcessFinished",
-                    EventCallback.Factory.Create<bool>(this, () => ChangeStep(DeviceProcessState.Start)));
+                    EventCallback.Factory.Create<bool>(this, () => ChangeStep(DeviceProcessState.StartScreen)));
                 builder.CloseComponent();
                 break;
 
@@ -670,7 +670,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
                 builder.CloseComponent();
                 break;
 
-            case DeviceProcessState.SearchAttendee:
+            case DeviceProcessState.Badge:
                 builder.OpenComponent<DeviceCheckInOut>(14);
                 builder.AddComponentParameter(15, "BadgeService", BadgeService);
                 builder.AddComponentParameter(16, "InvitationService", InvitationService);
@@ -713,7 +713,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
                 builder.CloseComponent();
                 break;
 
-            case DeviceProcessState.DocumentOverview:
+            case DeviceProcessState.Documents:
                 builder.OpenComponent<DeviceDocumentModule>(34);
                 builder.AddComponentParameter(35, "AbortRequested", EventCallback.Factory.Create(this, ShowAbortRequest));
                 // Finishing the document step only rerenders; the next step is expected to be set
@@ -736,7 +736,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
                 builder.CloseComponent();
                 break;
 
-            case DeviceProcessState.Abort:
+            case DeviceProcessState.Canceled:
                 builder.OpenComponent<DeviceAbortModule>(43);
                 // The abort screen reloads the page rather than resetting state.
                 builder.AddComponentParameter(44, "ProcessFinished", EventCallback.Factory.Create<bool>(this, RedirectToStart));

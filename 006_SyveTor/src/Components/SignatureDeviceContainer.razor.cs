@@ -77,7 +77,7 @@ namespace SyveTor.Components
         {
             // Starts meant for other devices are ignored.
             if (deviceId != this.Device.Id) return;
-            DeviceService.State.SetStatus(this.Device, DeviceStatus.Running);
+            DeviceService.State.SetStatus(this.Device, DeviceStatus.Busy);
 
             _deviceTaskCt = _cancellationTokenSource.Token;
             // Run executes off the render thread, so it must marshal UI refreshes through
@@ -105,7 +105,7 @@ namespace SyveTor.Components
         {
             // The step is set before navigating so the aborted state is visible if rendering
             // occurs before the forced reload.
-            ProcessItem.CurrentStep = DeviceProcessState.Aborted;
+            ProcessItem.CurrentStep = DeviceProcessState.Canceled;
 
             _cancellationTokenSource.Cancel();
             RedirectToStart();
@@ -121,7 +121,7 @@ namespace SyveTor.Components
             try
             {
                 // Switching to Saving shows the finish module while documents are written.
-                ChangeStep(DeviceProcessState.Saving);
+                ChangeStep(DeviceProcessState.Finish);
 
                 var result = await SaveDocuments(signatureData);
                 if (!result.IsSuccess)
@@ -184,10 +184,10 @@ namespace SyveTor.Components
         {
             // The process item is rebuilt from the device, discarding any previous visitor's data.
             ProcessItem = new DeviceProcessItem(Device);
-            ProcessItem.TargetAction = DeviceTargetAction.SetSignature;
+            ProcessItem.TargetAction = DeviceTargetAction.Signature;
 
             // reset device state
-            DeviceService.State.SetStatus(Device, DeviceStatus.Online);
+            DeviceService.State.SetStatus(Device, DeviceStatus.Available);
         }
 
 
@@ -218,7 +218,7 @@ namespace SyveTor.Components
                     // An invariant culture means no preferred language was found, so the visitor
                     // is asked to choose one first.
                     ProcessItem.CurrentStep = Equals(ProcessItem.UiCulture, System.Globalization.CultureInfo.InvariantCulture)
-                        ? DeviceProcessState.SelectLanguage
+                        ? DeviceProcessState.LanguageSelect
                         : DeviceProcessState.Documents;
                 }
 

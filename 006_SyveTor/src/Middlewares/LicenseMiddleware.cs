@@ -16,8 +16,8 @@ public class LicenseMiddleware(RequestDelegate next, LicenseStateProvider licens
             && context.Request.Path != "/api/upload/license"
             && !context.Request.Path.StartsWithSegments("/_blazor")
             && !context.Request.Path.StartsWithSegments("/_framework")
-            && licenseState.State != LicenseState.Ok
-            && licenseState.State != LicenseState.Expired)
+            && licenseState.State != LicenseState.Valid
+            && licenseState.State != LicenseState.ValidityExpired)
         {
             // API callers get an empty 403 instead of a redirect to an HTML page.
             if (context.Request.Path.StartsWithSegments("/api"))

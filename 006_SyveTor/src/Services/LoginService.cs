@@ -55,7 +55,7 @@ public class LoginService(UserManager<ApplicationUser> userManager, SignInManage
             return result;
         }
 
-        await _activityLogService.AddUserEntryAsync(user.UserName, Shared.Entities.Activity.RegisterFirstUser, user.UserName);
+        await _activityLogService.AddUserEntryAsync(user.UserName, Shared.Entities.Activity.Create, user.UserName);
 
         return result;
     }
@@ -121,7 +121,7 @@ public class LoginService(UserManager<ApplicationUser> userManager, SignInManage
                 return result;
             }
 
-            await _activityLogService.AddUserEntryAsync(model.Username, Shared.Entities.Activity.LoginCompleted, model.Username);
+            await _activityLogService.AddUserEntryAsync(model.Username, Shared.Entities.Activity.Login, model.Username);
 
             // Login im LoginMiddleware ankündigen
             result.LoginKey = AnnounceLogin(model);

@@ -80,7 +80,7 @@ public class ToastService
         // ones, is shown as an error.
         switch (result.Status)
         {
-            case ResultStatus.Ok:
+            case ResultStatus.Success:
                 ShowInfo(result.Message);
                 break;
             case ResultStatus.Warning:

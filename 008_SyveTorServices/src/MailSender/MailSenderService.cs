@@ -74,7 +74,7 @@ namespace SyveTor.Services.MailSender
 
         public async Task SendEmailAsync(MimeMessage mail, CancellationToken ct)
         {
-            var jobId = await _jobService.AddMailJob(mail.Subject, JobStatus.Scheduled, ct);
+            var jobId = await _jobService.AddMailJob(mail.Subject, JobStatus.Pending, ct);
 
             try
             {
@@ -97,14 +97,14 @@ namespace SyveTor.Services.MailSender
 
                 mail.From.Add(new MailboxAddress(settings.FromName, settings.From));
 
-                await _jobService.UpdateJobAsync(jobId, JobStatus.Processing, mail.Subject, ct);
+                await _jobService.UpdateJobAsync(jobId, JobStatus.Running, mail.Subject, ct);
 
                 using var smtpClient = await BuildSmtpClient(ct);
                 var response = await smtpClient.SendAsync(mail, ct);
                 _logger.LogDebug("SmtpServer response {resp}", response);
                 await smtpClient.DisconnectAsync(quit: true, ct);
 
-                await _jobService.UpdateJobAsync(jobId, JobStatus.Finished, mail.Subject, ct);
+                await _jobService.UpdateJobAsync(jobId, JobStatus.Success, mail.Subject, ct);
             }
             catch (Exception e)
             {
@@ -189,7 +189,7 @@ namespace SyveTor.Services.MailSender
             {
                 throw new ServiceException("Wenn Einladungen versendet werden sollen, muss der Ansprechpartner eine E-Mail Adresse haben.");
             }
-            var subject = $"{(data.Status == EventStatus.Canceled ? "[ABGESAGT] Termin" : (data.Id > 0 ? "[AKTUALISIERT] Termin" : "[NEU] Termin"))} - {data.Description}";
+            var subject = $"{(data.Status == EventStatus.Cancelled ? "[ABGESAGT] Termin" : (data.Id > 0 ? "[AKTUALISIERT] Termin" : "[NEU] Termin"))} - {data.Description}";
 
             var mail = new MimeMessage() { Subject = subject };
 
@@ -203,7 +203,7 @@ namespace SyveTor.Services.MailSender
             var htmlBody = new TextPart(MimeKit.Text.TextFormat.Plain) { Text = msg };
             multiPart.Add(htmlBody);
 
-            var status = data.Status == EventStatus.Canceled ? "CANCEL" : "PUBLISH";
+            var status = data.Status == EventStatus.Cancelled ? "CANCEL" : "PUBLISH";
             AddIcsToMail(multiPart, status, icsContent);
 
             mail.Body = multiPart;

@@ -39,7 +39,7 @@ public class EventValidator : AbstractValidator<EditEventDto>
 
         // Only Terminated and Cancelled are refused while someone is present; every other status
         // passes regardless of the count.
-        if ((data.Status == EventStatus.Terminated || data.Status == EventStatus.Cancelled) && presentPersons > 0)
+        if ((data.Status == EventStatus.Completed || data.Status == EventStatus.Cancelled) && presentPersons > 0)
         {
             return false;
         }

@@ -36,8 +36,8 @@ public partial class ActionAttendeeGridDisplayTemplate
         _cssColor = status.Status switch
         {
             DocumentNeededStatus.NotChecked => "text-light",
-            DocumentNeededStatus.NotNeeded => "text-warning",
-            DocumentNeededStatus.Checked => "text-success",
+            DocumentNeededStatus.None => "text-warning",
+            DocumentNeededStatus.Valid => "text-success",
             _ => "text-danger",
         };
         // The invitation icon stays light with empty text when no date is set.

@@ -151,7 +151,7 @@ public class DetailPersonPage : ComponentBase
             _currentReport.Params.Add(new ReportParam("ID", Id));
             _currentReport.Params.Add(new ReportParam("From", _model.From));
             _currentReport.Params.Add(new ReportParam("To", _model.To));
-            var result = ReportService.SaveReport(_currentReport.FileName, _currentReport.Params, ReportType.Service);
+            var result = ReportService.SaveReport(_currentReport.FileName, _currentReport.Params, ReportType.Internal);
 
             // A null or empty result means no report was produced. Then neither a toast nor a new
             // tab appears, and the user gets no message.

@@ -54,10 +54,10 @@ public class EditEventPage : ComponentBase
 	protected override void OnInitialized()
 	{
 		_changeLogFilter.ObjectReference = Id == 0 ? -1 : Id;
-		_changeLogFilter.ObjectType = ObjectType.Appointment;
+		_changeLogFilter.ObjectType = ObjectType.Event;
 
 		_activityLogFilter.ObjectReference = Id == 0 ? -1 : Id;
-		_activityLogFilter.ObjectType = ObjectType.Appointment;
+		_activityLogFilter.ObjectType = ObjectType.Event;
 	}
 
 	/// <summary>

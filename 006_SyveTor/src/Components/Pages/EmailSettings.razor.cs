@@ -200,9 +200,9 @@ public class EmailSettings : ComponentBase
         {
             // The SMTP and IMAP tabs only appear when their module is licensed. The recipients tab
             // is always shown.
-            AddLicensed(tabs, 0, ApplicationModule.Smtp,
+            AddLicensed(tabs, 0, ApplicationModule.Notification,
                 TabPage("SMTP", "fas fw fa-envelope", CardBody(null, CaptionPosition.Vertical, BuildSmtpItems)));
-            AddLicensed(tabs, 1, ApplicationModule.Imap,
+            AddLicensed(tabs, 1, ApplicationModule.IcsImport,
                 TabPage("IMAP", "fas fw fa-inbox", CardBody(null, CaptionPosition.Vertical, BuildImapItems)));
             tabs.AddContent(2, TabPage("Empfänger", "fas fw fa-at",
                 CardBody("<p>Empfänger für verschiedene Ereignisse. Mehrere Empfänger können per Komma getrennt angegeben werden.</p>",

@@ -209,12 +209,12 @@ public class EventActionPage : ComponentBase, IDisposable
             foreach (Attendee att in SelectedAttendees!)
             {
                 AttendanceState status = context.Attendees.Where(p => p.Id == att.Id).Select(p => p.Status).First();
-                Direction direction = status == AttendanceState.Ready ? Direction.CheckOut : Direction.CheckIn;
+                Direction direction = status == AttendanceState.Present ? Direction.Out : Direction.In;
 
                 // Blocked people are refused only when checking in, so a blocked person who is
                 // already Ready can still be checked out.
                 PersonBlockStatus personDeletedOrBlocked = await IsPersonDeletedOrBlocked(att);
-                if (personDeletedOrBlocked && direction == Direction.CheckIn)
+                if (personDeletedOrBlocked && direction == Direction.In)
                 {
                     if (personDeletedOrBlocked.PersonIsBlocked)
                     {
@@ -519,7 +519,7 @@ public class EventActionPage : ComponentBase, IDisposable
         if (attendees.Count() == 1)
         {
             DocumentNeededStatusResult status = await NeedDocuments(attendees.First());
-            if (status.Status != DocumentNeededStatus.Okay)
+            if (status.Status != DocumentNeededStatus.Valid)
             {
                 await _assignPersonDocumentDialog!.Show();
             }
@@ -1061,7 +1061,7 @@ public class EventActionPage : ComponentBase, IDisposable
         // Only the first selected row is checked for the Ready status. Any other selected rows
         // that are Ready are not considered. FirstSelectedAttendee is non-null here only because
         // SelectedItemsCount > 0 is evaluated first.
-        items.AddComponentParameter(27, "Enabled", SelectedItemsCount > 0 && Entity!.IsEditable && FirstSelectedAttendee!.Status != AttendanceState.Ready);
+        items.AddComponentParameter(27, "Enabled", SelectedItemsCount > 0 && Entity!.IsEditable && FirstSelectedAttendee!.Status != AttendanceState.Present);
         items.CloseComponent();
     }
 

@@ -20,7 +20,7 @@ public partial class LicenseError
     /// </summary>
     protected override void OnAfterRender(bool firstRender)
     {
-        if (State.State is LicenseState.ValidPlus or LicenseState.Valid)
+        if (State.State is LicenseState.Valid or LicenseState.Valid)
             Nav.NavigateTo("/", false, false);
     }
 }

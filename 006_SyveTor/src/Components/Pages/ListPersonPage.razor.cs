@@ -291,7 +291,7 @@ public class ListPersonPage : ComponentBase, IDisposable
             AddToolbarItem(toolbar, 6, "refresh", "", "Aktualisieren", "fas fa-fw fa-sync", true, true, ButtonRenderStyle.Secondary);
             // The import button appears only when the licence includes the master data import
             // module.
-            if (LicenseState.License.HasModule(ApplicationModule.MasterDataImport))
+            if (LicenseState.License.HasModule(ApplicationModule.ImportExport))
                 AddToolbarItem(toolbar, 7, "import", "", "Stammdaten importieren", "fas fa-fw fa-file-upload", true, true, ButtonRenderStyle.Secondary);
         }));
         builder.CloseComponent();

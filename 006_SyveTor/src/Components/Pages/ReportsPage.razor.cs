@@ -81,7 +81,7 @@ public partial class ReportsPage : ComponentBase
             string url = "";
             // Runs the report export off the render thread; an empty url skips the success toast
             // and the new tab.
-            await Task.Run(() => { return url = ReportService.SaveReport(CurrentReport.FileName, CurrentReport.Params, ReportType.Pdf);});
+            await Task.Run(() => { return url = ReportService.SaveReport(CurrentReport.FileName, CurrentReport.Params, ReportType.Common);});
             if (!String.IsNullOrEmpty(url))
             {
                 ToastService.ShowSuccess($"Report '{CurrentReport.Name}' wurde erfolgreich erstellt.");

@@ -19,10 +19,10 @@ public class AttendeeStatusIcon : ComponentBase
     private string GetIconCssClass() => State switch
     {
         AttendanceState.Registered => "fas fa-fw fa-stopwatch text-info",
-        AttendanceState.Prebooked => "fas fa-fw fa-registered text-info",
-        AttendanceState.Checked => "fas fa-fw fa-door-open text-success",
-        AttendanceState.Checkout => "fas fa-fw fa-door-closed text-warning",
-        AttendanceState.Canceled => "fas fa-fw fa-question text-danger",
+        AttendanceState.Expected => "fas fa-fw fa-registered text-info",
+        AttendanceState.Present => "fas fa-fw fa-door-open text-success",
+        AttendanceState.CheckedOut => "fas fa-fw fa-door-closed text-warning",
+        AttendanceState.Absent => "fas fa-fw fa-question text-danger",
         _ => "fas fa-fw fa-question text-danger",
     };
 

@@ -41,9 +41,9 @@ namespace SyveTor.Components.Shared
             // Statuses not listed fall back to the regular calendar outline icon.
             _cssClass = State switch
             {
-                SyveTor.Shared.Entities.EventStatus.Occurence => "fas fa-fw fa-calendar",
-                SyveTor.Shared.Entities.EventStatus.Missed => "fas fa-fw fa-calendar-times",
-                SyveTor.Shared.Entities.EventStatus.Fifilled => "fas fa-fw fa-calendar-check",
+                SyveTor.Shared.Entities.EventStatus.Created => "fas fa-fw fa-calendar",
+                SyveTor.Shared.Entities.EventStatus.Cancelled => "fas fa-fw fa-calendar-times",
+                SyveTor.Shared.Entities.EventStatus.Completed => "fas fa-fw fa-calendar-check",
                 _ => "fa-regular fa-fw fa-calendar"
             };
 
@@ -51,8 +51,8 @@ namespace SyveTor.Components.Shared
             // only the icon classes.
             _cssClass += State switch
             {
-                SyveTor.Shared.Entities.EventStatus.Missed => " text-danger",
-                SyveTor.Shared.Entities.EventStatus.Fifilled => " text-success",
+                SyveTor.Shared.Entities.EventStatus.Cancelled => " text-danger",
+                SyveTor.Shared.Entities.EventStatus.Completed => " text-success",
                 _ => ""
             };
         }

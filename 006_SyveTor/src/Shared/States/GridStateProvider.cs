@@ -23,7 +23,7 @@ public sealed class GridStateProvider(IJSRuntime jsRuntime)
     /// </summary>
     public SessionGridData EventGridData { get; } = new(new EventFilter()
     {
-        DateFilterMode = Entities.DateFilterMode.Multiple,
+        DateFilterMode = Entities.DateFilterMode.Day,
         StartDate = DateTime.Today,
     });
 

@@ -145,7 +145,7 @@ public class CloneEventPage : ComponentBase
             ToastService.ShowWarning(result.Message);
         }
 
-        if (result.Status == ResultStatus.Error)
+        if (result.Status == ResultStatus.Fail)
         {
             ToastService.ShowError(result.Message);
             NavigationManager.NavigateTo($"/edit/event/{Id}");

@@ -57,7 +57,7 @@ namespace SyveTor.Components.Pages.PersonControl
                 var res = await BookingService.CreateBookingAsync(item.BadgeId.Value, Id, item.Direction);
                 // Every unsuccessful booking result is recorded as Abgelaufen, whatever the
                 // messages say.
-                var state = res.IsSuccess ? ControlEntryStatus.OK : ControlEntryStatus.Abgelaufen;
+                var state = res.IsSuccess ? ControlEntryStatus.Validated : ControlEntryStatus.Failed;
                 // The shared state is updated before the entry is removed. Other subscribers see
                 // the final status even on success, because RemoveEntry follows.
                 ControlService.State.SetState(item, state);
@@ -89,8 +89,8 @@ namespace SyveTor.Components.Pages.PersonControl
         /// one entry is waiting. The delete-all button uses the same property, so it is also locked
         /// during a bulk booking.
         /// </summary>
-        private bool CheckButtonInEnabled => _checkButtonInEnabled && ControlService.State.GetEntries(Direction.Incoming, Id).Any();
-        private bool CheckButtonOutEnabled => _checkButtonOutEnabled && ControlService.State.GetEntries(Direction.Outgoing, Id).Any();
+        private bool CheckButtonInEnabled => _checkButtonInEnabled && ControlService.State.GetEntries(Direction.In, Id).Any();
+        private bool CheckButtonOutEnabled => _checkButtonOutEnabled && ControlService.State.GetEntries(Direction.Out, Id).Any();
 
         /// <summary>
         /// The bulk booking is not awaited, so the click returns at once. The flag is set to false
@@ -102,7 +102,7 @@ namespace SyveTor.Components.Pages.PersonControl
             // The continuation runs regardless of success or failure, so the button is always
             // re-enabled. It may run off the renderer's context, which is why the re-render goes
             // through InvokeAsync.
-            CheckEntries(Direction.Incoming, Id).ContinueWith(
+            CheckEntries(Direction.In, Id).ContinueWith(
                 (a) =>
                 {
                     _checkButtonInEnabled = true;
@@ -114,7 +114,7 @@ namespace SyveTor.Components.Pages.PersonControl
         private void CheckOutCallback()
         {
             _checkButtonOutEnabled = false;
-            CheckEntries(Direction.Outgoing, Id).ContinueWith(
+            CheckEntries(Direction.Out, Id).ContinueWith(
                 (a) =>
                 {
                     _checkButtonOutEnabled = true;
@@ -164,7 +164,7 @@ namespace SyveTor.Components.Pages.PersonControl
         {
             if (!submit)
                 return;
-            ControlService.State.ClearEntries(Direction.Incoming, Id);
+            ControlService.State.ClearEntries(Direction.In, Id);
 
         }
 
@@ -172,7 +172,7 @@ namespace SyveTor.Components.Pages.PersonControl
         {
             if (!submit)
                 return;
-            ControlService.State.ClearEntries(Direction.Outgoing, Id);
+            ControlService.State.ClearEntries(Direction.Out, Id);
 
         }
 
@@ -276,9 +276,9 @@ namespace SyveTor.Components.Pages.PersonControl
                     {
                         // A card is rendered only for entries whose Direction is Incoming, even
                         // within the incoming list.
-                        foreach (var entry in ControlService.State.GetEntries(Direction.Incoming, Id))
+                        foreach (var entry in ControlService.State.GetEntries(Direction.In, Id))
                         {
-                            if (entry.Direction == Direction.Incoming)
+                            if (entry.Direction == Direction.In)
                             {
                                 group.OpenComponent<PersonControlCard>(38);
                                 group.AddComponentParameter(39, "Item", entry);
@@ -332,9 +332,9 @@ namespace SyveTor.Components.Pages.PersonControl
                     {
                         // A card is rendered only for entries whose Direction is Outgoing, even
                         // within the outgoing list.
-                        foreach (var entry in ControlService.State.GetEntries(Direction.Outgoing, Id))
+                        foreach (var entry in ControlService.State.GetEntries(Direction.Out, Id))
                         {
-                            if (entry.Direction == Direction.Outgoing)
+                            if (entry.Direction == Direction.Out)
                             {
                                 group.OpenComponent<PersonControlCard>(71);
                                 group.AddComponentParameter(72, "Item", entry);
