@@ -130,7 +130,7 @@ public class BlockService
         // Takes the newest entry for the requested action, by DateTime. For example, with two
         // block entries, the later one's message is returned.
         var comment = await context.ActivityLog
-            .Where(p => p.ObjectType == ActivityObjectType.Person && p.ObjectReferenceId == personId && p.Action == action)
+            .Where(p => p.ObjectType == ObjectType.Person && p.ObjectReferenceId == personId && p.Action == action)
             .OrderByDescending(p => p.DateTime)
             .Select(p => p.Message)
             .FirstOrDefaultAsync(cancellationToken);
@@ -148,7 +148,7 @@ public class BlockService
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
 
         var comment = await context.ActivityLog
-            .Where(p => p.ObjectType == ActivityObjectType.Firma && p.ObjectReferenceId == personId && p.Action == action)
+            .Where(p => p.ObjectType == ObjectType.Company && p.ObjectReferenceId == personId && p.Action == action)
             .OrderByDescending(p => p.DateTime)
             .Select(p => p.Message)
             .FirstOrDefaultAsync(cancellationToken);

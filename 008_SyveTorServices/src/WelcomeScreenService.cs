@@ -52,7 +52,7 @@ public class WelcomeScreenService
                 // Event shown on Welcome screen
                 p.ShowOnWelcomeScreen &&
                 // Event is not cancelled
-                p.Status != EventState.Canceled &&
+                p.Status != EventStatus.Cancelled &&
                 // The event start time minus lead time is in the past
                 p.StartDate.AddMinutes(-request.LeadTime) < DateTime.Now &&
                 // The event start time plus followup time is in the future

@@ -55,7 +55,7 @@ public class PrintLayoutRepository
         try
         {
             // Throws when no invitation layout is marked default.
-            return await context.PrintLayouts.Where(p => p.IsDefault && p.Type == PrintLayoutTypeEnum.AttendeeInvitation).Select(p => p.Id).FirstAsync(ct);
+            return await context.PrintLayouts.Where(p => p.IsDefault && p.Type == PrintLayoutType.Badge).Select(p => p.Id).FirstAsync(ct);
         }
         finally
         {
@@ -69,7 +69,7 @@ public class PrintLayoutRepository
         ApplicationDbContext context = _contextFactory.CreateDbContext();
         try
         {
-            return await context.PrintLayouts.Where(p => p.Type == PrintLayoutTypeEnum.AttendeeInvitation).Select(p => new SelectPrintLayoutDto { Id = p.Id, Name = p.Name }).ToListAsync(ct);
+            return await context.PrintLayouts.Where(p => p.Type == PrintLayoutType.Badge).Select(p => new SelectPrintLayoutDto { Id = p.Id, Name = p.Name }).ToListAsync(ct);
         }
         finally
         {
@@ -104,10 +104,10 @@ public class PrintLayoutRepository
         // Clears the flag on every other invitation layout first, so that after both updates at
         // most one invitation layout is default. The two bulk updates run without a shared
         // transaction, so a failure between them leaves no default.
-        await context.PrintLayouts.Where(p => p.Id != id && p.Type == PrintLayoutTypeEnum.AttendeeInvitation && p.IsDefault).ExecuteUpdateAsync(p => p.SetProperty(p2 => p2.IsDefault, p => false), ct);
+        await context.PrintLayouts.Where(p => p.Id != id && p.Type == PrintLayoutType.Badge && p.IsDefault).ExecuteUpdateAsync(p => p.SetProperty(p2 => p2.IsDefault, p => false), ct);
         // Only an invitation layout can become default; for an id of another type or a missing id
         // nothing is set, and the first update has already cleared the old default.
-        await context.PrintLayouts.Where(p => p.Id == id && p.Type == PrintLayoutTypeEnum.AttendeeInvitation).ExecuteUpdateAsync(p => p.SetProperty(p2 => p2.IsDefault, p => true), ct);
+        await context.PrintLayouts.Where(p => p.Id == id && p.Type == PrintLayoutType.Badge).ExecuteUpdateAsync(p => p.SetProperty(p2 => p2.IsDefault, p => true), ct);
     }
 
     public static IQueryable<PrintLayout> ApplyFilter(IQueryable<PrintLayout> query, PrintLayoutFilter filter)
