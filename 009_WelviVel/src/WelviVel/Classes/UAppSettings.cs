@@ -42,7 +42,7 @@ namespace WelviVel.Classes
                
                 // The file is split only on "\r\n"; with bare "\n" line endings the whole file is
                 // one line and no section is ever found.
-                foreach (var line in textJson.Split("\r\n"))                 
+                foreach (var line in textJson.Split(new[] { "\r\n" }, StringSplitOptions.None))                 
                 {
                     bool isValueLine = false;
 
@@ -116,7 +116,7 @@ namespace WelviVel.Classes
                 string textJson = File.ReadAllText(PATH_APPSETTINGS_JSON);
 
                 string destJson = "";
-                foreach (var line in textJson.Split("\r\n"))
+                foreach (var line in textJson.Split(new[] { "\r\n" }, StringSplitOptions.None))
                 {
                     bool isValueLine = false;
 
@@ -202,7 +202,7 @@ namespace WelviVel.Classes
 
             private static bool IsValueLine(string line)
             {
-                return line.EndsWith(',') || line.EndsWith('"');
+                return line.EndsWith(",") || line.EndsWith("\"");
             }
 
             private static string ReplaceValue(string line, string value)
@@ -217,14 +217,14 @@ namespace WelviVel.Classes
                     items[items.Count() - 2] = value;
                 }
 
-                return string.Join('"', items);
+                return string.Join("\"", items);
             }
                         
             private static bool IsHeaderLine(string line)
             {
                 string s = line.TrimStart(' ');
 
-                if (s.Length > 1 && s.StartsWith('"'))
+                if (s.Length > 1 && s.StartsWith("\""))
                     return true;
 
                 return false;
@@ -234,7 +234,7 @@ namespace WelviVel.Classes
             {
                 string s = line.TrimStart(' ');
 
-                if (s.Length > 0 && s.StartsWith('}'))
+                if (s.Length > 0 && s.StartsWith("}"))
                     return true;
 
                 return false;

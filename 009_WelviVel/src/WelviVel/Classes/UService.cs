@@ -98,7 +98,7 @@ namespace WelviVel.Classes
                 {
                     // A line like "SERVICE_START_NAME : LocalSystem" gives "LocalSystem"; for a
                     // name that itself contains ':' only the part before it is returned.
-                    var lineItems = text.Split(":");
+                    var lineItems = text.Split(':');
 
                     if (lineItems.Count() > 1)
                     {
