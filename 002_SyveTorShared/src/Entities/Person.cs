@@ -169,6 +169,15 @@ public class Person : AddressEntity, IAuditable, IFreeField
 	[MaxLength(4)]
 	[Unicode(false)]
 	public string LastNameSoundex { get; set; } = string.Empty;	
+
+	[MaxLength(50)]
+	public string? StrRefId { get; set; }
+
+	/// <summary>
+	/// Reference, first and last name in one text, written by PersonRepository after each save.
+	/// </summary>
+	[IgnoreChangeLog]
+	public string? SearchField { get; set; }
 	#endregion
 
     /// <summary>

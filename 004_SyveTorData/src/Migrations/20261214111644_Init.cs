@@ -496,6 +496,8 @@ namespace SyveTor.Data.Migrations
                     LastBookingLocationId = table.Column<int>(type: "int", nullable: true),
                     FirstNameSoundex = table.Column<string>(type: "varchar(4)", unicode: false, maxLength: 4, nullable: false),
                     LastNameSoundex = table.Column<string>(type: "varchar(4)", unicode: false, maxLength: 4, nullable: false),
+                    StrRefId = table.Column<string>(type: "nvarchar(50)", maxLength: 50, nullable: true),
+                    SearchField = table.Column<string>(type: "nvarchar(max)", nullable: true),
                     CanHost = table.Column<bool>(type: "bit", nullable: false),
                     InvisibleInSelfRegister = table.Column<bool>(type: "bit", nullable: false),
                     IgnoreIcsInvites = table.Column<bool>(type: "bit", nullable: false),

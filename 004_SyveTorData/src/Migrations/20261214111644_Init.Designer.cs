@@ -12,7 +12,7 @@ using SyveTor.Data;
 namespace SyveTor.Data.Migrations
 {
     [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20261214111528_Init")]
+    [Migration("20261214111644_Init")]
     partial class Init
     {
         /// <inheritdoc />
@@ -3468,11 +3468,18 @@ namespace SyveTor.Data.Migrations
                         .HasMaxLength(25)
                         .HasColumnType("nvarchar(25)");
 
+                    b.Property<string>("SearchField")
+                        .HasColumnType("nvarchar(max)");
+
                     b.Property<string>("Source")
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<int>("Status")
                         .HasColumnType("int");
+
+                    b.Property<string>("StrRefId")
+                        .HasMaxLength(50)
+                        .HasColumnType("nvarchar(50)");
 
                     b.Property<string>("Title")
                         .HasMaxLength(10)
