@@ -69,17 +69,23 @@ public class LicenseTests : IDisposable
     }
 
     [Theory]
-    [InlineData(-1, LicenseState.ValidityExpired)]
-    [InlineData(1, LicenseState.Valid)]
-    public void LoadedLicense_PastExpiry_IsRefused(int expiresInDays, LicenseState expected)
+    [InlineData(-1, "2030-01-01", "DEVICE-1", LicenseState.ValidityExpired)]
+    [InlineData(1, "2030-01-01", "DEVICE-1", LicenseState.Valid)]
+    // The build is 2024.5: a subscription more than 30 days before May 2024 is obsolete.
+    [InlineData(1, "2024-03-31", "DEVICE-1", LicenseState.SubscriptionExpired)]
+    [InlineData(1, "2024-04-15", "DEVICE-1", LicenseState.Valid)]
+    [InlineData(1, "2030-01-01", "DEVICE-2", LicenseState.Other)]
+    public void LoadedLicense_GivesItsState(int expiresInDays, string subscription, string device, LicenseState expected)
     {
         var license = NewLicense();
         license.ExpirationDate = DateTime.Now.AddDays(expiresInDays);
+        license.SubscriptionDate = DateTime.Parse(subscription);
         Save(license, Keys);
         var loaded = LicenseManager.LoadLicense(_path, Keys.PublicKey);
         var state = new LicenseStateProvider();
+        Assert.Equal(LicenseState.NoLicense, state.State);
 
-        state.SetLicense(loaded, loaded.Validate("DEVICE-1"));
+        state.SetLicense(loaded, loaded.Validate(device));
 
         Assert.Equal(expected, state.State);
     }
