@@ -1,9 +1,7 @@
 #pragma warning disable CS1591
-using SyveTor.Data.DataProviders;
 using SyveTor.SALTOPlugin;
 using SyveTor.Services.Settings;
 using SyveTor.Shared.Entities;
-using SyveTor.Shared.Entities.LDAP;
 using SyveTor.Shared.Exceptions;
 using SyveTor.Shared.Helpers;
 using SyveTor.Shared.States;

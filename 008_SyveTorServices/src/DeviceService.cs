@@ -3,7 +3,6 @@ using MapsterMapper;
 using Microsoft.EntityFrameworkCore;
 using SyveTor.Data;
 using SyveTor.Data.Repositories;
-using SyveTor.Shared.Entities.Enums;
 using SyveTor.Shared.States;
 using SyveTor.Shared.TransferObjects;
 

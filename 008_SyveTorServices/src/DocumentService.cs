@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using SyveTor.Data;
 using SyveTor.Data.Repositories;
 using SyveTor.Shared.Entities;
-using SyveTor.Shared.Entities.Enums;
 using SyveTor.Shared.Helpers;
 using SyveTor.Shared.TransferObjects;
 

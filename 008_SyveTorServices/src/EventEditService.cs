@@ -1,3 +1,13 @@
+using Mapster;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.EntityFrameworkCore;
+using SyveTor.Data;
+using SyveTor.Data.Repositories;
+using SyveTor.Shared.Entities;
+using SyveTor.Shared.Exceptions;
+using SyveTor.Shared.Results;
+using SyveTor.Shared.TransferObjects;
+
 namespace SyveTor.Services;
 
 public class EventEditService

@@ -1,7 +1,6 @@
 using MailKit.Net.Smtp;
 using Microsoft.Extensions.Logging;
 using MimeKit;
-using SyveTor.Services.Reports;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.Exceptions;
 using SyveTor.Shared.TransferObjects;
