@@ -113,7 +113,7 @@ public class BadgeService
         int badgeId = await _badgeRepository.GetBadgeIdByAttendee(attendeeId, ct);
         if (badgeId > 0)
         {
-            oldBadge = await _badgeRepository.GetBadgeAsync(badgeId, ct: ct);
+            oldBadge = await _badgeRepository.GetBadgeAsync(badgeId, token: ct);
             if (oldBadge == null)
                 throw new ServiceException($"Konnte den Ausweis {{Id: {badgeId}}} nicht laden.");
         }

@@ -5,6 +5,7 @@ using SyveTor.Data;
 using SyveTor.Data.Repositories;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.Exceptions;
+using SyveTor.Shared.Helpers;
 using SyveTor.Shared.Results;
 using SyveTor.Shared.TransferObjects;
 
@@ -374,7 +375,7 @@ public class EventEditService
 
     public async Task<ValueResult<int>> CloneEventAsync(int eventId, CancellationToken ct = new ())
     {
-        ValueResult<int> result = ValueResult<int>.Success();
+        ValueResult<int> result = ValueResult<int>.Success(0);
         
         // The clone is built from a freshly loaded edit DTO, not from whatever is being edited in
         // memory.
@@ -496,7 +497,8 @@ public class EventEditService
                     {
                         return await _typeRepository.IsInLocationAsync(
                             attendeeTypeId,
-                            locationId
+                            locationId,
+                            default
                         );
                     }).Result;
 

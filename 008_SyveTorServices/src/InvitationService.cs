@@ -267,7 +267,7 @@ public class InvitationService(IDbContextFactory<ApplicationDbContext> contextFa
     if (data.Status!= EventStatus.Cancelled){
       // The reminder fires one day before the start.
       ce.Alarms.Add(new Alarm{
-        Trigger = new Trigger(new TimeSpan(-1, 0, 0, 0)),
+        Trigger = new Trigger(Duration.FromTimeSpanExact(new TimeSpan(-1, 0, 0, 0))),
         Action = "DISPLAY"
       });
     }
@@ -328,7 +328,7 @@ public class InvitationService(IDbContextFactory<ApplicationDbContext> contextFa
     {
       ce.Alarms.Add(new Alarm
       {
-        Trigger = new Trigger(new TimeSpan(-1, 0, 0, 0)),
+        Trigger = new Trigger(Duration.FromTimeSpanExact(new TimeSpan(-1, 0, 0, 0))),
         Action = "DISPLAY"
       });
     }

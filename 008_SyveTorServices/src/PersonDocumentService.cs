@@ -51,7 +51,7 @@ public class PersonDocumentService
             return docs;
 
 
-        var neededDocs = await _documentRepository.GetNecessaryDocuments(attendeeType);
+        var neededDocs = await _documentRepository.GetNecessaryDocuments(attendeeType, null);
 
         foreach (var d in neededDocs)
             docs.Add(new AssignPersonDocumentDto

@@ -17,4 +17,8 @@ public static class DateTimeHelper
     public static DateTime FirstDayOfMonth(DateTime date) => new(date.Year, date.Month, 1);
 
     public static DateTime LastDayOfMonth(DateTime date) => FirstDayOfMonth(date).AddMonths(1).AddDays(-1);
+
+    public static DateTime SetDate(this DateTime value, DateTime date) => date.Date + value.TimeOfDay;
+
+    public static DateTime SetTime(this DateTime value, DateTime time) => value.Date + time.TimeOfDay;
 }
