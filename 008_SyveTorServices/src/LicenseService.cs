@@ -154,6 +154,26 @@ public sealed class LicenseService
         return _stateProvider.License.QuantityDevices;
     }
 
+    public int GetUsedEvents()
+    {
+        return _ctx.Events.Count();
+    }
+
+    public int GetMaxEvents()
+    {
+        return _stateProvider.License.QuantityEvents;
+    }
+
+    public int GetUsedUsers()
+    {
+        return _ctx.Users.Count();
+    }
+
+    public int GetMaxUsers()
+    {
+        return _stateProvider.License.QuantityUsers;
+    }
+
     /// <summary>
     /// The demo licence never expires but allows 10 persons, 5 events, 1 user and no devices.
     /// </summary>

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using SyveTor.Data;
+using SyveTor.Data.Repositories;
 using SyveTor.Shared.Entities;
 
 namespace SyveTor.Services;
@@ -15,6 +16,31 @@ public class MergeService
     {
         _contextFactory = contextFactory;
         _blockService = blockService;
+    }
+
+    /// <summary>
+    /// Moves the source's bookings, invitations, badges, documents and contact roles to the target,
+    /// fills the target's empty fields from the source and soft-deletes the source.
+    /// </summary>
+    public async Task MergePersons(int targetId, int sourceId, string? userName, CancellationToken ct = default)
+    {
+        if (targetId == sourceId)
+            return;
+
+        await using var context = await _contextFactory.CreateDbContextAsync(ct);
+        await using var transaction = await context.Database.BeginTransactionAsync(ct);
+        var target = await context.Persons.SingleAsync(p => p.Id == targetId, ct);
+        var source = await context.Persons.SingleAsync(p => p.Id == sourceId, ct);
+        MergePersonData(target, source);
+        await context.SaveChangesAsync(userName ?? "Unknown", ct);
+
+        await context.Attendees.Where(p => p.PersonId == sourceId).ExecuteUpdateAsync(u => u.SetProperty(p => p.PersonId, targetId), ct);
+        await context.Invitations.Where(p => p.PersonId == sourceId).ExecuteUpdateAsync(u => u.SetProperty(p => p.PersonId, targetId), ct);
+        await context.Badges.Where(p => p.PersonId == sourceId).ExecuteUpdateAsync(u => u.SetProperty(p => p.PersonId, targetId), ct);
+        await context.PersonDocument.Where(p => p.PersonId == sourceId).ExecuteUpdateAsync(u => u.SetProperty(p => p.PersonId, targetId), ct);
+        await context.Events.Where(p => p.ContactPersonId == sourceId).ExecuteUpdateAsync(u => u.SetProperty(p => p.ContactPersonId, targetId), ct);
+        await context.SoftDeletePersonAsync(sourceId, ct);
+        await transaction.CommitAsync(ct);
     }
 
     /// <summary>

@@ -64,7 +64,12 @@ public sealed class StateInitializer : IDisposable
     {
         // Apply migration to database
         _logger.LogInformation("Database migration started ...");
-        await _scope.ServiceProvider.GetRequiredService<ApplicationDbContext>().Database.MigrateAsync(token);
+        var database = _scope.ServiceProvider.GetRequiredService<ApplicationDbContext>().Database;
+        // The migrations are SQL Server's; an SQLite file gets the model's schema directly.
+        if (database.IsSqlite())
+            await database.EnsureCreatedAsync(token);
+        else
+            await database.MigrateAsync(token);
         _logger.LogInformation("Database migration finished.");
     }
 
