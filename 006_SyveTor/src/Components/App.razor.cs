@@ -6,7 +6,6 @@ using Microsoft.Extensions.Localization;
 using SyveTor.Helpers;
 using SyveTor.Localization;
 using SyveTor.Shared.TransferObjects;
-using SyveTor.Shared.Utils;
 
 namespace SyveTor.Components;
 

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Web;
 using SyveTor.Components.Shared;
 using SyveTor.Services;
 using SyveTor.Shared.Entities;
-using SyveTor.Shared.Extensions;
 using SyveTor.Shared.Results;
 using SyveTor.Shared.TransferObjects;
 using System;

@@ -6,10 +6,8 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
-using SyveTor.Data.Model;
 using SyveTor.Localization;
 using SyveTor.Services;
-using SyveTor.Services.Model;
 using SyveTor.Shared.TransferObjects;
 using Serilog;
 

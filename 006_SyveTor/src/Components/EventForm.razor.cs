@@ -8,7 +8,6 @@ using SyveTor.Services.MailSender;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.Enums;
 using SyveTor.Shared.Exceptions;
-using SyveTor.Shared.Extensions;
 using SyveTor.Shared.Results;
 using SyveTor.Shared.States;
 using SyveTor.Shared.TransferObjects;

@@ -111,3 +111,5 @@ public partial class FieldEdit : ComponentBase
         await ValueChanged.InvokeAsync(Value);
     }
 }
+
+public record BoolValue(string Name, string? Value);

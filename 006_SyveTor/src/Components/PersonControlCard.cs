@@ -18,7 +18,7 @@ public class PersonControlCard : ComponentBase
 	private bool _checkButtonEnabled = true;
 	[Parameter] public EventCallback<ControlEntryDto> OnCheck { get; set; }
 	[Parameter] public EventCallback<ControlEntryDto> OnDelete { get; set; }
-	private Shared.RequestDialog _deleteDialog;
+	private RequestDialog _deleteDialog;
 
 	private string GetHeadline()
 	{
@@ -144,7 +144,7 @@ public class PersonControlCard : ComponentBase
 		builder.CloseElement();
 		builder.AddMarkupContent(47, "\r\n        ");
 
-		builder.OpenComponent<Shared.RequestDialog>(48);
+		builder.OpenComponent<RequestDialog>(48);
 		builder.AddComponentParameter(49, "OnClose", EventCallback.Factory.Create<bool>(this, OnCloseDeleteRequest));
 		builder.AddComponentParameter(50, "Title", "Anfrage löschen");
 		builder.AddAttribute(51, "ChildContent", (RenderFragment)(content => {
@@ -158,7 +158,7 @@ public class PersonControlCard : ComponentBase
 		}));
 		// The dialog reference is only set once the card has been rendered, so DeleteRequest
 		// depends on the card having been shown before the button can be clicked.
-		builder.AddComponentReferenceCapture(58, component => _deleteDialog = (Shared.RequestDialog)component);
+		builder.AddComponentReferenceCapture(58, component => _deleteDialog = (RequestDialog)component);
 		builder.CloseComponent();
 	}
 }

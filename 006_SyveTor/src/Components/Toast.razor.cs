@@ -12,7 +12,7 @@ namespace SyveTor.Components
         /// Created only when the toast has a timeout; stays null otherwise, so Dispose tolerates
         /// null.
         /// </summary>
-        private Timer? _timer;
+        private System.Timers.Timer? _timer;
 
         [Inject] public ToastService? ToastService { get; set; }
 
@@ -31,7 +31,7 @@ namespace SyveTor.Components
 
             // AutoReset is false so the timer fires once: hiding the same toast twice is not
             // attempted.
-            _timer = new Timer
+            _timer = new System.Timers.Timer
             {
                 AutoReset = false,
                 Interval = ToastInfo!.Timeout!.Value

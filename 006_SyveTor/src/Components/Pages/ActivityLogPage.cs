@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using SyveTor.Components.Shared;
 using SyveTor.Data;
 using SyveTor.Shared.Filter;
+using SyveTor.Shared.Permissions;
 using SyveTor.Shared.States;
 
 namespace SyveTor.Components.Pages;

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using SyveTor.Components.Shared;
 using SyveTor.Shared.Filter;
+using SyveTor.Shared.Permissions;
 using SyveTor.Shared.States;
 using System.ComponentModel;
 

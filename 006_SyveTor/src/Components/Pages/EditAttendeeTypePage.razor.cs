@@ -7,7 +7,6 @@ using Microsoft.JSInterop;
 using Microsoft.Extensions.Localization;
 using SyveTor.Components.Shared;
 using SyveTor.Data;
-using SyveTor.Data.Models;
 using SyveTor.Localization;
 using SyveTor.Services;
 

@@ -5,7 +5,6 @@ using DevExpress.Data;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using SyveTor.Components.Shared;
-using SyveTor.Data.Contracts;
 using SyveTor.Services;
 
 namespace SyveTor.Components.Pages;

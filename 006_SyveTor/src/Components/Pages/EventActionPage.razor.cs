@@ -14,7 +14,6 @@ using SyveTor.Shared.Entities;
 using SyveTor.Shared.States;
 using SyveTor.Shared.TransferObjects;
 using SyveTor.Components.Shared;
-using SyveTor.Shared.Extensions;
 using SyveTor.Shared.Results;
 
 using System.Threading.Tasks;
@@ -110,8 +109,8 @@ public class EventActionPage : ComponentBase, IDisposable
 
     private DxGrid? _grid;
 
-    private global::SyveTor.Components.Shared.RequestDialog? _checkInDialog;
-    private global::SyveTor.Components.Shared.RequestDialog? _multiSBDialog;
+    private global::SyveTor.Components.RequestDialog? _checkInDialog;
+    private global::SyveTor.Components.RequestDialog? _multiSBDialog;
     private AssignBadgeDialog? _assignBadgeDialog;
     private AssignPersonDocumentDialog? _assignPersonDocumentDialog;
     private EventRepository? _eventRepository;
@@ -1146,7 +1145,7 @@ public class EventActionPage : ComponentBase, IDisposable
 
     private void BuildDialogs(RenderTreeBuilder builder)
     {
-        builder.OpenComponent<global::SyveTor.Components.Shared.RequestDialog>(300);
+        builder.OpenComponent<global::SyveTor.Components.RequestDialog>(300);
         builder.AddComponentParameter(301, "OnClose", EventCallback.Factory.Create<bool>(this, OnCloseCheckInRequest));
         builder.AddComponentParameter(302, "Title", "Jetzt buchen");
         builder.AddComponentParameter(303, "ChildContent", (RenderFragment)(content =>
@@ -1155,10 +1154,10 @@ public class EventActionPage : ComponentBase, IDisposable
             content.AddContent(1, GetSelectedNameAndDirection());
             content.CloseElement();
         }));
-        builder.AddComponentReferenceCapture(304, dialog => _checkInDialog = (global::SyveTor.Components.Shared.RequestDialog)dialog);
+        builder.AddComponentReferenceCapture(304, dialog => _checkInDialog = (global::SyveTor.Components.RequestDialog)dialog);
         builder.CloseComponent();
 
-        builder.OpenComponent<global::SyveTor.Components.Shared.RequestDialog>(305);
+        builder.OpenComponent<global::SyveTor.Components.RequestDialog>(305);
         builder.AddComponentParameter(306, "OnClose", EventCallback.Factory.Create<bool>(this, OnCloseMultiSBRequest));
         builder.AddComponentParameter(307, "Title", "Jetzt zuweisen");
         builder.AddComponentParameter(308, "ChildContent", (RenderFragment)(content =>
@@ -1167,7 +1166,7 @@ public class EventActionPage : ComponentBase, IDisposable
             content.AddContent(1, GetSelectedForMultiSB());
             content.CloseElement();
         }));
-        builder.AddComponentReferenceCapture(309, dialog => _multiSBDialog = (global::SyveTor.Components.Shared.RequestDialog)dialog);
+        builder.AddComponentReferenceCapture(309, dialog => _multiSBDialog = (global::SyveTor.Components.RequestDialog)dialog);
         builder.CloseComponent();
 
         // These dialogs are bound to the first selected attendee. They exist only while a row is

@@ -25,8 +25,8 @@ namespace SyveTor.Components.Pages;
 public class ListPersonPage : ComponentBase, IDisposable
 {
     PersonImportDialog _personImportDialog;
-    Shared.RequestDialog _deleteDialog;
-    Shared.RequestDialog _mergeDialog;
+    RequestDialog _deleteDialog;
+    RequestDialog _mergeDialog;
     ClaimsPrincipal _identity;
     bool _showBlockDialog;
     int _personCount;
@@ -367,7 +367,7 @@ public class ListPersonPage : ComponentBase, IDisposable
         builder.AddComponentReferenceCapture(32, value => Grid = (DxGrid)value);
         builder.CloseComponent();
 
-        builder.OpenComponent<Shared.RequestDialog>(33);
+        builder.OpenComponent<RequestDialog>(33);
         builder.AddComponentParameter(34, "OnClose", EventCallback.Factory.Create<bool>(this, OnDeleteDialogClose));
         builder.AddComponentParameter(35, "Title", "Person(en) löschen");
         builder.AddAttribute(36, "ChildContent", (RenderFragment)(dialog =>
@@ -381,10 +381,10 @@ public class ListPersonPage : ComponentBase, IDisposable
             dialog.CloseElement();
             dialog.CloseElement();
         }));
-        builder.AddComponentReferenceCapture(37, value => _deleteDialog = (Shared.RequestDialog)value);
+        builder.AddComponentReferenceCapture(37, value => _deleteDialog = (RequestDialog)value);
         builder.CloseComponent();
 
-        builder.OpenComponent<Shared.RequestDialog>(38);
+        builder.OpenComponent<RequestDialog>(38);
         builder.AddComponentParameter(39, "OnClose", EventCallback.Factory.Create<bool>(this, OnMergeDialogClose));
         builder.AddComponentParameter(40, "Title", "Personen zusammenführen");
         builder.AddAttribute(41, "ChildContent", (RenderFragment)(dialog =>
@@ -428,7 +428,7 @@ public class ListPersonPage : ComponentBase, IDisposable
                 dialog.CloseComponent();
             }
         }));
-        builder.AddComponentReferenceCapture(42, value => _mergeDialog = (Shared.RequestDialog)value);
+        builder.AddComponentReferenceCapture(42, value => _mergeDialog = (RequestDialog)value);
         builder.CloseComponent();
 
         builder.OpenComponent<PersonImportDialog>(43);

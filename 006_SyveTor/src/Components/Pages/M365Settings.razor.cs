@@ -21,14 +21,14 @@ public partial class M365Settings
 	private bool IsBusy { get; set; }
 	private string TestEMailAddress { get; set; }
 
-	private Settings<Shared.Entities.M365Settings> _settings;
+	private Settings<SyveTor.Shared.Entities.M365Settings> _settings;
 
 	/// <summary>
 	/// Loads the stored settings once; the form edits this instance until Save.
 	/// </summary>
 	protected override void OnInitialized()
 	{
-		_settings = SettingsService.GetSettings<Shared.Entities.M365Settings>();
+		_settings = SettingsService.GetSettings<SyveTor.Shared.Entities.M365Settings>();
 	}
 
 	private void Save()
