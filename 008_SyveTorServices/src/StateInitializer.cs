@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using SyveTor.Data;
 using SyveTor.Services.Settings;
+using SyveTor.Shared.Helpers;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.States;
 using SyveTor.Shared.TransferObjects;
@@ -32,6 +33,7 @@ public sealed class StateInitializer : IDisposable
             // Runs first because a missing licence ends the process before the database is
             // touched.
             InitLicense();
+            CopyReportTemplates();
             // Migration must precede seeding and every later step that queries tables.
             await InitDatabase(ct);
             await SeedBaseData(ct);
@@ -50,6 +52,22 @@ public sealed class StateInitializer : IDisposable
             // Logged here and rethrown so startup fails instead of running with partial state.
             _logger.LogError(e, "Critical failure while initializing the application.");
             throw;
+        }
+    }
+
+    /// <summary>
+    /// Copies the report templates shipped beside the program (Templates/) to the data folder's Files/Reports/, where
+    /// the report services load them; files already there, edited or uploaded, stay.
+    /// </summary>
+    public static void CopyReportTemplates()
+    {
+        var source = Path.Combine(AppContext.BaseDirectory, "Templates");
+        if (!Directory.Exists(source)) return;
+        foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(AppHelpers.GetDataPath(false), "Files", "Reports", Path.GetRelativePath(source, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+            if (!File.Exists(target)) File.Copy(file, target);
         }
     }
 

@@ -1,5 +1,5 @@
-// Stand-in for FastReport's Report: reads a plain .frx template (text objects, Dictionary parameters and connections,
-// data bands naming a registered data source), fills its [Parameter] and [Source.Field] expressions and exports the
+// Stand-in for FastReport's Report: reads a plain .frx template (text objects, Dictionary parameters and connections
+// with their SQL table sources, data bands naming a registered or queried data source), fills its [Parameter] and [Source.Field] expressions and exports the
 // prepared text as PDF or JPEG pages, or prints it through the System.Drawing.Printing stand-in.
 using System.Data;
 using System.Drawing.Printing;
@@ -58,7 +58,13 @@ public partial class Report : Base, IDisposable
             if (e.Name.LocalName == "Parameter")
                 Parameters.Add(new Parameter { Name = (string)e.Attribute("Name")!, DataType = Type.GetType((string?)e.Attribute("DataType") ?? "System.String", true)! });
             else if (e.Name.LocalName.EndsWith("Connection"))
-                Dictionary.Connections.Add(new DataConnection { ConnectionString = (string?)e.Attribute("ConnectionString") ?? "" });
+            {
+                var connection = new DataConnection { ConnectionString = (string?)e.Attribute("ConnectionString") ?? "" };
+                foreach (var t in e.Elements("TableDataSource"))
+                    connection.Tables.Add(((string)t.Attribute("Name")!, (string)t.Attribute("SelectCommand")!,
+                        t.Elements("CommandParameter").ToDictionary(p => (string)p.Attribute("Name")!, p => ((string)p.Attribute("Expression")!).Trim('[', ']'))));
+                Dictionary.Connections.Add(connection);
+            }
         }
     }
 
@@ -138,6 +144,8 @@ public partial class Report : Base, IDisposable
     {
         if (_template == null)
             throw new InvalidOperationException("No report has been loaded.");
+        foreach (var table in Dictionary.Connections.SelectMany(c => c.Load(name => Parameters.Find(p => p.Name == name)?.Value)))
+            _data[table.TableName] = table;
         var pages = new List<string[]>();
         foreach (var page in _template.Elements("ReportPage"))
         {
