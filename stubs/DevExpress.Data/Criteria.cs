@@ -10,6 +10,16 @@ public abstract class CriteriaOperator
 {
     public static CriteriaOperator FromLambda<T>(Expression<Func<T, bool>> lambda) => new LambdaCriteria(lambda);
 
+    /// <summary>All given criteria; null ones are left out, and null when none is left.</summary>
+    public static CriteriaOperator? And(params CriteriaOperator?[] operands) =>
+        operands.OfType<CriteriaOperator>().ToList() is { Count: > 0 } all ? new AndCriteria(all) : null;
+
+    sealed class AndCriteria(List<CriteriaOperator> operands) : CriteriaOperator
+    {
+        internal override Expression ToExpression(ParameterExpression item) =>
+            operands.Select(o => o.ToExpression(item)).Aggregate(Expression.AndAlso);
+    }
+
     internal abstract Expression ToExpression(ParameterExpression item);
 
     /// <summary>The criteria as a predicate over elementType, for Queryable.Where.</summary>

@@ -168,7 +168,7 @@ public class AttendeeList : ComponentBase
 
             // The CSV import button renders only inside the Licensed fragment, so it is absent
             // when the ExtendedAttendee module is not licensed.
-            __builder2.OpenComponent<SyveTor.Components.Shared.LicenseView>(20);
+            __builder2.OpenComponent<SyveTor.Components.LicenseView>(20);
             __builder2.AddComponentParameter(21, "Module", RuntimeHelpers.TypeCheck<ApplicationModule>(ApplicationModule.ImportExport));
             __builder2.AddAttribute(22, "Licensed", (RenderFragment)(__builder3 =>
             {

@@ -120,7 +120,7 @@ namespace SyveTor.Components
             builder.AddAttribute(1, "class", "p-3");
             builder.OpenElement(2, "div");
             builder.AddAttribute(3, "class", "text-center");
-            builder.OpenComponent<SyveTor.Components.Shared.Logo>(4);
+            builder.OpenComponent<SyveTor.Components.Logo>(4);
             builder.AddComponentParameter(5, "Style", "max-width: 400px");
             builder.CloseComponent();
             builder.CloseElement();

@@ -400,7 +400,7 @@ namespace SyveTor.Components
             {
                 return;
             }
-            var personId = await EventService.GetDefaultContactPersonIdAsync(Value.AttendeeTypeId);
+            var personId = await EventService.GetDefaultContactPersonIdAsync(Value.AttendeeTypeId, default);
             if (personId > 0)
             {
                 Value.ContactPersonId = personId;

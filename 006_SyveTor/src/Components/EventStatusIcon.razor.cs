@@ -19,7 +19,7 @@ namespace SyveTor.Components
         protected override void OnParametersSet()
         {
             _stateName = State.GetDisplayName();
-            _stateDesc = ShowDescription ? State.GetDiscription() : "";
+            _stateDesc = ShowDescription ? EnumHelper.GetAttribute<System.ComponentModel.DescriptionAttribute>(State)?.Description ?? "" : "";
 
             // Unlisted states fall back to the regular-style calendar outline.
             _cssClass = State switch

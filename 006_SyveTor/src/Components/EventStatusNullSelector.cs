@@ -50,7 +50,7 @@ namespace SyveTor.Components
             // name.
             __builder.AddAttribute(13, "ItemTemplate", (RenderFragment<EnumWrapper<EventStatus>>)(context => __builder2 =>
             {
-                __builder2.OpenComponent<SyveTor.Components.Shared.EventStatusIcon>(14);
+                __builder2.OpenComponent<SyveTor.Components.EventStatusIcon>(14);
                 __builder2.AddComponentParameter(15, "State", context.Type);
                 __builder2.CloseComponent();
                 __builder2.AddContent(16, " ");

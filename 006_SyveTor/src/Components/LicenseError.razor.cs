@@ -1,3 +1,4 @@
+using SyveTor.Components.Shared;
 using FluentValidation.Results;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -1,3 +1,4 @@
+using SyveTor.Components.Shared;
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -13,7 +13,7 @@ public partial class AccessImportSettings : ComponentBase, IDisposable
     protected AccessImportStateProvider AccessImport { get; set; }
 
     [Parameter]
-    public AccessSettings Settings { get; set; }
+    public SyveTor.Shared.Entities.AccessSettings Settings { get; set; }
 
     private string _activationStatus = "";
     private string _systemKey = "?";        

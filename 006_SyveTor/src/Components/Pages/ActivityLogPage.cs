@@ -54,7 +54,7 @@ public class ActivityLogPage : ComponentBase, IDisposable
     /// </summary>
     private void OnFilterChange(object? sender, PropertyChangedEventArgs propertyChangedEventArgs)
     {
-        _ = _list?.GridReloadData();
+        _list?.GridReloadData();
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -44,7 +44,7 @@ public class ChangeLogPage : ComponentBase, IDisposable
     {
         // The task is discarded on purpose so a synchronous event handler can trigger the async
         // reload. The grid may still be null before its first render.
-        _ = _list?.GridReloadData();
+        _list?.GridReloadData();
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -116,7 +116,7 @@ public class EmailSettings : ComponentBase
 
         try
         {
-            await EmailService.ConnectSmtpClientAsync();
+            await EmailService.ConnectSmtpClientAsync(default);
             // Passing true asks the server for a clean QUIT before closing, so the test leaves no
             // open session on the shared client.
             await EmailService.SmtpClient.DisconnectAsync(true);
@@ -141,7 +141,7 @@ public class EmailSettings : ComponentBase
 
         try
         {
-            await EmailService.ConnectImapClientAsync();
+            await EmailService.ConnectImapClientAsync(default);
             // Passing true logs out cleanly before closing the shared IMAP client after the test.
             await EmailService.ImapClient.DisconnectAsync(true);
 

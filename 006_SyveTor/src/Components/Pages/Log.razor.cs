@@ -106,6 +106,14 @@ namespace SyveTor.Components.Pages
             search.CloseComponent();
         }
 
+        private void RenderDetailRow(RenderTreeBuilder detail, GridDetailRowTemplateContext context)
+        {
+            var entry = (SyveTor.Shared.Entities.LogEntry)context.DataItem;
+            detail.OpenElement(65, "pre");
+            detail.AddContent(66, $"{entry.SourceContext}\n{entry.Message}\n{entry.Exception}");
+            detail.CloseElement();
+        }
+
         private void RenderColumns(RenderTreeBuilder columns)
         {
             columns.OpenComponent<DxGridDataColumn>(42);

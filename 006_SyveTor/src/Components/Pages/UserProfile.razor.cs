@@ -1,3 +1,4 @@
+using SyveTor.Components.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using System.Threading.Tasks;
