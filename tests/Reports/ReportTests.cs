@@ -21,18 +21,13 @@ namespace SyveTor.Tests.Reports;
 /// <summary>The reports, PDFs and badge printing through the services, on SQLite, with the shipped templates copied to the data folder.</summary>
 public class ReportTests : IDisposable
 {
-    private static readonly string Root = Path.Combine(Path.GetTempPath(), $"syvetor-reports-{Environment.ProcessId}");
+    private static readonly string Root = TestEnvironment.Root;
     private readonly SqliteDb _db = new();
     private readonly ServiceProvider _services;
 
     static ReportTests()
     {
-        // The report services keep the data path from their first use, so it is set once per test run.
-        Environment.SetEnvironmentVariable("SYVETOR_DATA", Path.Combine(Root, "data"));
-        Environment.SetEnvironmentVariable("SYVETOR_PRINTERS", "Badge Printer");
-        Environment.SetEnvironmentVariable("SYVETOR_PRINT_OUT", Path.Combine(Root, "printed"));
         StateInitializer.CopyReportTemplates();
-        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Root, true);
     }
 
     public ReportTests()
