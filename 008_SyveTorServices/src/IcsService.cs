@@ -19,13 +19,13 @@ public class IcsService : IDisposable
     private Settings<ImapSettings> _icsSettings;
 
     public IcsService(IDbContextFactory<ApplicationDbContext> contextFactory, InvitationService invitationService, JobService jobService,
-        SettingsService settingsService, ILogger<IcsService> logger)
+        Settings<ImapSettings> icsSettings, ILogger<IcsService> logger)
     {
         _contextFactory = contextFactory;
         _invitationService = invitationService;
         _jobService = jobService;
         _logger = logger;
-        _icsSettings = settingsService.GetSettings<ImapSettings>();
+        _icsSettings = icsSettings;
         SettingsService.SettingsChanged += SettingsChanged;
     }
 

@@ -46,7 +46,7 @@ public class Attendee : Entity, IAuditable
 
     [Display(Name = "Vorname")]
     [MaxLength(100)]
-    public string FirstName { get; set; }
+    public string? FirstName { get; set; }
 
     [Display(Name = "Nachname")]
     [MaxLength(100)]

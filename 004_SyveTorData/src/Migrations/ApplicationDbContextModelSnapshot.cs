@@ -473,7 +473,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("int");
 
                     b.Property<string>("FirstName")
-                        .IsRequired()
                         .HasMaxLength(100)
                         .HasColumnType("nvarchar(100)");
 
@@ -3164,12 +3163,10 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("datetime2(0)");
 
                     b.Property<string>("EntitySource")
-                        .IsRequired()
                         .HasMaxLength(50)
                         .HasColumnType("nvarchar(50)");
 
                     b.Property<string>("EntityTarget")
-                        .IsRequired()
                         .HasMaxLength(50)
                         .HasColumnType("nvarchar(50)");
 
