@@ -801,7 +801,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnName("ConfigScope");
 
                     b.Property<string>("Value")
-                        .IsRequired()
                         .HasMaxLength(256)
                         .HasColumnType("nvarchar(256)");
 

@@ -97,7 +97,7 @@ namespace SyveTor.Data.Migrations
                 {
                     Id = table.Column<int>(type: "int", nullable: false)
                         .Annotation("SqlServer:Identity", "1, 1"),
-                    Value = table.Column<string>(type: "nvarchar(256)", maxLength: 256, nullable: false),
+                    Value = table.Column<string>(type: "nvarchar(256)", maxLength: 256, nullable: true),
                     ConfigScope = table.Column<int>(type: "int", nullable: false),
                     Key = table.Column<string>(type: "nvarchar(32)", maxLength: 32, nullable: false)
                 },

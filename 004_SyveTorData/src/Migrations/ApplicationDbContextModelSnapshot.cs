@@ -798,7 +798,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnName("ConfigScope");
 
                     b.Property<string>("Value")
-                        .IsRequired()
                         .HasMaxLength(256)
                         .HasColumnType("nvarchar(256)");
 
