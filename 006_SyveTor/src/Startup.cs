@@ -149,6 +149,8 @@ public static class Startup
         services.AddHostedService<PrintJobBackgroundService>();
         services.AddHostedService<CleanUpHostedService>();
         services.AddHostedService<AccessImportHostedService>();
+        services.AddSingleton<ImapIdleClient>();
+        services.AddHostedService<MailReceiverHostedService>();
 
         // Every repository and service class of the data and service layers, one instance a scope.
         foreach (var type in new[] { typeof(PersonRepository).Assembly, typeof(PersonService).Assembly, typeof(Startup).Assembly }

@@ -56,8 +56,8 @@ public sealed class StateInitializer : IDisposable
     }
 
     /// <summary>
-    /// Copies the report templates shipped beside the program (Templates/) to the data folder's Files/Reports/, where
-    /// the report services load them; files already there, edited or uploaded, stay.
+    /// Copies the templates shipped beside the program (Templates/) to the data folder: reports to Files/Reports/, mail
+    /// templates to Templates/, where the services load them; files already there, edited or uploaded, stay.
     /// </summary>
     public static void CopyReportTemplates()
     {
@@ -65,7 +65,11 @@ public sealed class StateInitializer : IDisposable
         if (!Directory.Exists(source)) return;
         foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
         {
-            var target = Path.Combine(AppHelpers.GetDataPath(false), "Files", "Reports", Path.GetRelativePath(source, file));
+            var relative = Path.GetRelativePath(source, file);
+            // Mail templates go where the mail sender loads them, the rest beside the other reports.
+            var target = relative.StartsWith("Mail")
+                ? Path.Combine(AppHelpers.ServerTemplatesPath, Path.GetFileName(file))
+                : Path.Combine(AppHelpers.GetDataPath(false), "Files", "Reports", relative);
             Directory.CreateDirectory(Path.GetDirectoryName(target)!);
             if (!File.Exists(target)) File.Copy(file, target);
         }

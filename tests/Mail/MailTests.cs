@@ -29,19 +29,7 @@ public class MailTests : IDisposable
 
     static MailTests()
     {
-        // The data path is process-wide and the report service keeps its own from first use: the report tests' folder.
-        Environment.SetEnvironmentVariable("SYVETOR_DATA", Path.Combine(Path.GetTempPath(), $"syvetor-reports-{Environment.ProcessId}", "data"));
-        var templates = Path.Combine(SourceDir(), "..", "..", "006_SyveTor", "src", "Templates");
-        Copy(Path.Combine(templates, "Mail"), AppHelpers.ServerTemplatesPath);
-        Copy(Path.Combine(templates, "Invite"), Path.Combine(AppHelpers.GetDataPath(false), "Files", "Reports", "Invite"));
-    }
-
-    private static string SourceDir([CallerFilePath] string path = "") => Path.GetDirectoryName(path)!;
-
-    private static void Copy(string from, string to)
-    {
-        Directory.CreateDirectory(to);
-        foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+        StateInitializer.CopyReportTemplates();
     }
 
     public MailTests()

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.Identity.Client;
 using SyveTor.Services;
+using SyveTor.Services.MailSender;
 using SyveTor.Services.Settings;
 using SyveTor.Shared.Entities;
 
@@ -43,6 +44,29 @@ public partial class M365Settings
 		{
 			Toast.ShowError(ex.Message);
 		}
+	}
+
+	[Inject]
+	private MailSenderService MailSender { get; set; }
+
+	private async Task SendTestMail()
+	{
+		IsBusy = true;
+		_errorMessage = "";
+		StateHasChanged();
+
+		try
+		{
+			await MailSender.SendTestEmailAsync(TestEMailAddress);
+			Toast.ShowSuccess("Test E-Mail wurde gesendet.");
+		}
+		catch (Exception ex)
+		{
+			_errorMessage = ex.Message;
+		}
+
+		IsBusy = false;
+		StateHasChanged();
 	}
 
 	private async Task TestConnection()
