@@ -129,7 +129,9 @@ public class AccessImportHostedService : IHostedService, IDisposable
             return;
 
         _importTask?.Dispose();
-        _importTask = DoWork(_importTaskTokenSource.Token);
+        // Run off the caller's thread: the state's Start() sets IsRunning after this returns, and a run that
+        // completed synchronously (SQLite, the blocking client) would leave it set for good.
+        _importTask = Task.Run(() => DoWork(_importTaskTokenSource.Token));
     }
 
     private void OnImportNow(object? o, EventArgs e)
@@ -185,8 +187,7 @@ public class AccessImportHostedService : IHostedService, IDisposable
     {
         _logger.LogInformation("Start SALTO Import");
 
-        var saltoPlugin = new SaltoPlugin(_accessSettings.Value.ActivationCode, _accessSettings.Value.SaltoHost,
-            _accessSettings.Value.SaltoPort, false);
+        var saltoPlugin = CreatePlugin(_accessSettings.Value);
         // A connection failure aborts before any person is touched, so nothing is soft-deleted in
         // that case.
         if (!saltoPlugin.IsConnected())
@@ -233,6 +234,9 @@ public class AccessImportHostedService : IHostedService, IDisposable
         _logger.LogInformation("Finish SALTO Person Import");
     }
 
+
+    protected virtual SaltoPlugin CreatePlugin(AccessSettings settings) =>
+        new(settings.ActivationCode!, settings.SaltoHost, settings.SaltoPort, false);
 
     private async Task RemoveDeletedPersons(PersonService personService, DateTime importDate, CancellationToken ct = default)
     {

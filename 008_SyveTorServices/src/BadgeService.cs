@@ -342,9 +342,8 @@ public class BadgeService
         if (badge == null)
             throw new ServiceException("No Badge was given");
 
-        // A null AttendeeId compares false with <= 0, so an unassigned badge passes through to the
-        // checks below. Only a non-positive id returns early.
-        if (badge.AttendeeId <= 0)
+        // An unassigned badge has nothing to revoke.
+        if (badge.AttendeeId is null or <= 0)
             return Result.Success();
 
         if (deleteIfNotReusable && !badge.IsReusable) //remove the badge

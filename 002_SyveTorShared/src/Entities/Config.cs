@@ -15,7 +15,7 @@ public class Config : Entity
     /// </summary>
     [MaxLength(256, ErrorMessage = "The value must have at maximum 256 characters.")]
     [Description("The value of the configuration element.")]
-    public string Value { get; set; }
+    public string? Value { get; set; }
 
     /// <summary>
     /// Diese Eigenschaft enthält den Sichtbarkeits- / Obereverdeutungsgrad der Einstellung.

@@ -28,11 +28,11 @@ public class Job : Entity
     /// A job names its source and target entities by type name plus Id, each up to 50 characters.
     /// </summary>
     [MaxLength(MAX_ENTITY_LEN)]
-    public string EntitySource { get; set; }
+    public string? EntitySource { get; set; }
     public int SourceId { get; set; }
 
     [MaxLength(MAX_ENTITY_LEN)]
-    public string EntityTarget { get; set; }
+    public string? EntityTarget { get; set; }
     public int TargetId { get; set; }
 
     [MaxLength(MAX_INFORMATION_LEN)]

@@ -802,7 +802,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnName("ConfigScope");
 
                     b.Property<string>("Value")
-                        .IsRequired()
                         .HasMaxLength(256)
                         .HasColumnType("nvarchar(256)");
 
@@ -3167,12 +3166,10 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("datetime2(0)");
 
                     b.Property<string>("EntitySource")
-                        .IsRequired()
                         .HasMaxLength(50)
                         .HasColumnType("nvarchar(50)");
 
                     b.Property<string>("EntityTarget")
-                        .IsRequired()
                         .HasMaxLength(50)
                         .HasColumnType("nvarchar(50)");
 

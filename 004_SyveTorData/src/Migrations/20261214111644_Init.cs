@@ -97,7 +97,7 @@ namespace SyveTor.Data.Migrations
                 {
                     Id = table.Column<int>(type: "int", nullable: false)
                         .Annotation("SqlServer:Identity", "1, 1"),
-                    Value = table.Column<string>(type: "nvarchar(256)", maxLength: 256, nullable: false),
+                    Value = table.Column<string>(type: "nvarchar(256)", maxLength: 256, nullable: true),
                     ConfigScope = table.Column<int>(type: "int", nullable: false),
                     Key = table.Column<string>(type: "nvarchar(32)", maxLength: 32, nullable: false)
                 },
@@ -152,9 +152,9 @@ namespace SyveTor.Data.Migrations
                     Type = table.Column<int>(type: "int", nullable: false),
                     CreatedAt = table.Column<DateTime>(type: "datetime2(0)", nullable: true),
                     UpdatedAt = table.Column<DateTime>(type: "datetime2(0)", nullable: true),
-                    EntitySource = table.Column<string>(type: "nvarchar(50)", maxLength: 50, nullable: false),
+                    EntitySource = table.Column<string>(type: "nvarchar(50)", maxLength: 50, nullable: true),
                     SourceId = table.Column<int>(type: "int", nullable: false),
-                    EntityTarget = table.Column<string>(type: "nvarchar(50)", maxLength: 50, nullable: false),
+                    EntityTarget = table.Column<string>(type: "nvarchar(50)", maxLength: 50, nullable: true),
                     TargetId = table.Column<int>(type: "int", nullable: false),
                     Information = table.Column<string>(type: "nvarchar(1024)", maxLength: 1024, nullable: true)
                 },
