@@ -43,7 +43,6 @@ public class AccessImportHostedService : IHostedService, IDisposable
     public void Dispose()
     {
         _timer?.Dispose();
-        _importTask?.Dispose();
         _stateProvider.ExportStarted -= OnImportNow;
         SettingsService.SettingsChanged -= OnSettingsChanged;
         _serviceScope.Dispose();
@@ -52,9 +51,9 @@ public class AccessImportHostedService : IHostedService, IDisposable
     public Task StartAsync(CancellationToken cancellationToken)
     {
         _logger.LogInformation("AccessImport Service is starting ...");
-        // Only subscribes to events; no timer exists until a settings change or an export request
-        // arrives, so after a restart no periodic import is scheduled until one of those happens.
         InitService();
+        // Schedules the daily import from the stored settings, as a settings change does.
+        OnSettingsChanged(this, new SettingsChangedEventArgs(_accessSettings));
         return Task.CompletedTask;
     }
 
@@ -71,7 +70,6 @@ public class AccessImportHostedService : IHostedService, IDisposable
         if (!_importTask.IsCompleted)
             _importTaskTokenSource.Cancel();
 
-        _importTask.Dispose();
         return Task.CompletedTask;
     }
 

@@ -150,7 +150,7 @@ public class AccessTests : IDisposable
         return _db.Add(new Attendee { EventId = visit.Id, AttendeeTypeId = type.Id, FirstName = "Ann", LastName = "Berg" });
     }
 
-    private async Task<(JobStatus, string?)> AssignAndExport(int attendeeId, Func<BadgeService, Task> action)
+    private async Task<(JobStatus, string?)> RunExport(Func<BadgeService, Task> action)
     {
         using var scope = _services.CreateScope();
         await action(scope.ServiceProvider.GetRequiredService<BadgeService>());
@@ -167,12 +167,11 @@ public class AccessTests : IDisposable
         using var export = new Export(_services);
         await export.StartAsync(default);
 
-        var (status, info) = await AssignAndExport(attendee.Id, b => b.AssignBadgeAsync(attendee.Id, "V1"));
-        Assert.Equal(JobStatus.Success, status);
+        Assert.Equal((JobStatus.Success, $"Zutritt für 1 Ausweis(e) exportiert (Attendee {attendee.Id})"),
+            await RunExport(b => b.AssignBadgeAsync(attendee.Id, "V1")));
         Assert.Equal(new[] { "zones/Z1" }, _server.Rights("BES_1"));
 
-        (status, info) = await AssignAndExport(attendee.Id, b => b.RevokeBadgeByAttendeeId(attendee.Id, false));
-        Assert.Equal(JobStatus.Success, status);
+        Assert.Equal((JobStatus.Success, "Zutritt entzogen (BES_1)"), await RunExport(b => b.RevokeBadgeByAttendeeId(attendee.Id, false)));
         Assert.Empty(_server.Rights("BES_1"));
         await export.StopAsync(default);
     }
@@ -185,7 +184,7 @@ public class AccessTests : IDisposable
         await export.StartAsync(default);
         _server.Stop();
 
-        var (status, info) = await AssignAndExport(attendee.Id, b => b.AssignBadgeAsync(attendee.Id, "V1"));
+        var (status, info) = await RunExport(b => b.AssignBadgeAsync(attendee.Id, "V1"));
         Assert.Equal(JobStatus.Failed, status);
         Assert.StartsWith("Socket Error Connecting...", info);
         Assert.Equal(info, _services.GetRequiredService<AccessExportStateProvider>().LastError);
