@@ -21,13 +21,20 @@ public class AccessExportBackgroundService(IServiceProvider serviceProvider, Acc
     {
         logger.LogInformation("Access Export Background Service is running...");
         // JobService calls Start() after storing a job, which sets IsRunning; jobs left over (e.g. from before a
-        // restart or queued during a run) are picked up every minute.
+        // restart) are picked up every minute.
         stateProvider.RunningStateChanged += OnRunningStateChanged;
         try
         {
             while (!stoppingToken.IsCancellationRequested)
             {
-                await ExportPendingJobs(stoppingToken);
+                try
+                {
+                    await ExportPendingJobs(stoppingToken);
+                }
+                catch (Exception ex) when (ex is not OperationCanceledException)
+                {
+                    logger.LogError(ex, "Access export run failed");
+                }
                 await _signal.WaitAsync(TimeSpan.FromMinutes(1), stoppingToken);
             }
         }
@@ -53,8 +60,10 @@ public class AccessExportBackgroundService(IServiceProvider serviceProvider, Acc
     {
         using var scope = serviceProvider.CreateScope();
         var jobService = scope.ServiceProvider.GetRequiredService<JobService>();
-        var jobs = await jobService.GetAllOpenJobs(JobType.AccessExport, ct);
-        if (jobs.Count > 0)
+        var contextFactory = scope.ServiceProvider.GetRequiredService<IDbContextFactory<ApplicationDbContext>>();
+        // Asked again after each batch, since a job queued during a run raises no new signal.
+        List<Job> jobs;
+        while ((jobs = await jobService.GetAllOpenJobs(JobType.AccessExport, ct)).Count > 0)
         {
             var settings = scope.ServiceProvider.GetRequiredService<SettingsService>().GetSettings<AccessSettings>().Value;
             var plugin = CreatePlugin(settings);
@@ -63,7 +72,7 @@ public class AccessExportBackgroundService(IServiceProvider serviceProvider, Acc
             {
                 try
                 {
-                    var info = await Export(plugin, scope.ServiceProvider.GetRequiredService<IDbContextFactory<ApplicationDbContext>>(), job, settings.PermissionOnlyPresent, ct);
+                    var info = await Export(plugin, contextFactory, job, settings.PermissionOnlyPresent, ct);
                     await jobService.UpdateJobAsync(job.Id, JobStatus.Success, info, ct);
                     stateProvider.LastError = null;
                 }
