@@ -20,8 +20,8 @@ public class AccessExportBackgroundService(IServiceProvider serviceProvider, Acc
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
         logger.LogInformation("Access Export Background Service is running...");
-        // JobService calls Start() after storing a job, which sets IsRunning; jobs left over (e.g. from before a
-        // restart) are picked up every minute.
+        // JobService calls Start() after storing a job, which sets IsRunning; a job whose signal was missed is
+        // picked up within a minute.
         stateProvider.RunningStateChanged += OnRunningStateChanged;
         try
         {
