@@ -43,7 +43,6 @@ public class AccessImportHostedService : IHostedService, IDisposable
     public void Dispose()
     {
         _timer?.Dispose();
-        _importTask?.Dispose();
         _stateProvider.ExportStarted -= OnImportNow;
         SettingsService.SettingsChanged -= OnSettingsChanged;
         _serviceScope.Dispose();
@@ -52,9 +51,9 @@ public class AccessImportHostedService : IHostedService, IDisposable
     public Task StartAsync(CancellationToken cancellationToken)
     {
         _logger.LogInformation("AccessImport Service is starting ...");
-        // Only subscribes to events; no timer exists until a settings change or an export request
-        // arrives, so after a restart no periodic import is scheduled until one of those happens.
         InitService();
+        // Schedules the daily import from the stored settings, as a settings change does.
+        OnSettingsChanged(this, new SettingsChangedEventArgs(_accessSettings));
         return Task.CompletedTask;
     }
 
@@ -71,7 +70,6 @@ public class AccessImportHostedService : IHostedService, IDisposable
         if (!_importTask.IsCompleted)
             _importTaskTokenSource.Cancel();
 
-        _importTask.Dispose();
         return Task.CompletedTask;
     }
 
@@ -129,7 +127,9 @@ public class AccessImportHostedService : IHostedService, IDisposable
             return;
 
         _importTask?.Dispose();
-        _importTask = DoWork(_importTaskTokenSource.Token);
+        // Run off the caller's thread: the state's Start() sets IsRunning after this returns, and a run that
+        // completed synchronously (SQLite, the blocking client) would leave it set for good.
+        _importTask = Task.Run(() => DoWork(_importTaskTokenSource.Token));
     }
 
     private void OnImportNow(object? o, EventArgs e)
@@ -185,8 +185,7 @@ public class AccessImportHostedService : IHostedService, IDisposable
     {
         _logger.LogInformation("Start SALTO Import");
 
-        var saltoPlugin = new SaltoPlugin(_accessSettings.Value.ActivationCode, _accessSettings.Value.SaltoHost,
-            _accessSettings.Value.SaltoPort, false);
+        var saltoPlugin = CreatePlugin(_accessSettings.Value);
         // A connection failure aborts before any person is touched, so nothing is soft-deleted in
         // that case.
         if (!saltoPlugin.IsConnected())
@@ -233,6 +232,9 @@ public class AccessImportHostedService : IHostedService, IDisposable
         _logger.LogInformation("Finish SALTO Person Import");
     }
 
+
+    protected virtual SaltoPlugin CreatePlugin(AccessSettings settings) =>
+        new(settings.ActivationCode!, settings.SaltoHost, settings.SaltoPort, false);
 
     private async Task RemoveDeletedPersons(PersonService personService, DateTime importDate, CancellationToken ct = default)
     {
