@@ -149,6 +149,7 @@ public static class Startup
         services.AddHostedService<PrintJobBackgroundService>();
         services.AddHostedService<CleanUpHostedService>();
         services.AddHostedService<AccessImportHostedService>();
+        services.AddHostedService<AccessExportBackgroundService>();
         services.AddSingleton<ImapIdleClient>();
         services.AddHostedService<MailReceiverHostedService>();
 
@@ -157,7 +158,7 @@ public static class Startup
                      .SelectMany(a => a.GetExportedTypes())
                      .Where(t => t is { IsClass: true, IsAbstract: false, IsGenericTypeDefinition: false }
                                  && t.Namespace is "SyveTor.Data.Repositories" or "SyveTor.Services" or "SyveTor.Services.Authorization"
-                                     or "SyveTor.Services.LdapAuthentication" or "SyveTor.Services.MailSender"
+                                     or "SyveTor.Services.LdapAuthentication" or "SyveTor.Services.MailSender" or "SyveTor.Services.Validation"
                                  && !typeof(IHostedService).IsAssignableFrom(t) && !typeof(Exception).IsAssignableFrom(t)))
             services.TryAddScoped(type);
     }

@@ -22,6 +22,7 @@ public sealed class TestApp : IAsyncDisposable
 
     public TestApp()
     {
+        Directory.CreateDirectory(DocumentService.DocumentsDir);
         var builder = WebApplication.CreateBuilder();
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
         {
