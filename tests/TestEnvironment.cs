@@ -1,5 +1,8 @@
 using System.Runtime.CompilerServices;
 
+// The tests share one program (TestApp) and its licence state: they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SyveTor.Tests;
 
 /// <summary>One data folder, printer list and print output for the whole test run (AppHelpers reads them process-wide).</summary>

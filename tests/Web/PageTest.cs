@@ -8,9 +8,9 @@ namespace SyveTor.Tests.Web;
 /// Renders the program's pages with bUnit on the services Startup registers (TestApp), signed in as an
 /// administrator, behind the test's own licence.
 /// </summary>
-public abstract class PageTest : BunitContext, IAsyncLifetime
+public abstract class PageTest : BunitContext
 {
-    protected readonly TestApp App = new();
+    protected readonly TestApp App = TestApp.Shared;
 
     protected PageTest()
     {
@@ -22,8 +22,4 @@ public abstract class PageTest : BunitContext, IAsyncLifetime
         auth.SetClaims(SyveTor.Services.Authorization.ClaimService.RoleClaims.ToArray());
         Services.AddFallbackServiceProvider(App.Services.CreateScope().ServiceProvider);
     }
-
-    public Task InitializeAsync() => Task.CompletedTask;
-
-    Task IAsyncLifetime.DisposeAsync() => App.DisposeAsync().AsTask();
 }

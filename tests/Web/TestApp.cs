@@ -4,7 +4,9 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.Configuration;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using SyveTor.Data;
 using SyveTor.License;
 using SyveTor.Services;
 using SyveTor.Shared.Helpers;
@@ -16,11 +18,16 @@ namespace SyveTor.Tests.Web;
 /// The program as Startup joins it, on a fresh SQLite file, initialised by StateInitializer. Serve() also
 /// runs its request pipeline on a free loopback port.
 /// </summary>
-public sealed class TestApp : IAsyncDisposable
+public sealed class TestApp
 {
+    private static readonly Lazy<TestApp> Instance = new(() => new TestApp());
     private readonly WebApplication _app;
+    private HttpClient? _client;
 
-    public TestApp()
+    /// <summary>One program a test run: settings models register once a process, as in the program.</summary>
+    public static TestApp Shared => Instance.Value;
+
+    private TestApp()
     {
         Directory.CreateDirectory(DocumentService.DocumentsDir);
         var builder = WebApplication.CreateBuilder();
@@ -48,10 +55,20 @@ public sealed class TestApp : IAsyncDisposable
 
     public async Task<HttpClient> Serve()
     {
-        await _app.StartAsync();
-        var address = _app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
-        return new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(address) };
+        if (_client is null)
+        {
+            await _app.StartAsync();
+            var address = _app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
+            _client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(address) };
+        }
+        return _client;
     }
 
-    public async ValueTask DisposeAsync() => await _app.DisposeAsync();
+    public T Add<T>(T entity) where T : class
+    {
+        using var context = Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        context.Add(entity);
+        context.SaveChanges();
+        return entity;
+    }
 }
