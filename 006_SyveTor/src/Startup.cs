@@ -1,4 +1,5 @@
 using System.Text;
+using System.Text.Json.Serialization;
 using FluentValidation;
 using Mapster;
 using MapsterMapper;
@@ -119,7 +120,8 @@ public static class Startup
         services.AddLocalization();
         services.AddCulturedLocalization();
         services.AddRazorComponents().AddInteractiveServerComponents();
-        services.AddControllers();
+        // The API answers with entities, whose navigations point back at each other.
+        services.AddControllers().AddJsonOptions(o => o.JsonSerializerOptions.ReferenceHandler = ReferenceHandler.IgnoreCycles);
 
         TypeAdapterConfig.GlobalSettings.Scan(typeof(EventMappingRegister).Assembly);
         services.AddSingleton(TypeAdapterConfig.GlobalSettings);

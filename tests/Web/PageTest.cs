@@ -1,6 +1,7 @@
 using Bunit;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
+using SyveTor.Services.Authorization;
 
 namespace SyveTor.Tests.Web;
 
@@ -19,7 +20,12 @@ public abstract class PageTest : BunitContext
         var auth = AddAuthorization();
         auth.SetAuthorized("admin");
         auth.SetRoles("Admin");
-        auth.SetClaims(SyveTor.Services.Authorization.ClaimService.RoleClaims.ToArray());
-        Services.AddFallbackServiceProvider(App.Services.CreateScope().ServiceProvider);
+        auth.SetClaims(ClaimService.RoleClaims.ToArray());
+        auth.SetPolicies(ClaimService.RoleClaims.Select(c => c.Value).ToArray());
+        // The program's services in this scope see the same signed-in user as the page.
+        var scope = App.Services.CreateScope().ServiceProvider;
+        ((IHostEnvironmentAuthenticationStateProvider)scope.GetRequiredService<AuthenticationStateProvider>())
+            .SetAuthenticationState(Services.GetRequiredService<AuthenticationStateProvider>().GetAuthenticationStateAsync());
+        Services.AddFallbackServiceProvider(scope);
     }
 }

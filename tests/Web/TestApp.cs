@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.Configuration;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using SyveTor.Data;
 using SyveTor.License;
 using SyveTor.Services;
@@ -36,9 +37,14 @@ public sealed class TestApp
             ["ConnectionStrings:Provider"] = "sqlite",
             ["ConnectionStrings:DefaultConnection"] = $"Data Source={Path.Combine(TestEnvironment.Root, $"{Guid.NewGuid():N}.db")}",
             ["Jwt:Key"] = "a test key that is long enough for HMAC-SHA256 signing",
+            ["Kestrel:EndPoints:Http:Url"] = "http://127.0.0.1:0",
         });
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
         Startup.ConfigureServices(builder.Services, builder.Configuration);
+        // Tests drive the program's background services themselves.
+        foreach (var hosted in builder.Services.Where(d => d.ServiceType == typeof(IHostedService) && d.ImplementationType?.Assembly == typeof(StateInitializer).Assembly).ToList())
+            builder.Services.Remove(hosted);
+        // The program's controllers are found from its entry assembly, which here is the test runner.
+        builder.Services.AddControllers().AddApplicationPart(typeof(Startup).Assembly);
         _app = builder.Build();
         Startup.ConfigurePipeline(_app, AppHelpers.GetDataPath());
         using var scope = _app.Services.CreateScope();

@@ -492,7 +492,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("datetime2(0)");
 
                     b.Property<string>("LastName")
-                        .IsRequired()
                         .HasMaxLength(100)
                         .HasColumnType("nvarchar(100)");
 
@@ -2829,7 +2828,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("int");
 
                     b.Property<string>("Token")
-                        .IsRequired()
                         .HasMaxLength(32)
                         .HasColumnType("nvarchar(32)");
 
@@ -3097,7 +3095,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("int");
 
                     b.Property<string>("Values")
-                        .IsRequired()
                         .HasMaxLength(2048)
                         .HasColumnType("nvarchar(2048)");
 
@@ -3303,15 +3300,12 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("Level")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("Message")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("SourceContext")
-                        .IsRequired()
                         .HasMaxLength(128)
                         .HasColumnType("nvarchar(128)");
 
@@ -3516,7 +3510,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("int");
 
                     b.Property<string>("FileName")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<int>("PersonId")
@@ -3647,7 +3640,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("datetime2(0)");
 
                     b.Property<string>("LastUser")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.HasKey("Id");

@@ -134,7 +134,7 @@ namespace SyveTor.Data.Migrations
                     IsFreeField = table.Column<bool>(type: "bit", nullable: false),
                     IsRequired = table.Column<bool>(type: "bit", nullable: false),
                     Type = table.Column<int>(type: "int", nullable: false),
-                    Values = table.Column<string>(type: "nvarchar(2048)", maxLength: 2048, nullable: false),
+                    Values = table.Column<string>(type: "nvarchar(2048)", maxLength: 2048, nullable: true),
                     FieldTarget = table.Column<int>(type: "int", nullable: false)
                 },
                 constraints: table =>
@@ -185,9 +185,9 @@ namespace SyveTor.Data.Migrations
                     Id = table.Column<int>(type: "int", nullable: false)
                         .Annotation("SqlServer:Identity", "1, 1"),
                     Timestamp = table.Column<DateTime>(type: "datetime", nullable: false),
-                    SourceContext = table.Column<string>(type: "nvarchar(128)", maxLength: 128, nullable: false),
-                    Message = table.Column<string>(type: "nvarchar(max)", nullable: false),
-                    Level = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    SourceContext = table.Column<string>(type: "nvarchar(128)", maxLength: 128, nullable: true),
+                    Message = table.Column<string>(type: "nvarchar(max)", nullable: true),
+                    Level = table.Column<string>(type: "nvarchar(max)", nullable: true),
                     Exception = table.Column<string>(type: "nvarchar(max)", nullable: true)
                 },
                 constraints: table =>
@@ -393,7 +393,7 @@ namespace SyveTor.Data.Migrations
                     Id = table.Column<int>(type: "int", nullable: false)
                         .Annotation("SqlServer:Identity", "1, 1"),
                     HostName = table.Column<string>(type: "nvarchar(max)", nullable: false),
-                    LastUser = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    LastUser = table.Column<string>(type: "nvarchar(max)", nullable: true),
                     LastLogin = table.Column<DateTime>(type: "datetime2(0)", nullable: true),
                     IsBlocked = table.Column<bool>(type: "bit", nullable: false),
                     DefaultBadgePrinterId = table.Column<int>(type: "int", nullable: true),
@@ -615,7 +615,7 @@ namespace SyveTor.Data.Migrations
                         .Annotation("SqlServer:Identity", "1, 1"),
                     Name = table.Column<string>(type: "nvarchar(30)", maxLength: 30, nullable: false),
                     Role = table.Column<int>(type: "int", nullable: false),
-                    Token = table.Column<string>(type: "nvarchar(32)", maxLength: 32, nullable: false),
+                    Token = table.Column<string>(type: "nvarchar(32)", maxLength: 32, nullable: true),
                     WelcomeTitle = table.Column<string>(type: "nvarchar(250)", maxLength: 250, nullable: true),
                     WelcomeSubtitles = table.Column<string>(type: "nvarchar(1000)", maxLength: 1000, nullable: true),
                     UseSelfRegistration = table.Column<bool>(type: "bit", nullable: true, defaultValue: true),
@@ -744,7 +744,7 @@ namespace SyveTor.Data.Migrations
                     Id = table.Column<int>(type: "int", nullable: false)
                         .Annotation("SqlServer:Identity", "1, 1"),
                     DocumentId = table.Column<int>(type: "int", nullable: false),
-                    FileName = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    FileName = table.Column<string>(type: "nvarchar(max)", nullable: true),
                     PersonId = table.Column<int>(type: "int", nullable: false),
                     Timestamp = table.Column<DateTime>(type: "datetime2(0)", nullable: false),
                     ValidUntil = table.Column<DateTime>(type: "date", nullable: false),
@@ -959,7 +959,7 @@ namespace SyveTor.Data.Migrations
                     IsDemo = table.Column<bool>(type: "bit", nullable: false),
                     Status = table.Column<int>(type: "int", nullable: false),
                     FirstName = table.Column<string>(type: "nvarchar(100)", maxLength: 100, nullable: true),
-                    LastName = table.Column<string>(type: "nvarchar(100)", maxLength: 100, nullable: false),
+                    LastName = table.Column<string>(type: "nvarchar(100)", maxLength: 100, nullable: true),
                     CompanyName = table.Column<string>(type: "nvarchar(256)", maxLength: 256, nullable: true),
                     IsPrinted = table.Column<bool>(type: "bit", nullable: false),
                     AttendeeTypeId = table.Column<int>(type: "int", nullable: false),

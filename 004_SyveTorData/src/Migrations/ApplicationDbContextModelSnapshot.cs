@@ -489,7 +489,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("datetime2(0)");
 
                     b.Property<string>("LastName")
-                        .IsRequired()
                         .HasMaxLength(100)
                         .HasColumnType("nvarchar(100)");
 
@@ -2826,7 +2825,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("int");
 
                     b.Property<string>("Token")
-                        .IsRequired()
                         .HasMaxLength(32)
                         .HasColumnType("nvarchar(32)");
 
@@ -3094,7 +3092,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("int");
 
                     b.Property<string>("Values")
-                        .IsRequired()
                         .HasMaxLength(2048)
                         .HasColumnType("nvarchar(2048)");
 
@@ -3300,15 +3297,12 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("Level")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("Message")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<string>("SourceContext")
-                        .IsRequired()
                         .HasMaxLength(128)
                         .HasColumnType("nvarchar(128)");
 
@@ -3513,7 +3507,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("int");
 
                     b.Property<string>("FileName")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.Property<int>("PersonId")
@@ -3644,7 +3637,6 @@ namespace SyveTor.Data.Migrations
                         .HasColumnType("datetime2(0)");
 
                     b.Property<string>("LastUser")
-                        .IsRequired()
                         .HasColumnType("nvarchar(max)");
 
                     b.HasKey("Id");

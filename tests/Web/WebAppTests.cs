@@ -1,0 +1,93 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using FluentValidation.Results;
+using Microsoft.AspNetCore.Identity;
+using SyveTor.License;
+using SyveTor.Shared.Entities;
+using SyveTor.Shared.States;
+
+namespace SyveTor.Tests.Web;
+
+/// <summary>The web program's pipeline and API, as Startup joins them.</summary>
+public class WebAppTests
+{
+    private readonly TestApp _app = TestApp.Shared;
+
+    private async Task<HttpClient> ClientWithToken()
+    {
+        _app.SetLicense();
+        var client = await _app.Serve();
+        var name = $"api{Guid.NewGuid():N}"[..12];
+        var users = _app.Get<UserManager<ApplicationUser>>();
+        var user = new ApplicationUser { UserName = name };
+        Assert.True((await users.CreateAsync(user, "Secret-123")).Succeeded);
+        await users.AddToRoleAsync(user, ApplicationRole.ADMIN);
+
+        var wrong = await client.PostAsJsonAsync("/api/token", new { UserName = name, Password = "wrong", TokenName = "t" });
+        Assert.Equal(HttpStatusCode.BadRequest, wrong.StatusCode);
+
+        var response = await client.PostAsJsonAsync("/api/token", new { UserName = name, Password = "Secret-123", TokenName = "t" });
+        var token = (string)(await response.Content.ReadFromJsonAsync<JsonObject>())!["data"]!;
+        return new HttpClient(new HttpClientHandler { AllowAutoRedirect = false })
+        {
+            BaseAddress = client.BaseAddress, DefaultRequestHeaders = { Authorization = new AuthenticationHeaderValue("Bearer", token) }
+        };
+    }
+
+    private static async Task<JsonNode?> Data(HttpResponseMessage response)
+    {
+        Assert.True(response.IsSuccessStatusCode, $"{response.StatusCode} {await response.Content.ReadAsStringAsync()}");
+        return (await response.Content.ReadFromJsonAsync<JsonObject>())!["data"];
+    }
+
+    [Fact]
+    public async Task Without_a_licence_pages_go_to_the_licence_page_and_the_api_refuses()
+    {
+        var client = await _app.Serve();
+        _app.Get<LicenseStateProvider>().SetLicense(new AppLicense(), new ValidationResult([new ValidationFailure("", "Lizenzdatei nicht gefunden.")]));
+
+        var page = await client.GetAsync("/persons");
+        Assert.Equal((HttpStatusCode.Redirect, "/LicenseError"), (page.StatusCode, page.Headers.Location?.OriginalString));
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync("/api/application/getversion")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/LicenseError")).StatusCode);
+    }
+
+    [Fact]
+    public async Task A_token_lets_a_client_keep_persons_and_companies_and_check_in()
+    {
+        var api = await ClientWithToken();
+
+        var companyId = (int)(await Data(await api.PostAsJsonAsync("/api/company", new { Name = $"Acme {Guid.NewGuid():N}" })))!;
+        Assert.NotNull(await Data(await api.GetAsync($"/api/company/{companyId}")));
+
+        var personId = (int)(await Data(await api.PostAsJsonAsync("/api/person", new { FirstName = "Ann", LastName = "Api", CompanyId = companyId })))!;
+        Assert.Equal("Api", (string)(await Data(await api.GetAsync($"/api/person/{personId}")))!["lastName"]!);
+        await Data(await api.PostAsJsonAsync($"/api/person/block/{personId}", new { Reason = "audit" }));
+        await Data(await api.PostAsJsonAsync($"/api/person/unblock/{personId}", new { Reason = "done" }));
+
+        var badge = CheckInData(personId);
+        var checkIn = await api.PostAsJsonAsync("/api/checkin", new { ExternalBadgeRef = badge.BadgeNumber, LocationId = badge.LocationId });
+        var answer = await checkIn.Content.ReadAsStringAsync();
+        Assert.True(answer.Contains(": Checkin"), answer);
+
+        await Data(await api.PostAsJsonAsync($"/api/company/block/{companyId}", new { Reason = "audit" }));
+        await Data(await api.DeleteAsync($"/api/person/{personId}"));
+        await Data(await api.DeleteAsync($"/api/company/{companyId}"));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await (await _app.Serve()).GetAsync($"/api/person/{personId}")).StatusCode);
+    }
+
+    /// <summary>An event of today with the person as attendee holding a badge.</summary>
+    private (string BadgeNumber, int LocationId) CheckInData(int personId)
+    {
+        var type = _app.Add(new AttendeeType { Name = $"T{Guid.NewGuid():N}"[..20], DefaultLayoutId = 1 });
+        var location = _app.Add(new Client { Name = $"C{Guid.NewGuid():N}", Locations = { new Location { Name = "Main" } } }).Locations.Single();
+        var host = _app.Add(new Person { FirstName = "Host", LastName = "Api" });
+        var visit = _app.Add(new Event { Description = "Visit", ContactPersonId = host.Id, AttendeeTypeId = type.Id, LocationId = location.Id,
+            StartDate = DateTime.Today, EndDate = DateTime.Today.AddDays(1) });
+        var attendee = _app.Add(new Attendee { EventId = visit.Id, PersonId = personId, AttendeeTypeId = type.Id, FirstName = "Ann", LastName = "Api" });
+        var badge = _app.Add(new Badge { AttendeeId = attendee.Id, PersonId = personId, IsActive = true, PrintLayoutId = 1 });
+        return (badge.BadgeNumber, location.Id);
+    }
+}
