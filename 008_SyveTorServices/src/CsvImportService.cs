@@ -70,7 +70,7 @@ namespace SyveTor.Services
         /// Code page 1252 is only the fallback: the reader is created with BOM detection on, so
         /// files with a byte order mark are read in their declared encoding.
         /// </summary>
-        private readonly System.Text.Encoding _defaultFileEncoding = System.Text.Encoding.GetEncoding(1252);
+        private readonly System.Text.Encoding _defaultFileEncoding = System.Text.CodePagesEncodingProvider.Instance.GetEncoding(1252)!;
         
         public CsvImportService(IServiceProvider serviceProvider, IDbContextFactory<ApplicationDbContext> contextFactory, LicenseService licenseService, HttpContextService contextService, IMapper mapper, ILogger<CsvImportService> logger)
         {
