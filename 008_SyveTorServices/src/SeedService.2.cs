@@ -30,17 +30,13 @@ public partial class SeedService
     }
 
     /// <summary>
-    /// Languages no longer supported are switched off; without a default the default culture
-    /// becomes it.
+    /// Languages no longer supported are switched off.
     /// </summary>
     public async Task UpdateLanguageDefinitions(CancellationToken ct)
     {
         var supported = Base.SupportedCultures.Select(p => p.Name).ToList();
-        var languages = await _context.Languages.ToListAsync(ct);
-        foreach (var language in languages.Where(p => !supported.Contains(p.LocaleName)))
-            language.IsActive = language.IsDefault = false;
-        if (!languages.Any(p => p.IsDefault) && languages.FirstOrDefault(p => p.LocaleName == Base.DefaultCulture.Name) is { } def)
-            def.IsDefault = def.IsActive = true;
+        foreach (var language in await _context.Languages.Where(p => !supported.Contains(p.LocaleName)).ToListAsync(ct))
+            language.IsActive = false;
         await _context.SaveChangesAsync(ct);
     }
 

@@ -69,11 +69,18 @@ public class ServiceTests
         var fields = App.Get<FieldDefinitionStateProvider>();
         Assert.All(new[] { FieldTarget.Person, FieldTarget.Company, FieldTarget.Event }, t => Assert.Equal(10, fields.GetFreeFields(t).Count()));
 
+        // The next start switches off a language no longer supported and fills a person's missing Soundex code.
+        App.Add(new Language { LocaleName = _p });
+        var person = App.Add(new Person { FirstName = "Robert", LastName = _p });
+        await using (var db = Db())
+            await db.Persons.Where(p => p.Id == person.Id).ExecuteUpdateAsync(s => s.SetProperty(p => p.FirstNameSoundex, ""));
         var before = Seeded();
         using (var scope = App.Services.CreateScope())
             await scope.ServiceProvider.GetRequiredService<StateInitializer>().InitState(default);
         App.SetLicense();
         Assert.Equal(before, Seeded());
+        await using (var db = Db())
+            Assert.Equal((false, "R163"), (db.Languages.Single(l => l.LocaleName == _p).IsActive, db.Persons.Single(p => p.Id == person.Id).FirstNameSoundex));
     }
 
     [Fact]
