@@ -176,14 +176,13 @@ public class ServiceTests
             Assert.True((await badges.RevokeBadge(badge.Id, false)).IsSuccess);
 
             await using var db = Db();
-            Assert.Equal(new[] { ("Attendee", attendee.Id), ("Badge", badge.Id) }, db.Jobs
-                .Where(j => j.Type == JobType.AccessExport && (j.EntitySource == "Attendee" && j.SourceId == attendee.Id || j.EntitySource == "Badge" && j.SourceId == badge.Id))
-                .OrderBy(j => j.Id).AsEnumerable().Select(j => (j.EntitySource!, j.SourceId)));
+            var jobs = db.Jobs.Where(j => j.Type == JobType.AccessExport && (j.EntitySource == "Attendee" && j.SourceId == attendee.Id || j.EntitySource == "Badge" && j.SourceId == badge.Id));
+            Assert.Equal(new[] { ("Attendee", attendee.Id), ("Badge", badge.Id) }, jobs.OrderBy(j => j.Id).AsEnumerable().Select(j => (j.EntitySource!, j.SourceId)));
             Assert.Equal((null, false), await db.Badges.Where(b => b.Id == badge.Id).Select(b => ValueTuple.Create(b.AttendeeId, b.IsActive)).SingleAsync());
             Assert.Equal(new[] { Activity.BadgeAssigned, Activity.BadgeRevoked },
                 db.ActivityLog.Where(e => e.ObjectType == ObjectType.Event && e.ObjectReferenceId == attendee.EventId).OrderBy(e => e.Id).Select(e => e.Action));
             // Done here, so that no export started by a later test picks these up.
-            await db.Jobs.Where(j => j.Type == JobType.AccessExport && j.Status == JobStatus.Pending).ExecuteDeleteAsync();
+            await jobs.ExecuteDeleteAsync();
         }
         finally
         {
