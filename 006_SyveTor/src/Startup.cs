@@ -115,6 +115,7 @@ public static class Startup
         services.AddAuthorization(o => o.AddApplicationPolicies());
         services.AddCascadingAuthenticationState();
         services.AddHttpContextAccessor();
+        services.AddMemoryCache();
 
         services.AddLocalization();
         services.AddCulturedLocalization();

@@ -7,6 +7,7 @@ using SyveTor.Components.Pages;
 using SyveTor.Data;
 using SyveTor.License;
 using SyveTor.Services;
+using SyveTor.Services.Authorization;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.Helpers;
 using SyveTor.Shared.States;
@@ -18,6 +19,15 @@ namespace SyveTor.Tests.Persons;
 public class PersonPageTests : PageTest
 {
     private readonly string _name = "P" + Guid.NewGuid().ToString("N")[..10];
+
+    /// <summary>PageTest grants the permission claims; AuthorizeView's policies are granted here too.</summary>
+    public PersonPageTests()
+    {
+        var auth = AddAuthorization();
+        auth.SetAuthorized("admin");
+        auth.SetClaims(ClaimService.RoleClaims.ToArray());
+        auth.SetPolicies(ClaimService.RoleClaims.Select(c => c.Value).ToArray());
+    }
 
     private Person AddPerson(string first, bool blocked = false, Company? company = null) =>
         App.Add(new Person { FirstName = first, LastName = _name, IsBlocked = blocked, CompanyId = company?.Id });
@@ -101,8 +111,8 @@ public class PersonPageTests : PageTest
         var source = AddPerson("Emil");
         var page = List(_name);
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
-        foreach (var row in page.FindAll("tbody tr"))
-            row.QuerySelector("input[type=checkbox]")!.Change(true);
+        for (var i = 0; i < 2; i++)
+            page.FindAll("tbody tr")[i].QuerySelector("input[type=checkbox]")!.Change(true);
         Click(page, "Zusammenführen");
         page.FindAll("dialog label").Single(l => l.TextContent.Contains("Dora")).QuerySelector("input")!.Change(true);
         page.FindAll("dialog button").Single(b => b.TextContent.Trim() == "Ok").Click();

@@ -46,6 +46,7 @@ public class PersonImportDialog : ComponentBase
         // Resets the dropzone to visible for each opening.
         UploadVisible = false;
         ShowModal = true;
+        InvokeAsync(StateHasChanged);
     }
 
     private async Task Hide()
