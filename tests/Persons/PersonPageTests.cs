@@ -2,6 +2,7 @@ using AngleSharp.Dom;
 using Bunit;
 using DevExpress.Blazor;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using SyveTor.Components;
 using SyveTor.Components.Pages;
 using SyveTor.Data;
@@ -53,17 +54,22 @@ public class PersonPageTests : PageTest
         page.Find($"button[title='{title}']").Click();
 
     [Fact]
-    public void Person_created_through_the_form_is_in_the_list()
+    public void Person_created_through_the_form_with_a_chosen_company_is_in_the_list()
     {
+        App.Add(new Company { Name = _name + " KG" });
         var form = Render<EditPersonPage>();
         form.WaitForElements("input");
         var inputs = form.FindAll("form input.form-control");
         inputs[1].Change("Anna");
         inputs[2].Change(_name);
+        form.Find("button[title='Firma suchen']").Click();
+        form.Find("dialog input.form-control").Change(_name);
+        form.WaitForAssertion(() => form.FindAll("dialog tbody tr").Single().Click());
+        form.FindAll("dialog button").Single(b => b.TextContent.Trim() == "Übernehmen").Click();
         form.Find("form").Submit();
 
         var page = List(_name);
-        page.WaitForAssertion(() => Assert.Contains("Anna", Row(page, "Anna").TextContent));
+        page.WaitForAssertion(() => Assert.Contains(_name + " KG", Row(page, "Anna").TextContent));
     }
 
     [Fact]
@@ -131,6 +137,7 @@ public class PersonPageTests : PageTest
         var file = _name + ".csv";
         File.WriteAllText(Path.Combine(DocumentService.UploadsDir, file),
             $"ExternalPersonRef;FirstName;LastName;CompanyName;EmailAddress\n;Frida;{_name};;\n;Gustav;{_name};{_name} GmbH;\n");
+        Services.AddScoped<FileDownloadService>(); // takes the test's JS runtime
         var page = List(_name);
         Click(page, "Stammdaten importieren");
         var upload = page.FindComponent<DxUpload>();
@@ -138,6 +145,10 @@ public class PersonPageTests : PageTest
 
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
         Assert.Contains(_name + " GmbH", page.Find("tbody").TextContent);
+
+        Click(page, "Stammdaten importieren");
+        page.FindAll("dialog button").Single(b => b.TextContent.Contains("Beispiel")).Click();
+        Assert.Contains(JSInterop.Invocations, i => i.Identifier == "saveAsFile" && Equals(i.Arguments[0], "import.csv"));
     }
 
     [Fact]
@@ -153,6 +164,10 @@ public class PersonPageTests : PageTest
         var detail = Render<DetailCompanyPage>(p => p.Add(x => x.Id, company.Id));
         detail.WaitForAssertion(() => Assert.Contains(_name + " AG", detail.Markup));
         detail.WaitForAssertion(() => Assert.Contains("Hanna", detail.FindComponent<EmployeeList>().Markup));
+
+        var list = Render<CompanyListPage>();
+        list.FindComponent<CompanyFilterBox>().Find("input").Change(_name + " A");
+        list.WaitForAssertion(() => Assert.Contains(_name + " AG", list.Find("tbody").TextContent));
     }
 
     [Fact]

@@ -88,6 +88,7 @@ public class CompanySelectorDialog : ComponentBase, IDisposable
         FilterText = "";
         ShowModal = true;
         ShowCompanyForm = false;
+        InvokeAsync(StateHasChanged);
     }
 
     private void EditSelected()

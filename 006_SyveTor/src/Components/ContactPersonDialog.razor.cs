@@ -89,6 +89,7 @@ namespace SyveTor.Components
         public void Show()
         {
             ShowModal = true;
+            InvokeAsync(StateHasChanged);
         }
 
         private GridDevExtremeDataSource<PersonListDto> GridDataSource { get; set; } = null!;
@@ -189,7 +190,7 @@ namespace SyveTor.Components
                     columns.AddComponentParameter(48, "Caption", "Name");
                     columns.AddAttribute(49, "CellDisplayTemplate", (RenderFragment<GridDataColumnCellDisplayTemplateContext>)(context => cell =>
                     {
-                        if (context.DataItem is Person person)
+                        if (context.DataItem is PersonListDto person)
                         {
                             cell.OpenElement(50, "span");
                             cell.AddAttribute(51, "style", "font-size: 1.5rem");

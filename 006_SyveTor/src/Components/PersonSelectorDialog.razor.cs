@@ -134,6 +134,7 @@ namespace SyveTor.Components
         {
             ShowModal = true;
             ShowPersonForm = false;
+            InvokeAsync(StateHasChanged);
         }
 
         private async Task HandleFormSubmit()

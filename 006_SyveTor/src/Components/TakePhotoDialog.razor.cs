@@ -95,6 +95,7 @@ public class TakePhotoDialog : ComponentBase
         _imageBase64String = "";
         _showModal = true;
         _enableEditing = true;
+        InvokeAsync(StateHasChanged);
     }
     /// <summary>
     /// The script module is imported only on the first render. After every render with the dialog
