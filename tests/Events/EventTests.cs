@@ -25,6 +25,7 @@ public class EventTests : PageTest
     public EventTests()
     {
         var scope = App.Services.CreateScope().ServiceProvider;
+        Services.AddScoped(_ => scope.GetRequiredService<BadgeService>());
         ((IHostEnvironmentAuthenticationStateProvider)scope.GetRequiredService<AuthenticationStateProvider>())
             .SetAuthenticationState(Services.GetRequiredService<AuthenticationStateProvider>().GetAuthenticationStateAsync());
         Services.AddFallbackServiceProvider(scope);
@@ -100,6 +101,7 @@ public class EventTests : PageTest
         foreach (var state in new[] { AttendanceState.Present, AttendanceState.CheckedOut })
         {
             Click(page, "Check-In/Out");
+            Console.WriteLine(page.Markup);
             Click(page, "Ok");
             page.WaitForAssertion(() => Assert.Equal(state, AttendeeA(id).Status));
         }
