@@ -97,11 +97,11 @@ public class EventTests : PageTest
     public async Task Attendee_is_checked_in_and_out_on_the_action_page()
     {
         var id = await EventNow();
+        await App.Get<BadgeService>().EnsureBadgeExists(AttendeeA(id));
         var page = ActionPageWithA(id);
         foreach (var state in new[] { AttendanceState.Present, AttendanceState.CheckedOut })
         {
             Click(page, "Check-In/Out");
-            Console.WriteLine(page.Markup);
             Click(page, "Ok");
             page.WaitForAssertion(() => Assert.Equal(state, AttendeeA(id).Status));
         }
@@ -113,6 +113,7 @@ public class EventTests : PageTest
         App.Get<SettingsService>().UpdateSettings(new Settings<AccessSettings>(
             new AccessSettings { ExportActive = true }, SettingsScope.Access));
         var id = await EventNow();
+        App.Add(new Badge { ExternalBadgeRef = _name, IsReusable = true, PrintLayoutId = Context().PrintLayouts.First(p => p.IsDefault).Id });
         var page = ActionPageWithA(id);
         Click(page, "Ausweis zuweisen");
         page.WaitForElement(".dxbl-popup input").Change(_name);
