@@ -1,3 +1,4 @@
+using System.Security.Claims;
 using Bunit;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
@@ -25,7 +26,8 @@ public abstract class PageTest : BunitContext
         // The program's services in this scope see the same signed-in user as the page.
         var scope = App.Services.CreateScope().ServiceProvider;
         ((IHostEnvironmentAuthenticationStateProvider)scope.GetRequiredService<AuthenticationStateProvider>())
-            .SetAuthenticationState(Services.GetRequiredService<AuthenticationStateProvider>().GetAuthenticationStateAsync());
+            .SetAuthenticationState(Task.FromResult(new AuthenticationState(new ClaimsPrincipal(new ClaimsIdentity(
+                [new Claim(ClaimTypes.Name, "admin"), new Claim(ClaimTypes.Role, "Admin"), .. ClaimService.RoleClaims], "test")))));
         Services.AddFallbackServiceProvider(scope);
     }
 }
