@@ -60,8 +60,7 @@ public class DeviceCheckInOut : ComponentBase
         {
             if (!await OnBadge(code)) return false;
         }
-        else
-            return false;
+        // Any other code goes on to the container, which shows it as invalid on the error step.
         
         await ProcessFinished.InvokeAsync(code);
 

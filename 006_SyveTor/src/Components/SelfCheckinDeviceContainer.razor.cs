@@ -171,6 +171,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
                 {
                     ProcessItem.ErrorMessage = "Es wurde ein ungültiger Code übermittelt.";
                     ChangeStep(DeviceProcessState.Error);
+                    StartResetTimer(true);
                     return;
                 }
 
@@ -183,6 +184,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
                 {
                     ProcessItem.ErrorMessage = "Es wurde ein ungültiger Code übermittelt.";
                     ChangeStep(DeviceProcessState.Error);
+                    StartResetTimer(true);
                     return;
                 }
 
@@ -192,6 +194,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
             {
                 ProcessItem.ErrorMessage = "Es wurde ein ungültiger Code übermittelt.";
                 ChangeStep(DeviceProcessState.Error);
+                StartResetTimer(true);
             }
         }
     }
@@ -716,9 +719,8 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
             case DeviceProcessState.Documents:
                 builder.OpenComponent<DeviceDocumentModule>(34);
                 builder.AddComponentParameter(35, "AbortRequested", EventCallback.Factory.Create(this, ShowAbortRequest));
-                // Finishing the document step only rerenders; the next step is expected to be set
-                // on the shared DeviceProcessItem.
-                builder.AddComponentParameter(36, "ProcessFinished", EventCallback.Factory.Create(this, StateHasChanged));
+                // After the documents come the signature or, without one, the saving.
+                builder.AddComponentParameter(36, "ProcessFinished", EventCallback.Factory.Create(this, AfterDaterOverview));
                 builder.CloseComponent();
                 break;
 
