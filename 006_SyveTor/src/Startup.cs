@@ -120,6 +120,7 @@ public static class Startup
         services.AddCulturedLocalization();
         services.AddRazorComponents().AddInteractiveServerComponents();
         services.AddControllers();
+        services.AddMemoryCache();
 
         TypeAdapterConfig.GlobalSettings.Scan(typeof(EventMappingRegister).Assembly);
         services.AddSingleton(TypeAdapterConfig.GlobalSettings);

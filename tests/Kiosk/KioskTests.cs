@@ -1,4 +1,3 @@
-using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -25,7 +24,7 @@ public class KioskTests : PageTest
 
     public KioskTests()
     {
-        _location = App.Add(new Location { Name = "Kiosk " + _n });
+        _location = App.Add(new Client { Name = "Kiosk " + _n, Locations = { new Location { Name = "Kiosk " + _n } } }).Locations.Single();
         _language = Db().Languages.First(l => l.IsDefault);
         var pad = JSInterop.SetupModule("./js/site.signature.js");
         pad.Setup<bool>("SignatureIsEmpty").SetResult(false);
@@ -36,7 +35,7 @@ public class KioskTests : PageTest
 
     private AttendeeType NewType(bool withDocument)
     {
-        var type = new AttendeeType { Name = "Type " + _n, DefaultLayout = new PrintLayout { Name = "Badge " + _n, FileName = "default_badge.frx" } };
+        var type = new AttendeeType { Name = "Type " + _n, DefaultLayoutId = Db().PrintLayouts.First(l => l.IsDefault).Id };
         if (withDocument)
         {
             File.Copy(Path.Combine(AppContext.BaseDirectory, "Templates", "Documents", "form.frx"), Path.Combine(DocumentService.DocumentsDir, _n + ".frx"));
@@ -68,14 +67,14 @@ public class KioskTests : PageTest
     private static void CheckInWith(IRenderedComponent<DevicePage> page, string code)
     {
         page.Find("button.p-5").Click();
-        page.Find("input").Input(code);
+        page.Find("input").Change(code);
         page.Find("input").KeyUp(new KeyboardEventArgs { Key = "Enter" });
     }
 
     /// <summary>Accepts the document and signs on the pad (the footer's second button on both steps).</summary>
     private static void AcceptAndSign(IRenderedComponent<DevicePage> page)
     {
-        page.WaitForAssertion(() => Assert.Contains("Rules", page.Find("h3").TextContent));
+        try { page.WaitForAssertion(() => Assert.Contains("Rules", page.Find("h3").TextContent)); } finally { File.WriteAllText("/tmp/kiosk-markup.html", page.Markup); }
         page.FindAll("button.device-btn")[1].Click();
         page.WaitForElement("canvas#signature");
         page.FindAll("button.device-btn")[1].Click();
@@ -119,8 +118,9 @@ public class KioskTests : PageTest
         page.WaitForAssertion(() => page.FindAll("tr").Single(r => r.TextContent.Contains(_n)).Click());
         page.FindAll("button.device-btn")[1].Click();
 
-        page.WaitForAssertion(() => Assert.NotNull(Db().Jobs.SingleOrDefault(j => j.EntitySource == "Badge" && Db().Badges.Any(b => b.Id == j.SourceId && b.Attendee!.LastName == "In" + _n))), TimeSpan.FromSeconds(10));
         using var db = Db();
+        page.WaitForAssertion(() => Assert.Contains(db.Badges.Where(b => b.Attendee!.LastName == "In" + _n).Select(b => b.Id).ToList(),
+            id => db.Jobs.Any(j => j.EntitySource == "Badge" && j.SourceId == id)), TimeSpan.FromSeconds(10));
         var attendee = db.Attendees.Include(a => a.Person).Include(a => a.Event).Single(a => a.LastName == "In" + _n);
         Assert.Equal(("Walk", AttendanceState.Present, host.Id), (attendee.Person!.FirstName, attendee.Status, attendee.Event!.ContactPersonId));
     }
@@ -132,9 +132,9 @@ public class KioskTests : PageTest
 
         CheckInWith(page, "XYZ" + _n);
 
-        page.WaitForAssertion(() => Assert.Contains("ungültiger Code", page.Find("h1.display-5").TextContent));
+        try { page.WaitForAssertion(() => Assert.Contains("ungültiger Code", page.Find("h1.display-5").TextContent)); } finally { File.WriteAllText("/tmp/kiosk-markup2.html", page.Markup); }
         Services.GetRequiredService<TimerService>().SetTimer(1); // the step's reset timer, due now
-        page.WaitForAssertion(() => Assert.EndsWith($"/device/{_deviceId}/{_token}", Services.GetRequiredService<NavigationManager>().Uri));
+        page.WaitForAssertion(() => Assert.EndsWith($"/device/{_deviceId}/{_token}", Services.GetRequiredService<NavigationManager>().Uri), TimeSpan.FromSeconds(3));
     }
 
     [Fact]

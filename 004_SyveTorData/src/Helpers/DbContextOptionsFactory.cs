@@ -57,7 +57,7 @@ public static class DbContextOptionsFactory
         }
         else if (provider is "sqlite")
         {
-            builder.UseSqlite(config.DefaultConnection, m => m.MigrationsAssembly("SyveTor.Data"));
+            builder.UseSqlite(config.DefaultConnection, m => m.MigrationsAssembly("SyveTor.Data").UseQuerySplittingBehavior(QuerySplittingBehavior.SplitQuery));
             builder.ReplaceService<IMethodCallTranslatorProvider, SqliteDateDiffTranslatorProvider>();
         }
 
