@@ -25,7 +25,8 @@ public class KioskTests : PageTest
     public KioskTests()
     {
         _location = App.Add(new Client { Name = "Kiosk " + _n, Locations = { new Location { Name = "Kiosk " + _n } } }).Locations.Single();
-        _language = Db().Languages.First(l => l.IsDefault);
+        using var db = Db();
+        _language = db.Languages.First(l => l.IsDefault);
         var pad = JSInterop.SetupModule("./js/site.signature.js");
         pad.Setup<bool>("SignatureIsEmpty").SetResult(false);
         pad.Setup<string>("SignatureGetData").SetResult("data:image/png;base64," + Png);
@@ -35,7 +36,8 @@ public class KioskTests : PageTest
 
     private AttendeeType NewType(bool withDocument)
     {
-        var type = new AttendeeType { Name = "Type " + _n, DefaultLayoutId = Db().PrintLayouts.First(l => l.IsDefault).Id };
+        using var db = Db();
+        var type = new AttendeeType { Name = "Type " + _n, DefaultLayoutId = db.PrintLayouts.First(l => l.IsDefault).Id };
         if (withDocument)
         {
             File.Copy(Path.Combine(AppContext.BaseDirectory, "Templates", "Documents", "form.frx"), Path.Combine(DocumentService.DocumentsDir, _n + ".frx"));
@@ -60,7 +62,8 @@ public class KioskTests : PageTest
             Name = "Kiosk " + _n, Role = role, LocationId = _location.Id, AttendeeTypeId = type.Id, UseSelfRegistration = selfRegistration,
             Languages = [new ListLanguageDto { Id = _language.Id }], EnableTimeout = false, DocumentTimeoutInSeconds = 0, EnableBadgePrinting = true, BadgePrinterId = printerId
         });
-        _token = Db().Devices.Single(d => d.Id == _deviceId).Token;
+        using var db = Db();
+        _token = db.Devices.Single(d => d.Id == _deviceId).Token;
         return Render<DevicePage>(p => p.Add(x => x.Id, _deviceId).Add(x => x.Token, _token));
     }
 
@@ -74,14 +77,19 @@ public class KioskTests : PageTest
     /// <summary>Accepts the document and signs on the pad (the footer's second button on both steps).</summary>
     private static void AcceptAndSign(IRenderedComponent<DevicePage> page)
     {
-        try { page.WaitForAssertion(() => Assert.Contains("Rules", page.Find("h3").TextContent)); } finally { File.WriteAllText("/tmp/kiosk-markup.html", page.Markup); }
+        page.WaitForAssertion(() => Assert.Contains("Rules", page.Find("h3").TextContent));
         page.FindAll("button.device-btn")[1].Click();
         page.WaitForElement("canvas#signature");
         page.FindAll("button.device-btn")[1].Click();
     }
 
-    private static void SignedPdf(ApplicationDbContext db, int? personId)
+    /// <summary>Saving runs on after the last render: wait for its outcome.</summary>
+    private static void Eventually(Func<bool> condition) => Assert.True(SpinWait.SpinUntil(condition, 10000));
+
+    private void SignedPdf(int? personId)
     {
+        using var db = Db();
+        Eventually(() => db.PersonDocument.Any(d => d.PersonId == personId));
         var signed = db.PersonDocument.Single(d => d.PersonId == personId);
         Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(DocumentService.DocumentsDir, "Signed", signed.FileName!)));
     }
@@ -97,8 +105,9 @@ public class KioskTests : PageTest
         CheckInWith(page, code);
         AcceptAndSign(page);
 
-        page.WaitForAssertion(() => Assert.Equal(AttendanceState.Present, Db().Attendees.Single(a => a.Id == attendee.Id).Status), TimeSpan.FromSeconds(10));
-        SignedPdf(Db(), attendee.PersonId);
+        using var db = Db();
+        Eventually(() => db.Attendees.AsNoTracking().Single(a => a.Id == attendee.Id).Status == AttendanceState.Present);
+        SignedPdf(attendee.PersonId);
     }
 
     [Fact]
@@ -119,8 +128,7 @@ public class KioskTests : PageTest
         page.FindAll("button.device-btn")[1].Click();
 
         using var db = Db();
-        page.WaitForAssertion(() => Assert.Contains(db.Badges.Where(b => b.Attendee!.LastName == "In" + _n).Select(b => b.Id).ToList(),
-            id => db.Jobs.Any(j => j.EntitySource == "Badge" && j.SourceId == id)), TimeSpan.FromSeconds(10));
+        Eventually(() => db.Badges.Any(b => b.Attendee!.LastName == "In" + _n && db.Jobs.Any(j => j.EntitySource == "Badge" && j.SourceId == b.Id)));
         var attendee = db.Attendees.Include(a => a.Person).Include(a => a.Event).Single(a => a.LastName == "In" + _n);
         Assert.Equal(("Walk", AttendanceState.Present, host.Id), (attendee.Person!.FirstName, attendee.Status, attendee.Event!.ContactPersonId));
     }
@@ -132,9 +140,10 @@ public class KioskTests : PageTest
 
         CheckInWith(page, "XYZ" + _n);
 
-        try { page.WaitForAssertion(() => Assert.Contains("ungültiger Code", page.Find("h1.display-5").TextContent)); } finally { File.WriteAllText("/tmp/kiosk-markup2.html", page.Markup); }
+        page.WaitForAssertion(() => Assert.Contains("ungültiger Code", page.Find("h1.display-5").TextContent));
         Services.GetRequiredService<TimerService>().SetTimer(1); // the step's reset timer, due now
-        page.WaitForAssertion(() => Assert.EndsWith($"/device/{_deviceId}/{_token}", Services.GetRequiredService<NavigationManager>().Uri), TimeSpan.FromSeconds(3));
+        var navigation = Services.GetRequiredService<NavigationManager>();
+        Eventually(() => navigation.Uri.EndsWith($"/device/{_deviceId}/{_token}"));
     }
 
     [Fact]
@@ -147,6 +156,6 @@ public class KioskTests : PageTest
         Assert.True(App.Get<DeviceService>().State.StartAction(_deviceId, attendee.Id).IsSuccess);
         AcceptAndSign(page);
 
-        page.WaitForAssertion(() => SignedPdf(Db(), attendee.PersonId), TimeSpan.FromSeconds(10));
+        SignedPdf(attendee.PersonId);
     }
 }
