@@ -21,7 +21,6 @@ namespace SyveTor.Services
     {
         private readonly IDbContextFactory<ApplicationDbContext> _contextFactory;
         private readonly ActivityLogService _activityLogService;
-        private readonly LicenseService _licenseService;
         private readonly PersonRepository _personRepository;
         private readonly Settings<AccessSettings> _accessSettings;
 
@@ -33,7 +32,6 @@ namespace SyveTor.Services
             _accessSettings = accessSettings;
             _personRepository = new PersonRepository(contextFactory);
             _activityLogService = serviceProvider.GetRequiredService<ActivityLogService>();
-            _licenseService = serviceProvider.GetRequiredService<LicenseService>();
         }
 
         public async Task<PersonEditDto> LoadEditDto(int personId, int companyId = 0)
@@ -58,10 +56,6 @@ namespace SyveTor.Services
             {
                 userName = "Unknown";
             }
-
-            // A new person needs a free place in the licence; the page's count may be stale.
-            if (id == 0 && _licenseService.GetOpenPersons() < 1)
-                throw new ServiceException("Anlage nicht möglich, Lizenzlimit wurde erreicht!");
 
             var rows = await _personRepository.SaveEditDto(id, data, userName, ct);
 

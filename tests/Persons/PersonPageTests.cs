@@ -1,3 +1,4 @@
+using FluentValidation.Results;
 using AngleSharp.Dom;
 using Bunit;
 using DevExpress.Blazor;
@@ -182,5 +183,22 @@ public class PersonPageTests : PageTest
         page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "open"));
         var pdf = Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName((string)JSInterop.Invocations.First(i => i.Identifier == "open").Arguments[0]!));
         Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+    }
+
+    [Fact]
+    public void New_person_form_is_offered_only_while_the_licence_has_places()
+    {
+        var license = App.Get<LicenseStateProvider>();
+        try
+        {
+            license.SetLicense(new AppLicense { QuantityPersons = App.Get<LicenseService>().GetUsedPersons() }, new ValidationResult());
+            Assert.Empty(Render<EditPersonPage>().FindAll("form"));
+            license.SetLicense(new AppLicense { QuantityPersons = App.Get<LicenseService>().GetUsedPersons() + 1 }, new ValidationResult());
+            Assert.NotEmpty(Render<EditPersonPage>().FindAll("form"));
+        }
+        finally
+        {
+            App.SetLicense();
+        }
     }
 }

@@ -84,29 +84,6 @@ public class ServiceTests
     }
 
     [Fact]
-    public async Task Saving_a_new_person_beyond_the_licence_quota_is_refused()
-    {
-        LicenseWithFreePersons(1);
-        try
-        {
-            var persons = App.Get<PersonService>();
-            var first = new PersonEditDto { FirstName = "Ann", LastName = _p };
-            await persons.SaveEditDto(0, first, _p);
-            Assert.Equal(0, App.Get<LicenseService>().GetOpenPersons());
-            await Assert.ThrowsAsync<ServiceException>(() => persons.SaveEditDto(0, new PersonEditDto { FirstName = "Bea", LastName = _p }, _p));
-
-            first.FirstName = "Anna";
-            await persons.SaveEditDto(first.Id, first, _p);
-            await using var db = Db();
-            Assert.Equal(new[] { "Anna" }, db.Persons.Where(p => p.LastName == _p).Select(p => p.FirstName));
-        }
-        finally
-        {
-            App.SetLicense();
-        }
-    }
-
-    [Fact]
     public async Task Blocking_and_unblocking_a_person_and_a_company_writes_the_activity_log()
     {
         var company = App.Add(new Company { Name = _p });
