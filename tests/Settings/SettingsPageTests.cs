@@ -1,0 +1,66 @@
+using AngleSharp.Dom;
+using Bunit;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Http;
+using SyveTor.Components.Pages;
+using Microsoft.Extensions.DependencyInjection;
+using SyveTor.Services;
+using SyveTor.Services.Settings;
+using SyveTor.Shared.Entities;
+using SyveTor.Tests.Web;
+
+namespace SyveTor.Tests.Settings;
+
+/// <summary>The settings page's tabs and the token page, as the program joins them.</summary>
+public class SettingsPageTests : PageTest
+{
+    public SettingsPageTests()
+    {
+        var scope = App.Services.CreateScope().ServiceProvider;
+        Services.AddScoped(_ => scope.GetRequiredService<ApiTokenService>());
+    }
+
+    private readonly string _name = $"S{Guid.NewGuid():N}"[..12];
+
+    internal static IElement Field<T>(IRenderedComponent<T> page, string caption, string tag = "input") where T : IComponent =>
+        page.FindAll(".dxbl-fl-item").Last(i => i.QuerySelector(".dxbl-fl-cpt")?.TextContent.Trim() == caption).QuerySelector(tag)!;
+
+    internal static IElement Button<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
+        page.FindAll("button").First(b => b.TextContent.Trim() == text);
+
+    [Fact]
+    public void Smtp_settings_are_saved_and_read_back()
+    {
+        var page = Render<SettingsPage>(p => p.Add(s => s.Tab, 5));
+        Button(page, "SMTP").Click();
+        Field(page, "Host").Change(_name);
+        Button(page, "Speichern").Click();
+        Assert.Equal(_name, App.Get<SettingsService>().GetSettings<SmtpSettings>().Value.SmtpServer);
+    }
+
+    /// <summary>Authenticates an /api request's bearer token through the program's JwtBearer scheme.</summary>
+    private async Task<bool> Authenticate(string token)
+    {
+        var http = new DefaultHttpContext { RequestServices = App.Services.CreateScope().ServiceProvider };
+        http.Request.Path = "/api/Application/GetHardwareId";
+        http.Request.Headers.Authorization = $"Bearer {token}";
+        return (await http.AuthenticateAsync("Bearer")).Succeeded;
+    }
+
+    [Fact]
+    public async Task Api_token_is_created_and_a_revoked_one_is_refused()
+    {
+        var page = Render<TokensPage>();
+        Button(page, "Neu").Click();
+        Field(page, "Name").Change(_name);
+        page.Find(".dxbl-grid-edit-form form").Submit();
+        var token = page.WaitForElement(".alert-info span").TextContent.Trim();
+        Assert.True(await Authenticate(token));
+
+        page.FindAll("tr").First(r => r.TextContent.Contains(_name)).QuerySelector("input[type=checkbox]")!.Change(true);
+        Button(page, "Löschen").Click();
+        Button(page, "Ja").Click();
+        Assert.False(await Authenticate(token));
+    }
+}
