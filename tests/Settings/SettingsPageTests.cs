@@ -5,9 +5,12 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
 using SyveTor.Components.Pages;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using SyveTor.Data;
 using SyveTor.Services;
 using SyveTor.Services.Settings;
 using SyveTor.Shared.Entities;
+using SyveTor.Shared.States;
 using SyveTor.Tests.Web;
 
 namespace SyveTor.Tests.Settings;
@@ -28,6 +31,24 @@ public class SettingsPageTests : PageTest
 
     internal static IElement Button<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
         page.FindAll("button").First(b => b.TextContent.Trim() == text);
+
+    [Theory]
+    [InlineData(0, "Besuchertypen")]
+    [InlineData(1, "Dokumente")]
+    [InlineData(2, "Drucklayouts")]
+    [InlineData(3, "Felder")]
+    [InlineData(4, "Mandant")]
+    [InlineData(5, "E-Mail")]
+    [InlineData(6, "Microsoft 365")]
+    [InlineData(7, "Zutritt")]
+    [InlineData(8, "Bereinigung")]
+    [InlineData(9, "Api-Tokens")]
+    public void Settings_tab_opens_by_route(int tab, string text)
+    {
+        var page = Render<SettingsPage>(p => p.Add(s => s.Tab, tab));
+        File.WriteAllText($"/tmp/settings-tab{tab}.html", page.Markup);
+        Assert.Equal(text, page.Find("[role=tab].active").TextContent.Trim());
+    }
 
     [Fact]
     public void Smtp_settings_are_saved_and_read_back()
@@ -62,5 +83,20 @@ public class SettingsPageTests : PageTest
         Button(page, "Löschen").Click();
         Button(page, "Ja").Click();
         Assert.False(await Authenticate(token));
+    }
+
+    [Fact]
+    public async Task Access_tab_import_now_starts_the_import_job()
+    {
+        using var import = new AccessImportHostedService(App.Services, NullLogger<AccessImportHostedService>.Instance);
+        await import.StartAsync(default);
+        var state = App.Get<AccessImportStateProvider>();
+        int LastJob() => App.Get<ApplicationDbContext>().Jobs.Where(j => j.Type == JobType.AccessImport).Max(j => (int?)j.Id) ?? 0;
+        var before = LastJob();
+
+        Render<SettingsPage>(p => p.Add(s => s.Tab, 7)).Find("#importNowBtn").Click();
+        for (var i = 0; (state.IsRunning || LastJob() == before) && i < 250; i++)
+            await Task.Delay(20);
+        Assert.True(LastJob() > before);
     }
 }
