@@ -1,7 +1,5 @@
-using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Authentication;
-using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
 using SyveTor.Components.Pages;
 using Microsoft.Extensions.DependencyInjection;
@@ -16,22 +14,8 @@ using SyveTor.Tests.Web;
 namespace SyveTor.Tests.Settings;
 
 /// <summary>The settings page's tabs and the token page, as the program joins them.</summary>
-public class SettingsPageTests : PageTest
+public class SettingsPageTests : SettingsTest
 {
-    public SettingsPageTests()
-    {
-        var scope = App.Services.CreateScope().ServiceProvider;
-        Services.AddScoped(_ => scope.GetRequiredService<ApiTokenService>());
-    }
-
-    private readonly string _name = $"S{Guid.NewGuid():N}"[..12];
-
-    internal static IElement Field<T>(IRenderedComponent<T> page, string caption, string tag = "input") where T : IComponent =>
-        page.FindAll(".dxbl-fl-item").Last(i => i.QuerySelector(".dxbl-fl-cpt")?.TextContent.Trim() == caption).QuerySelector(tag)!;
-
-    internal static IElement Button<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
-        page.FindAll("button").First(b => b.TextContent.Trim() == text);
-
     [Theory]
     [InlineData(0, "Besuchertypen")]
     [InlineData(1, "Dokumente")]
@@ -43,21 +27,17 @@ public class SettingsPageTests : PageTest
     [InlineData(7, "Zutritt")]
     [InlineData(8, "Bereinigung")]
     [InlineData(9, "Api-Tokens")]
-    public void Settings_tab_opens_by_route(int tab, string text)
-    {
-        var page = Render<SettingsPage>(p => p.Add(s => s.Tab, tab));
-        File.WriteAllText($"/tmp/settings-tab{tab}.html", page.Markup);
-        Assert.Equal(text, page.Find("[role=tab].active").TextContent.Trim());
-    }
+    public void Settings_tab_opens_by_route(int tab, string text) =>
+        Assert.Equal(text, Render<SettingsPage>(p => p.Add(s => s.Tab, tab)).Find("[role=tab].active").TextContent.Trim());
 
     [Fact]
     public void Smtp_settings_are_saved_and_read_back()
     {
         var page = Render<SettingsPage>(p => p.Add(s => s.Tab, 5));
         Button(page, "SMTP").Click();
-        Field(page, "Host").Change(_name);
+        Field(page, "Host").Change(Name);
         Button(page, "Speichern").Click();
-        Assert.Equal(_name, App.Get<SettingsService>().GetSettings<SmtpSettings>().Value.SmtpServer);
+        Assert.Equal(Name, App.Get<SettingsService>().GetSettings<SmtpSettings>().Value.SmtpServer);
     }
 
     /// <summary>Authenticates an /api request's bearer token through the program's JwtBearer scheme.</summary>
@@ -74,12 +54,12 @@ public class SettingsPageTests : PageTest
     {
         var page = Render<TokensPage>();
         Button(page, "Neu").Click();
-        Field(page, "Name").Change(_name);
+        Field(page, "Name").Change(Name);
         page.Find(".dxbl-grid-edit-form form").Submit();
         var token = page.WaitForElement(".alert-info span").TextContent.Trim();
         Assert.True(await Authenticate(token));
 
-        page.FindAll("tr").First(r => r.TextContent.Contains(_name)).QuerySelector("input[type=checkbox]")!.Change(true);
+        page.FindAll("tr").First(r => r.TextContent.Contains(Name)).QuerySelector("input[type=checkbox]")!.Change(true);
         Button(page, "Löschen").Click();
         Button(page, "Ja").Click();
         Assert.False(await Authenticate(token));
