@@ -1,6 +1,8 @@
 using Bunit;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
 using SyveTor.Components.Pages;
+using SyveTor.Data;
 using SyveTor.Services.Authorization;
 using SyveTor.Shared.Entities;
 using SyveTor.Tests.Web;
@@ -33,5 +35,33 @@ public class AdminPageTests : SettingsTest
         Button(page, "Speichern").Click();
         var claims = await App.Get<RoleService>().GetClaimsAsync((await App.Get<RoleService>().GetByNameAsync("User"))!);
         Assert.Equal(!had, claims.Any(c => c.Value == permission.Value));
+    }
+
+    [Fact]
+    public void Location_is_added()
+    {
+        var page = Render<LocationListPage>();
+        Button(page, "Neu").Click();
+        Field(page, "Name").Change(Name);
+        Field(page, "Kürzel").Change(Name[..5]);
+        page.Find(".dxbl-grid-edit-form form").Submit();
+        Assert.Contains(App.Get<ApplicationDbContext>().Locations, l => l.Name == Name);
+        Assert.Contains(Name, page.Find("table").TextContent);
+    }
+
+    [Fact]
+    public void Visitor_type_is_saved_with_a_document()
+    {
+        var document = App.Add(new Document { Name = Name, Type = DocumentType.SignSafetyInstructions, ValidityTime = 365 });
+        var page = Render<EditAttendeeTypePage>();
+        Field(page, "Name").Change(Name);
+        var layout = Field(page, "Ausweislayout", "select");
+        layout.Change(layout.QuerySelectorAll("option").Last().GetAttribute("value"));
+        Button(page, "Dokumente").Click();
+        page.FindAll("tr").First(r => r.TextContent.Contains(Name)).QuerySelector("input")!.Change(true);
+        Assert.False(Button(page, "Speichern").HasAttribute("disabled"));
+        page.Find("form").Submit();
+        using var context = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        Assert.Equal([document.Id], context.AttendeeTypes.Where(t => t.Name == Name).SelectMany(t => t.Documents).Select(d => d.Id));
     }
 }
