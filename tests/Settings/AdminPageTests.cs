@@ -1,8 +1,11 @@
 using Bunit;
 using Microsoft.AspNetCore.Identity;
+using FluentValidation.Results;
 using Microsoft.EntityFrameworkCore;
 using SyveTor.Components.Pages;
 using SyveTor.Data;
+using SyveTor.License;
+using SyveTor.Shared.States;
 using SyveTor.Services.Authorization;
 using SyveTor.Shared.Entities;
 using SyveTor.Tests.Web;
@@ -63,5 +66,19 @@ public class AdminPageTests : SettingsTest
         page.Find("form").Submit();
         using var context = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
         Assert.Equal([document.Id], context.AttendeeTypes.Where(t => t.Name == Name).SelectMany(t => t.Documents).Select(d => d.Id));
+    }
+
+    [Fact]
+    public void Device_is_saved_within_the_quota_and_refused_past_it()
+    {
+        using var context = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        App.Get<LicenseStateProvider>().SetLicense(new AppLicense { QuantityDevices = context.Devices.Count() + 1 }, new ValidationResult());
+        var page = Render<EditDevicePage>();
+        Field(page, "Name").Change(Name);
+        var location = Field(page, "Standort", "select");
+        location.Change(location.QuerySelectorAll("option").Last().GetAttribute("value"));
+        page.Find("form").Submit();
+        Assert.Contains(context.Devices, d => d.Name == Name);
+        Assert.Empty(Render<EditDevicePage>().FindAll("form"));
     }
 }
