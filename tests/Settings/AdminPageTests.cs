@@ -81,4 +81,24 @@ public class AdminPageTests : SettingsTest
         Assert.Contains(context.Devices, d => d.Name == Name);
         Assert.Empty(Render<EditDevicePage>().FindAll("form"));
     }
+
+    [Theory]
+    [InlineData(typeof(ProfilePage), "Api-Tokens")]
+    [InlineData(typeof(UserProfilePage), "Passwort")]
+    [InlineData(typeof(PrinterListPage), "table")]
+    [InlineData(typeof(EditPrintLayoutPage), "Layout")]
+    [InlineData(typeof(EditDocumentPage), "Typ")]
+    [InlineData(typeof(DeviceListPage), "table")]
+    public async Task Page_renders(Type type, string expected)
+    {
+        var users = App.Get<UserManager<ApplicationUser>>();
+        var admin = await users.FindByNameAsync("admin");
+        if (admin is null)
+        {
+            await users.CreateAsync(admin = new ApplicationUser { UserName = "admin", Name = "admin" }, "Secret#123");
+            await users.AddToRoleAsync(admin, "Admin");
+        }
+        var page = Render(builder => { builder.OpenComponent(0, type); if (type == typeof(UserProfilePage)) builder.AddAttribute(1, "Id", admin.Id); builder.CloseComponent(); });
+        Assert.Contains(expected, page.Markup);
+    }
 }
