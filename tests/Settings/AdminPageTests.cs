@@ -8,7 +8,6 @@ using SyveTor.License;
 using SyveTor.Shared.States;
 using SyveTor.Services.Authorization;
 using SyveTor.Shared.Entities;
-using SyveTor.Tests.Web;
 
 namespace SyveTor.Tests.Settings;
 
