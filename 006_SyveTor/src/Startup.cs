@@ -147,7 +147,6 @@ public static class Startup
         services.AddSingleton<PresenceStateProvider>();
         services.AddScoped<GridStateProvider>();
         services.AddSingleton<PrintJobQueue>();
-        services.AddMemoryCache();
         services.AddAuthorizationServices();
         services.AddMailSenderService();
         services.AddHostedService<PrintJobBackgroundService>();

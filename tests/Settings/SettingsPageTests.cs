@@ -1,6 +1,6 @@
+using System.Net;
+using System.Net.Http.Headers;
 using Bunit;
-using Microsoft.AspNetCore.Authentication;
-using Microsoft.AspNetCore.Http;
 using SyveTor.Components.Pages;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -40,14 +40,10 @@ public class SettingsPageTests : SettingsTest
         Assert.Equal(Name, App.Get<SettingsService>().GetSettings<SmtpSettings>().Value.SmtpServer);
     }
 
-    /// <summary>Authenticates an /api request's bearer token through the program's JwtBearer scheme.</summary>
-    private async Task<bool> Authenticate(string token)
-    {
-        var http = new DefaultHttpContext { RequestServices = App.Services.CreateScope().ServiceProvider };
-        http.Request.Path = "/api/Application/GetHardwareId";
-        http.Request.Headers.Authorization = $"Bearer {token}";
-        return (await http.AuthenticateAsync("Bearer")).Succeeded;
-    }
+    /// <summary>Calls /api with the bearer token, through the program's pipeline.</summary>
+    private async Task<HttpStatusCode> CallApi(string token) =>
+        (await (await App.Serve()).SendAsync(new HttpRequestMessage(HttpMethod.Get, "/api/Application/GetHardwareId")
+            { Headers = { Authorization = new AuthenticationHeaderValue("Bearer", token) } })).StatusCode;
 
     [Fact]
     public async Task Api_token_is_created_and_a_revoked_one_is_refused()
@@ -57,12 +53,12 @@ public class SettingsPageTests : SettingsTest
         Field(page, "Name").Change(Name);
         page.Find(".dxbl-grid-edit-form form").Submit();
         var token = page.WaitForElement(".alert-info span").TextContent.Trim();
-        Assert.True(await Authenticate(token));
+        Assert.Equal(HttpStatusCode.OK, await CallApi(token));
 
         page.FindAll("tr").First(r => r.TextContent.Contains(Name)).QuerySelector("input[type=checkbox]")!.Change(true);
         Button(page, "Löschen").Click();
         Button(page, "Ja").Click();
-        Assert.False(await Authenticate(token));
+        Assert.Equal(HttpStatusCode.Unauthorized, await CallApi(token));
     }
 
     [Fact]
