@@ -1,0 +1,103 @@
+using Bunit;
+using Microsoft.AspNetCore.Identity;
+using FluentValidation.Results;
+using Microsoft.EntityFrameworkCore;
+using SyveTor.Components.Pages;
+using SyveTor.Data;
+using SyveTor.License;
+using SyveTor.Shared.States;
+using SyveTor.Services.Authorization;
+using SyveTor.Shared.Entities;
+
+namespace SyveTor.Tests.Settings;
+
+/// <summary>Users and roles, locations, visitor types and devices through their pages.</summary>
+public class AdminPageTests : SettingsTest
+{
+    [Fact]
+    public async Task User_is_created_and_its_role_permissions_change()
+    {
+        var page = Render<UserListPage>();
+        page.FindAll("button").First(b => b.TextContent.Trim() == "Neu").Click();
+        Field(page, "Login").Change(Name);
+        Field(page, "Name").Change(Name);
+        Field(page, "Passwort").Change("Secret#123");
+        Select(Field(page, "Rolle", "select"), "User");
+        Button(page, "Speichern").Click();
+        var user = await App.Get<UserManager<ApplicationUser>>().FindByNameAsync(Name);
+        Assert.Equal(["User"], await App.Get<UserManager<ApplicationUser>>().GetRolesAsync(user!));
+
+        var permission = ClaimService.RoleClaims.First();
+        page.FindAll("#role-grid tr").First(r => r.TextContent.Trim() == "User").QuerySelector("input")!.Change(true);
+        Button(page, "Bearbeiten").Click();
+        var box = page.FindAll(".dxbl-listbox label").First(l => l.TextContent.Trim() == permission.LocalizedName).QuerySelector("input")!;
+        Assert.False(box.HasAttribute("disabled"));
+        var had = box.HasAttribute("checked");
+        box.Change(!had);
+        Button(page, "Speichern").Click();
+        var claims = await App.Get<RoleService>().GetClaimsAsync((await App.Get<RoleService>().GetByNameAsync("User"))!);
+        Assert.Equal(!had, claims.Any(c => c.Value == permission.Value));
+    }
+
+    [Fact]
+    public void Location_is_added()
+    {
+        var page = Render<LocationListPage>();
+        Button(page, "Neu").Click();
+        Field(page, "Name").Change(Name);
+        Field(page, "Kürzel").Change(Name[..5]);
+        page.Find(".dxbl-grid-edit-form form").Submit();
+        Assert.Contains(App.Get<ApplicationDbContext>().Locations, l => l.Name == Name);
+        Assert.Contains(Name, page.Find("table").TextContent);
+    }
+
+    [Fact]
+    public void Visitor_type_is_saved_with_a_document()
+    {
+        var document = App.Add(new Document { Name = Name, Type = DocumentType.SignSafetyInstructions, ValidityTime = 365 });
+        var page = Render<EditAttendeeTypePage>();
+        Field(page, "Name").Change(Name);
+        var layout = Field(page, "Ausweislayout", "select");
+        layout.Change(layout.QuerySelectorAll("option").Last().GetAttribute("value"));
+        Button(page, "Dokumente").Click();
+        page.FindAll("tr").First(r => r.TextContent.Contains(Name)).QuerySelector("input")!.Change(true);
+        Assert.False(Button(page, "Speichern").HasAttribute("disabled"));
+        page.Find("form").Submit();
+        using var context = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        Assert.Equal([document.Id], context.AttendeeTypes.Where(t => t.Name == Name).SelectMany(t => t.Documents).Select(d => d.Id));
+    }
+
+    [Fact]
+    public void Device_is_saved_within_the_quota_and_refused_past_it()
+    {
+        using var context = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        App.Get<LicenseStateProvider>().SetLicense(new AppLicense { QuantityDevices = context.Devices.Count() + 1 }, new ValidationResult());
+        var page = Render<EditDevicePage>();
+        Field(page, "Name").Change(Name);
+        var location = Field(page, "Standort", "select");
+        location.Change(location.QuerySelectorAll("option").Last().GetAttribute("value"));
+        page.Find("form").Submit();
+        Assert.Contains(context.Devices, d => d.Name == Name);
+        Assert.Empty(Render<EditDevicePage>().FindAll("form"));
+    }
+
+    [Theory]
+    [InlineData(typeof(ProfilePage), "Api-Tokens")]
+    [InlineData(typeof(UserProfilePage), "Passwort")]
+    [InlineData(typeof(PrinterListPage), "table")]
+    [InlineData(typeof(EditPrintLayoutPage), "Layout")]
+    [InlineData(typeof(EditDocumentPage), "Typ")]
+    [InlineData(typeof(DeviceListPage), "table")]
+    public async Task Page_renders(Type type, string expected)
+    {
+        var users = App.Get<UserManager<ApplicationUser>>();
+        var admin = await users.FindByNameAsync("admin");
+        if (admin is null)
+        {
+            await users.CreateAsync(admin = new ApplicationUser { UserName = "admin", Name = "admin" }, "Secret#123");
+            await users.AddToRoleAsync(admin, "Admin");
+        }
+        var page = Render(builder => { builder.OpenComponent(0, type); if (type == typeof(UserProfilePage)) builder.AddAttribute(1, "Id", admin.Id); builder.CloseComponent(); });
+        Assert.Contains(expected, page.Markup);
+    }
+}
