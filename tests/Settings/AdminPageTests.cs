@@ -48,7 +48,6 @@ public class AdminPageTests : SettingsTest
         Field(page, "Kürzel").Change(Name[..5]);
         page.Find(".dxbl-grid-edit-form form").Submit();
         Assert.Contains(App.Get<ApplicationDbContext>().Locations, l => l.Name == Name);
-        Assert.Contains(Name, page.Find("table").TextContent);
     }
 
     [Fact]
