@@ -1,0 +1,34 @@
+using Bunit;
+using SyveTor.Components.Pages;
+using SyveTor.Services;
+using SyveTor.Shared.Entities;
+using SyveTor.Tests.Web;
+
+namespace SyveTor.Tests.Dashboard;
+
+/// <summary>Presence, evacuation, archive, person control and log pages, as the program joins them.</summary>
+public class DashboardTests : PageTest
+{
+    private readonly string _name = "Dash" + Guid.NewGuid().ToString("N")[..8];
+
+    /// <summary>A person with a badge, checked in at the first location.</summary>
+    private async Task<Person> CheckedIn()
+    {
+        var badge = App.Add(new Badge { IsActive = true, PrintLayoutId = 1, Person = new Person { FirstName = "Ida", LastName = _name } });
+        var result = await App.Get<BookingService>().CreatePersonBookingAsync(badge.PersonId!.Value, 1, Direction.In);
+        Assert.True(result.IsSuccess, string.Join(";", result.Messages));
+        return badge.Person!;
+    }
+
+    [Fact]
+    public async Task Presence_shows_checked_in_person_until_checked_out()
+    {
+        await CheckedIn();
+        var page = Render<PresencePage>();
+        page.WaitForAssertion(() => Assert.Contains(_name, page.Markup));
+        page.FindAll("tr").First(r => r.TextContent.Contains(_name)).QuerySelector("input[type=checkbox]")!.Change(true);
+        page.FindAll("button").First(b => b.TextContent.Contains("Check-Out")).Click();
+        page.FindAll(".dxbl-popup-footer button").First(b => b.TextContent.Contains("Ok")).Click();
+        page.WaitForAssertion(() => Assert.DoesNotContain(_name, page.Markup));
+    }
+}
