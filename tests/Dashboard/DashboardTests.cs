@@ -1,7 +1,14 @@
 using Bunit;
+using Microsoft.AspNetCore.Components;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.Content;
+using PdfSharp.Pdf.Content.Objects;
+using PdfSharp.Pdf.IO;
+using SyveTor.Components;
 using SyveTor.Components.Pages;
 using SyveTor.Services;
 using SyveTor.Shared.Entities;
+using SyveTor.Shared.Helpers;
 using SyveTor.Tests.Web;
 
 namespace SyveTor.Tests.Dashboard;
@@ -30,5 +37,32 @@ public class DashboardTests : PageTest
         page.FindAll("button").First(b => b.TextContent.Contains("Check-Out")).Click();
         page.FindAll(".dxbl-popup-footer button").First(b => b.TextContent.Contains("Ok")).Click();
         page.WaitForAssertion(() => Assert.DoesNotContain(_name, page.Markup));
+    }
+
+    [Theory]
+    [InlineData(typeof(EvacuationPage))]
+    [InlineData(typeof(EvacuationListPopup))]
+    public async Task Evacuation_pdf_lists_the_present_person(Type component)
+    {
+        await CheckedIn();
+        var page = Render(b => { b.OpenComponent(0, component); if (component == typeof(EvacuationListPopup)) b.AddAttribute(1, "Visible", true); b.CloseComponent(); });
+        page.WaitForAssertion(() => page.Find("select").Change("0"));
+        page.FindAll("button").First(b => b.TextContent.Trim() == "Drucken").Click();
+        page.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["open"]));
+        var url = (string)JSInterop.Invocations["open"][0].Arguments[0]!;
+        Assert.Contains($"{_name}, Ida", PdfText(Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName(url))));
+    }
+
+    private static string PdfText(string file)
+    {
+        using var document = PdfReader.Open(file, PdfDocumentOpenMode.Import);
+        return string.Join("\n", document.Pages.Cast<PdfPage>().SelectMany(p => Strings(ContentReader.ReadContent(p))));
+        static IEnumerable<string> Strings(CObject o) => o switch
+        {
+            CString s => [s.Value],
+            COperator op => op.Operands.SelectMany(Strings),
+            CSequence sequence => sequence.SelectMany(Strings),
+            _ => []
+        };
     }
 }
