@@ -53,6 +53,20 @@ public class DashboardTests : PageTest
         Assert.Contains($"{_name}, Ida", PdfText(Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName(url))));
     }
 
+    [Fact]
+    public async Task Archive_shows_a_block_entry_under_its_filter()
+    {
+        var person = App.Add(new Person { FirstName = "Ida", LastName = _name });
+        await App.Get<BlockService>().BlockPersonAsync(person.Id, "reason " + _name, "admin");
+        var page = Render<ActivityLogPage>();
+        page.Find(".card input[type=text]").Change(_name);
+        void Action(string text) => page.FindAll("select")[0].Change(page.FindAll("select")[0].QuerySelectorAll("option").First(o => o.TextContent == text).GetAttribute("value"));
+        Action("Gesperrt");
+        page.WaitForAssertion(() => Assert.Contains("reason " + _name, page.Find("#archive-grid tbody").TextContent));
+        Action("Eingang");
+        page.WaitForAssertion(() => Assert.DoesNotContain(_name, page.Find("#archive-grid tbody").TextContent));
+    }
+
     private static string PdfText(string file)
     {
         using var document = PdfReader.Open(file, PdfDocumentOpenMode.Import);
