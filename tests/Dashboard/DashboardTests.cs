@@ -1,14 +1,18 @@
 using Bunit;
-using Microsoft.AspNetCore.Components;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using Microsoft.AspNetCore.Identity;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Content;
 using PdfSharp.Pdf.Content.Objects;
 using PdfSharp.Pdf.IO;
 using SyveTor.Components;
 using SyveTor.Components.Pages;
+using SyveTor.Components.Pages.PersonControl;
 using SyveTor.Services;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.Helpers;
+using SyveTor.Shared.TransferObjects;
 using SyveTor.Tests.Web;
 
 namespace SyveTor.Tests.Dashboard;
@@ -16,6 +20,10 @@ namespace SyveTor.Tests.Dashboard;
 /// <summary>Presence, evacuation, archive, person control and log pages, as the program joins them.</summary>
 public class DashboardTests : PageTest
 {
+    /// <summary>The shipped appsettings.json (copied to the test output) binds Kestrel to *:5000 over TestApp's loopback URL.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Loopback() => Environment.SetEnvironmentVariable("Kestrel__EndPoints__Http__Url", "http://127.0.0.1:0");
+
     private readonly string _name = "Dash" + Guid.NewGuid().ToString("N")[..8];
 
     /// <summary>A person with a badge, checked in at the first location.</summary>
@@ -65,6 +73,29 @@ public class DashboardTests : PageTest
         page.WaitForAssertion(() => Assert.Contains("reason " + _name, page.Find("#archive-grid tbody").TextContent));
         Action("Eingang");
         page.WaitForAssertion(() => Assert.DoesNotContain(_name, page.Find("#archive-grid tbody").TextContent));
+    }
+
+    [Fact]
+    public async Task A_posted_door_event_shows_on_the_person_control_console()
+    {
+        App.Add(new Badge { IsActive = true, PrintLayoutId = 1, ExternalBadgeRef = _name, Person = new Person { FirstName = "Ida", LastName = _name } });
+        var users = App.Get<UserManager<ApplicationUser>>();
+        var user = new ApplicationUser { UserName = _name };
+        Assert.True((await users.CreateAsync(user, "Pa$$w0rd-" + _name)).Succeeded);
+        await users.AddToRoleAsync(user, "Admin");
+        var client = await App.Serve();
+        var token = await client.PostAsJsonAsync("/api/token", new GenerateTokenApiDto { UserName = _name, Password = "Pa$$w0rd-" + _name, TokenName = "door" });
+        Assert.True(token.IsSuccessStatusCode, $"{token.StatusCode} {token.Headers.Location} {await token.Content.ReadAsStringAsync()}");
+        var body = await token.Content.ReadFromJsonAsync<ApiResponse<string>>();
+        using var post = new HttpRequestMessage(HttpMethod.Post, "/api/personcontrol")
+        {
+            Headers = { Authorization = new AuthenticationHeaderValue("Bearer", body!.Data) },
+            Content = JsonContent.Create(new ExternalBookingDto { Direction = Direction.In, ExternalBadgeRef = _name, Sender = "door", CreateDate = DateTime.Now, LocationId = 1 }),
+        };
+        var response = await client.SendAsync(post);
+        Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+        var page = Render<PersonControlPage>(p => p.Add(c => c.Id, 1));
+        page.WaitForAssertion(() => Assert.Contains(_name, page.Markup));
     }
 
     private static string PdfText(string file)

@@ -15,8 +15,8 @@ public class ExternalBookingDto
     public Direction Direction { get; set; }
 
     [Display(Name = "Ext. Personen Ref.")]
-    public string ExternalPersonRef { get; set; }
-    public string ExternalBadgeRef { get; set; }
+    public string? ExternalPersonRef { get; set; }
+    public string? ExternalBadgeRef { get; set; }
 
     [Required]
     public string Sender { get; set; } = string.Empty;
@@ -26,7 +26,7 @@ public class ExternalBookingDto
     public DateTime CreateDate { get; set; }
 
     [Display(Name = "Kommentar")]
-    public string Comment { get; set; }
+    public string? Comment { get; set; }
 
     /// <summary>
     /// The label reads "allowed" but the flag is true when the event was denied; false by default.
