@@ -9,9 +9,11 @@ using PdfSharp.Pdf.IO;
 using SyveTor.Components;
 using SyveTor.Components.Pages;
 using SyveTor.Components.Pages.PersonControl;
+using SyveTor.License;
 using SyveTor.Services;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.Helpers;
+using SyveTor.Shared.States;
 using SyveTor.Shared.TransferObjects;
 using SyveTor.Tests.Web;
 
@@ -94,6 +96,9 @@ public class DashboardTests : PageTest
         };
         var response = await client.SendAsync(post);
         Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+        var license = new AppLicense { Edition = LicenseEdition.Full };
+        license.AddModule(ApplicationModule.PersonControl);
+        App.Get<LicenseStateProvider>().SetLicense(license, new FluentValidation.Results.ValidationResult());
         var page = Render<PersonControlPage>(p => p.Add(c => c.Id, 1));
         page.WaitForAssertion(() => Assert.Contains(_name, page.Markup));
     }
