@@ -6,9 +6,11 @@ using PdfSharp.Pdf;
 using PdfSharp.Pdf.Content;
 using PdfSharp.Pdf.Content.Objects;
 using PdfSharp.Pdf.IO;
+using Microsoft.EntityFrameworkCore;
 using SyveTor.Components;
 using SyveTor.Components.Pages;
 using SyveTor.Components.Pages.PersonControl;
+using SyveTor.Data;
 using SyveTor.License;
 using SyveTor.Services;
 using SyveTor.Shared.Entities;
@@ -101,6 +103,17 @@ public class DashboardTests : PageTest
         App.Get<LicenseStateProvider>().SetLicense(license, new FluentValidation.Results.ValidationResult());
         var page = Render<PersonControlPage>(p => p.Add(c => c.Id, 1));
         page.WaitForAssertion(() => Assert.Contains(_name, page.Markup));
+    }
+
+    [Fact]
+    public void Log_trims_entries_older_than_30_days()
+    {
+        foreach (var days in new[] { 31, 29 })
+            App.Add(new LogEntry { Timestamp = DateTime.Now.AddDays(-days), Message = $"{_name} {days}", Level = "Information" });
+        var page = Render<Log>();
+        page.FindAll("button").First(b => b.TextContent.Contains("Aufräumen")).Click();
+        using var context = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        page.WaitForAssertion(() => Assert.Equal([$"{_name} 29"], context.Log.Where(l => l.Message.StartsWith(_name)).Select(l => l.Message).ToList()));
     }
 
     private static string PdfText(string file)
