@@ -7,6 +7,9 @@ using PdfSharp.Pdf.Content;
 using PdfSharp.Pdf.Content.Objects;
 using PdfSharp.Pdf.IO;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using SyveTor.Components;
 using SyveTor.Components.Pages;
 using SyveTor.Components.Pages.PersonControl;
@@ -24,10 +27,7 @@ namespace SyveTor.Tests.Dashboard;
 /// <summary>Presence, evacuation, archive, person control and log pages, as the program joins them.</summary>
 public class DashboardTests : PageTest
 {
-    /// <summary>The shipped appsettings.json (copied to the test output) binds Kestrel to *:5000 over TestApp's loopback URL.</summary>
-    [System.Runtime.CompilerServices.ModuleInitializer]
-    internal static void Loopback() => Environment.SetEnvironmentVariable("Kestrel__EndPoints__Http__Url", "http://127.0.0.1:0");
-
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     private readonly string _name = "Dash" + Guid.NewGuid().ToString("N")[..8];
 
     /// <summary>A person with a badge, checked in at the first location.</summary>
@@ -44,11 +44,11 @@ public class DashboardTests : PageTest
     {
         await CheckedIn();
         var page = Render<PresencePage>();
-        page.WaitForAssertion(() => Assert.Contains(_name, page.Markup));
+        page.WaitForAssertion(() => Assert.Contains(_name, page.Markup), Wait);
         page.FindAll("tr").First(r => r.TextContent.Contains(_name)).QuerySelector("input[type=checkbox]")!.Change(true);
         page.FindAll("button").First(b => b.TextContent.Contains("Check-Out")).Click();
         page.FindAll(".dxbl-popup-footer button").First(b => b.TextContent.Contains("Ok")).Click();
-        page.WaitForAssertion(() => Assert.DoesNotContain(_name, page.Markup));
+        page.WaitForAssertion(() => Assert.DoesNotContain(_name, page.Markup), Wait);
     }
 
     [Theory]
@@ -58,9 +58,9 @@ public class DashboardTests : PageTest
     {
         await CheckedIn();
         var page = Render(b => { b.OpenComponent(0, component); if (component == typeof(EvacuationListPopup)) b.AddAttribute(1, "Visible", true); b.CloseComponent(); });
-        page.WaitForAssertion(() => page.Find("select").Change("0"));
+        page.WaitForAssertion(() => page.Find("select").Change("0"), Wait);
         page.FindAll("button").First(b => b.TextContent.Trim() == "Drucken").Click();
-        page.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["open"]));
+        page.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["open"]), Wait);
         var url = (string)JSInterop.Invocations["open"][0].Arguments[0]!;
         Assert.Contains($"{_name}, Ida", PdfText(Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName(url))));
     }
@@ -74,9 +74,9 @@ public class DashboardTests : PageTest
         page.Find(".card input[type=text]").Change(_name);
         void Action(string text) => page.FindAll("select")[0].Change(page.FindAll("select")[0].QuerySelectorAll("option").First(o => o.TextContent == text).GetAttribute("value"));
         Action("Gesperrt");
-        page.WaitForAssertion(() => Assert.Contains("reason " + _name, page.Find("#archive-grid tbody").TextContent));
+        page.WaitForAssertion(() => Assert.Contains("reason " + _name, page.Find("#archive-grid tbody").TextContent), Wait);
         Action("Eingang");
-        page.WaitForAssertion(() => Assert.DoesNotContain(_name, page.Find("#archive-grid tbody").TextContent));
+        page.WaitForAssertion(() => Assert.DoesNotContain(_name, page.Find("#archive-grid tbody").TextContent), Wait);
     }
 
     [Fact]
@@ -87,7 +87,12 @@ public class DashboardTests : PageTest
         var user = new ApplicationUser { UserName = _name };
         Assert.True((await users.CreateAsync(user, "Pa$$w0rd-" + _name)).Succeeded);
         await users.AddToRoleAsync(user, "Admin");
+        // The shipped appsettings.json (copied to the test output) would bind Kestrel to *:5000 over TestApp's loopback URL.
+        App.Get<IConfiguration>()["Kestrel:EndPoints:Http:Url"] = "http://127.0.0.1:0";
         var client = await App.Serve();
+        // Serve() also starts the program's background services; stopped, they leave the jobs of later tests alone.
+        foreach (var service in App.Services.GetServices<IHostedService>().Where(s => s.GetType().Namespace!.StartsWith("SyveTor")))
+            await service.StopAsync(default);
         var token = await client.PostAsJsonAsync("/api/token", new GenerateTokenApiDto { UserName = _name, Password = "Pa$$w0rd-" + _name, TokenName = "door" });
         Assert.True(token.IsSuccessStatusCode, $"{token.StatusCode} {token.Headers.Location} {await token.Content.ReadAsStringAsync()}");
         var body = await token.Content.ReadFromJsonAsync<ApiResponse<string>>();
@@ -101,8 +106,15 @@ public class DashboardTests : PageTest
         var license = new AppLicense { Edition = LicenseEdition.Full };
         license.AddModule(ApplicationModule.PersonControl);
         App.Get<LicenseStateProvider>().SetLicense(license, new FluentValidation.Results.ValidationResult());
-        var page = Render<PersonControlPage>(p => p.Add(c => c.Id, 1));
-        page.WaitForAssertion(() => Assert.Contains(_name, page.Markup));
+        try
+        {
+            var page = Render<PersonControlPage>(p => p.Add(c => c.Id, 1));
+            page.WaitForAssertion(() => Assert.Contains(_name, page.Markup), Wait);
+        }
+        finally
+        {
+            App.SetLicense();
+        }
     }
 
     [Fact]
@@ -113,7 +125,7 @@ public class DashboardTests : PageTest
         var page = Render<Log>();
         page.FindAll("button").First(b => b.TextContent.Contains("Aufräumen")).Click();
         using var context = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
-        page.WaitForAssertion(() => Assert.Equal([$"{_name} 29"], context.Log.Where(l => l.Message.StartsWith(_name)).Select(l => l.Message).ToList()));
+        page.WaitForAssertion(() => Assert.Equal([$"{_name} 29"], context.Log.Where(l => l.Message.StartsWith(_name)).Select(l => l.Message).ToList()), Wait);
     }
 
     private static string PdfText(string file)

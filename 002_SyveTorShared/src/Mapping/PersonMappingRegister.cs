@@ -8,8 +8,7 @@ public class PersonMappingRegister : IRegister
 {
     public void Register(TypeAdapterConfig config)
     {
+        // No custom rules, so members map by matching names.
         config.ForType<ImportPersonDto, PersonEditDto>();
-        // A present person is shown at the location of the last booking.
-        config.ForType<Person, PresenceDto>().Map(d => d.LocationId, s => s.LastBookingLocationId ?? 0);
     }
 }

@@ -12,6 +12,8 @@ public class PresenceDto : BaseDto
     public string LastName { get; set; } = "";
     public string? CompanyName { get; set; }
     public DateTime? LastBooking { get; set; }
+    /// <summary>From a Person: the location of the last booking.</summary>
+    [Mapster.AdaptMember("LastBookingLocationId")]
     public int LocationId { get; set; }
     public DocumentNeededStatusResult DocumentStatus { get; set; }
     public Dictionary<int, EventPresenceDto> Events { get; set; } = new();
