@@ -90,9 +90,12 @@ public class DashboardTests : PageTest
         // The shipped appsettings.json (copied to the test output) would bind Kestrel to *:5000 over TestApp's loopback URL.
         App.Get<IConfiguration>()["Kestrel:EndPoints:Http:Url"] = "http://127.0.0.1:0";
         var client = await App.Serve();
-        // Serve() also starts the program's background services; stopped, they leave the jobs of later tests alone.
+        // Serve() also starts the program's background services; stopped and detached, they leave later tests' jobs alone.
         foreach (var service in App.Services.GetServices<IHostedService>().Where(s => s.GetType().Namespace!.StartsWith("SyveTor")))
+        {
             await service.StopAsync(default);
+            (service as IDisposable)?.Dispose();
+        }
         var token = await client.PostAsJsonAsync("/api/token", new GenerateTokenApiDto { UserName = _name, Password = "Pa$$w0rd-" + _name, TokenName = "door" });
         Assert.True(token.IsSuccessStatusCode, $"{token.StatusCode} {token.Headers.Location} {await token.Content.ReadAsStringAsync()}");
         var body = await token.Content.ReadFromJsonAsync<ApiResponse<string>>();
