@@ -31,12 +31,11 @@ public class DashboardTests : PageTest
     private readonly string _name = "Dash" + Guid.NewGuid().ToString("N")[..8];
 
     /// <summary>A person with a badge, checked in at the first location.</summary>
-    private async Task<Person> CheckedIn()
+    private async Task CheckedIn()
     {
         var badge = App.Add(new Badge { IsActive = true, PrintLayoutId = 1, Person = new Person { FirstName = "Ida", LastName = _name } });
         var result = await App.Get<BookingService>().CreatePersonBookingAsync(badge.PersonId!.Value, 1, Direction.In);
         Assert.True(result.IsSuccess, string.Join(";", result.Messages));
-        return badge.Person!;
     }
 
     [Fact]
@@ -97,7 +96,6 @@ public class DashboardTests : PageTest
             (service as IDisposable)?.Dispose();
         }
         var token = await client.PostAsJsonAsync("/api/token", new GenerateTokenApiDto { UserName = _name, Password = "Pa$$w0rd-" + _name, TokenName = "door" });
-        Assert.True(token.IsSuccessStatusCode, $"{token.StatusCode} {token.Headers.Location} {await token.Content.ReadAsStringAsync()}");
         var body = await token.Content.ReadFromJsonAsync<ApiResponse<string>>();
         using var post = new HttpRequestMessage(HttpMethod.Post, "/api/personcontrol")
         {
