@@ -7,9 +7,6 @@ using PdfSharp.Pdf.Content;
 using PdfSharp.Pdf.Content.Objects;
 using PdfSharp.Pdf.IO;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
 using SyveTor.Components;
 using SyveTor.Components.Pages;
 using SyveTor.Components.Pages.PersonControl;
@@ -86,15 +83,7 @@ public class DashboardTests : PageTest
         var user = new ApplicationUser { UserName = _name };
         Assert.True((await users.CreateAsync(user, "Pa$$w0rd-" + _name)).Succeeded);
         await users.AddToRoleAsync(user, "Admin");
-        // The shipped appsettings.json (copied to the test output) would bind Kestrel to *:5000 over TestApp's loopback URL.
-        App.Get<IConfiguration>()["Kestrel:EndPoints:Http:Url"] = "http://127.0.0.1:0";
         var client = await App.Serve();
-        // Serve() also starts the program's background services; stopped and detached, they leave later tests' jobs alone.
-        foreach (var service in App.Services.GetServices<IHostedService>().Where(s => s.GetType().Namespace!.StartsWith("SyveTor")))
-        {
-            await service.StopAsync(default);
-            (service as IDisposable)?.Dispose();
-        }
         var token = await client.PostAsJsonAsync("/api/token", new GenerateTokenApiDto { UserName = _name, Password = "Pa$$w0rd-" + _name, TokenName = "door" });
         var body = await token.Content.ReadFromJsonAsync<ApiResponse<string>>();
         using var post = new HttpRequestMessage(HttpMethod.Post, "/api/personcontrol")
