@@ -32,7 +32,7 @@ public class AccessTests : IDisposable
 
     public void Dispose() => _server.Stop();
 
-    private static ApplicationDbContext Context() => TestApp.Shared.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+    private static ApplicationDbContext Context() => TestApp.Shared.Db();
 
     /// <summary>The plug-in's client refuses without a licence; only this test's own call puts it past its check.</summary>
     private static SaltoPlugin Licensed(SaltoPlugin plugin)

@@ -2,10 +2,6 @@ using Bunit;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Identity;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.Content;
-using PdfSharp.Pdf.Content.Objects;
-using PdfSharp.Pdf.IO;
 using Microsoft.EntityFrameworkCore;
 using SyveTor.Components;
 using SyveTor.Components.Pages;
@@ -18,6 +14,8 @@ using SyveTor.Shared.Helpers;
 using SyveTor.Shared.States;
 using SyveTor.Shared.TransferObjects;
 using SyveTor.Tests.Web;
+
+using SyveTor.Tests.Reports;
 
 namespace SyveTor.Tests.Dashboard;
 
@@ -58,7 +56,7 @@ public class DashboardTests : PageTest
         page.FindAll("button").First(b => b.TextContent.Trim() == "Drucken").Click();
         page.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["open"]), Wait);
         var url = (string)JSInterop.Invocations["open"][0].Arguments[0]!;
-        Assert.Contains($"{_name}, Ida", PdfText(Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName(url))));
+        Assert.Contains($"{_name}, Ida", Pdf.Text(Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName(url))));
     }
 
     [Fact]
@@ -114,20 +112,7 @@ public class DashboardTests : PageTest
             App.Add(new LogEntry { Timestamp = DateTime.Now.AddDays(-days), Message = $"{_name} {days}", Level = "Information" });
         var page = Render<Log>();
         page.FindAll("button").First(b => b.TextContent.Contains("Aufräumen")).Click();
-        using var context = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        using var context = App.Db();
         page.WaitForAssertion(() => Assert.Equal([$"{_name} 29"], context.Log.Where(l => l.Message.StartsWith(_name)).Select(l => l.Message).ToList()), Wait);
-    }
-
-    private static string PdfText(string file)
-    {
-        using var document = PdfReader.Open(file, PdfDocumentOpenMode.Import);
-        return string.Join("\n", document.Pages.Cast<PdfPage>().SelectMany(p => Strings(ContentReader.ReadContent(p))));
-        static IEnumerable<string> Strings(CObject o) => o switch
-        {
-            CString s => [s.Value],
-            COperator op => op.Operands.SelectMany(Strings),
-            CSequence sequence => sequence.SelectMany(Strings),
-            _ => []
-        };
     }
 }

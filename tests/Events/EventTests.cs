@@ -1,5 +1,4 @@
 using Bunit;
-using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using SyveTor.Components;
@@ -21,17 +20,7 @@ public class EventTests : PageTest
 {
     private readonly string _name = "EV" + Guid.NewGuid().ToString("N")[..8];
 
-    /// <summary>Services that read the signed-in user come from the page's own scope, as in a circuit.</summary>
-    public EventTests()
-    {
-        var scope = App.Services.CreateScope().ServiceProvider;
-        Services.AddScoped(_ => scope.GetRequiredService<BadgeService>());
-        ((IHostEnvironmentAuthenticationStateProvider)scope.GetRequiredService<AuthenticationStateProvider>())
-            .SetAuthenticationState(Services.GetRequiredService<AuthenticationStateProvider>().GetAuthenticationStateAsync());
-        Services.AddFallbackServiceProvider(scope);
-    }
-
-    private ApplicationDbContext Context() => App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+    private ApplicationDbContext Context() => App.Db();
 
     private Person NewPerson(string last, bool host = false) =>
         App.Add(new Person { FirstName = "F", LastName = _name + last, CanHost = host });

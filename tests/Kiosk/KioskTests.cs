@@ -32,7 +32,7 @@ public class KioskTests : PageTest
         pad.Setup<string>("SignatureGetData").SetResult("data:image/png;base64," + Png);
     }
 
-    private ApplicationDbContext Db() => App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+    private ApplicationDbContext Db() => App.Db();
 
     private AttendeeType NewType(bool withDocument)
     {

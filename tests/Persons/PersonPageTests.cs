@@ -9,7 +9,6 @@ using SyveTor.Components.Pages;
 using SyveTor.Data;
 using SyveTor.License;
 using SyveTor.Services;
-using SyveTor.Services.Authorization;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.Helpers;
 using SyveTor.Shared.States;
@@ -22,21 +21,12 @@ public class PersonPageTests : PageTest
 {
     private readonly string _name = "P" + Guid.NewGuid().ToString("N")[..10];
 
-    /// <summary>PageTest grants the permission claims; AuthorizeView's policies are granted here too.</summary>
-    public PersonPageTests()
-    {
-        var auth = AddAuthorization();
-        auth.SetAuthorized("admin");
-        auth.SetClaims(ClaimService.RoleClaims.ToArray());
-        auth.SetPolicies(ClaimService.RoleClaims.Select(c => c.Value).ToArray());
-    }
-
     private Person AddPerson(string first, bool blocked = false, Company? company = null) =>
         App.Add(new Person { FirstName = first, LastName = _name, IsBlocked = blocked, CompanyId = company?.Id });
 
     private static Person? Find(int id)
     {
-        using var ctx = TestApp.Shared.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        using var ctx = TestApp.Shared.Db();
         return ctx.Persons.IgnoreQueryFilters().AsNoTracking().FirstOrDefault(p => p.Id == id);
     }
 
@@ -82,7 +72,7 @@ public class PersonPageTests : PageTest
         form.Find("form").Submit();
 
         Assert.Contains("Der Nachname darf nicht leer sein.", form.Markup);
-        using var ctx = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        using var ctx = App.Db();
         Assert.False(ctx.Persons.Any(p => p.FirstName == _name));
     }
 

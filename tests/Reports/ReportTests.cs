@@ -2,10 +2,6 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.Content;
-using PdfSharp.Pdf.Content.Objects;
-using PdfSharp.Pdf.IO;
 using SyveTor.Data;
 using SyveTor.Services;
 using SyveTor.Services.MailSender;
@@ -67,7 +63,7 @@ public class ReportTests : IDisposable
         var url = Get<ReportService>().SaveReport("default_personbookings.frx",
             [new ReportParam("ID", person.Id), new ReportParam("From", new DateTime(2024, 3, 1)), new ReportParam("To", new DateTime(2024, 3, 31))], ReportType.Internal);
 
-        var text = PdfText(Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName(url)));
+        var text = Pdf.Text(Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName(url)));
         Assert.Contains("2024-03-04 08:15:00  Eingang", text);
         Assert.Contains("2024-03-04 17:40:00  Ausgang", text);
         Assert.DoesNotContain("Other Ltd", text);
@@ -83,7 +79,7 @@ public class ReportTests : IDisposable
 
         var url = await presence.GenerateReport("default_evacuation_list", false);
 
-        var text = PdfText(Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName(url)));
+        var text = Pdf.Text(Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName(url)));
         Assert.Contains("Present, Ann", text);
         Assert.DoesNotContain("Absent", text);
     }
@@ -108,7 +104,7 @@ public class ReportTests : IDisposable
         await worker.StopAsync(default);
 
         Assert.Equal(expected, job.Status);
-        var printed = Directory.GetFiles(Path.Combine(Root, "printed", "Badge Printer")).Select(PdfText);
+        var printed = Directory.GetFiles(Path.Combine(Root, "printed", "Badge Printer")).Select(Pdf.Text);
         Assert.Equal(expected == JobStatus.Success, printed.Any(t => t.Contains(badge.Person!.FullName)));
     }
 
@@ -118,21 +114,6 @@ public class ReportTests : IDisposable
         var reports = Assert.Throws<ServiceException>(() => Get<ReportService>().SaveReport("missing.frx", []));
         var presence = await Assert.ThrowsAsync<ServiceException>(() => Get<PresenceService>().GenerateReport("missing", false));
         Assert.All(new[] { reports, presence }, e => Assert.StartsWith("Reportfile ", e.Message));
-    }
-
-    /// <summary>The text of a PDF's pages: the strings its content streams show.</summary>
-    private static string PdfText(string file)
-    {
-        using var document = PdfReader.Open(file, PdfDocumentOpenMode.Import);
-        return string.Join("\n", document.Pages.Cast<PdfPage>().SelectMany(p => Strings(ContentReader.ReadContent(p))));
-
-        static IEnumerable<string> Strings(CObject o) => o switch
-        {
-            CString s => [s.Value],
-            COperator op => op.Operands.SelectMany(Strings),
-            CSequence sequence => sequence.SelectMany(Strings),
-            _ => []
-        };
     }
 
     private sealed class NoUser : AuthenticationStateProvider

@@ -25,7 +25,7 @@ public class ServiceTests
 
     public ServiceTests() => App.SetLicense();
 
-    private static ApplicationDbContext Db() => App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+    private static ApplicationDbContext Db() => App.Db();
 
     /// <summary>The test's own licence with room for <paramref name="free"/> more persons.</summary>
     private static void LicenseWithFreePersons(int free) => App.Get<LicenseStateProvider>()

@@ -62,14 +62,14 @@ public class AdminPageTests : SettingsTest
         page.FindAll("tr").First(r => r.TextContent.Contains(Name)).QuerySelector("input")!.Change(true);
         Assert.False(Button(page, "Speichern").HasAttribute("disabled"));
         page.Find("form").Submit();
-        using var context = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        using var context = App.Db();
         Assert.Equal([document.Id], context.AttendeeTypes.Where(t => t.Name == Name).SelectMany(t => t.Documents).Select(d => d.Id));
     }
 
     [Fact]
     public void Device_is_saved_within_the_quota_and_refused_past_it()
     {
-        using var context = App.Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        using var context = App.Db();
         App.Get<LicenseStateProvider>().SetLicense(new AppLicense { QuantityDevices = context.Devices.Count() + 1 }, new ValidationResult());
         var page = Render<EditDevicePage>();
         Field(page, "Name").Change(Name);

@@ -1,29 +1,14 @@
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components;
-using Microsoft.Extensions.DependencyInjection;
-using SyveTor.Data;
-using SyveTor.Services;
-using SyveTor.Services.Authorization;
 using SyveTor.Tests.Web;
 
 namespace SyveTor.Tests.Settings;
 
-/// <summary>
-/// Page tests of the settings area. OwningComponentBase opens its scope from bUnit's own provider, which
-/// doesn't reach the program's services: the services those pages own come from one program scope.
-/// </summary>
+/// <summary>Page tests of the settings area: form helpers.</summary>
 public abstract class SettingsTest : PageTest
 {
     protected readonly string Name = $"S{Guid.NewGuid():N}"[..12];
-
-    protected SettingsTest()
-    {
-        var scope = App.Services.CreateScope().ServiceProvider;
-        Services.AddScoped(_ => scope.GetRequiredService<ApiTokenService>());
-        Services.AddScoped(_ => scope.GetRequiredService<UserService>());
-        Services.AddScoped(_ => scope.GetRequiredService<ApplicationDbContext>());
-    }
 
     /// <summary>The editor of the form item with this caption.</summary>
     protected static IElement Field<T>(IRenderedComponent<T> page, string caption, string tag = "input") where T : IComponent =>

@@ -2,6 +2,8 @@ using System.Security.Claims;
 using Bunit;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
+using SyveTor.Data;
+using SyveTor.Services;
 using SyveTor.Services.Authorization;
 
 namespace SyveTor.Tests.Web;
@@ -29,5 +31,11 @@ public abstract class PageTest : BunitContext
             .SetAuthenticationState(Task.FromResult(new AuthenticationState(new ClaimsPrincipal(new ClaimsIdentity(
                 [new Claim(ClaimTypes.Name, "admin"), new Claim(ClaimTypes.Role, "Admin"), .. ClaimService.RoleClaims], "test")))));
         Services.AddFallbackServiceProvider(scope);
+        // OwningComponentBase opens its own scope from bUnit's provider, which doesn't reach the program's
+        // services: the ones such pages own come from the program's scope.
+        Services.AddScoped(_ => scope.GetRequiredService<ApplicationDbContext>());
+        Services.AddScoped(_ => scope.GetRequiredService<ApiTokenService>());
+        Services.AddScoped(_ => scope.GetRequiredService<BadgeService>());
+        Services.AddScoped(_ => scope.GetRequiredService<UserService>());
     }
 }

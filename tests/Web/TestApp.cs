@@ -70,9 +70,11 @@ public sealed class TestApp
         return _client;
     }
 
+    public ApplicationDbContext Db() => Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+
     public T Add<T>(T entity) where T : class
     {
-        using var context = Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+        using var context = Db();
         context.Add(entity);
         context.SaveChanges();
         return entity;
