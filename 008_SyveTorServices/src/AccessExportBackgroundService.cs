@@ -83,7 +83,6 @@ public class AccessExportBackgroundService(IServiceProvider serviceProvider, Acc
                     stateProvider.LastError = ex.Message;
                 }
             }
-            stateProvider.LastExport = DateTime.Now;
         }
 
         if (stateProvider.IsRunning)
