@@ -47,4 +47,12 @@ public class UAppSettingsTests
         Assert.Equal(https ? "web.pfx" : null, AppSettings.Get("Kestrel:Certificates:Default:Path"));
         Assert.Equal("*", AppSettings.Get("AllowedHosts"));
     }
+
+    [Fact]
+    public void SetKestrel_writes_a_windows_certificate_path_as_json()
+    {
+        AppSettings.SetKestrel(new KestrelDto { HttpPort = "8080", HttpsPort = "8443", UseHttps = true, CertificatePath = @"C:\certs\syvetor.pfx", CertificatePassword = @"pa\ss" });
+        var certificate = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Json))!["Kestrel"]!["Certificates"]!["Default"]!;
+        Assert.Equal((@"C:\certs\syvetor.pfx", @"pa\ss"), ((string?)certificate["Path"], (string?)certificate["Password"]));
+    }
 }
