@@ -58,7 +58,7 @@ public class ServiceTests
             Assert.Equal(Base.SupportedCultures.Select(c => (c.Name, c.Equals(Base.DefaultCulture))),
                 db.Languages.OrderBy(l => l.Id).AsEnumerable().Select(l => (l.LocaleName, l.IsDefault)));
             Assert.Equal(Country.GetSeedData().Select(c => c.Id).Order(), db.Countries.Select(c => c.Id).Order());
-            Assert.Equal(new[] { "Admin", "Api", "SuperUser", "User" }, db.Roles.Select(r => r.Name!).Order());
+            Assert.Equal(new[] { "Admin", "Api", "Superuser", "User" }, db.Roles.Select(r => r.Name!).Order());
             var admin = db.Roles.Single(r => r.Name == "Admin").Id;
             Assert.Equal(ClaimService.RoleClaims.Select(c => c.Value).Order(), db.RoleClaims.Where(c => c.RoleId == admin).Select(c => c.ClaimValue!).Order());
             Assert.Contains(db.PrintLayouts, l => l.FileName == "default_badge.frx" && l.IsDefault);

@@ -1,7 +1,9 @@
 using Bunit;
+using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Identity;
 using FluentValidation.Results;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using SyveTor.Components.Pages;
 using SyveTor.Data;
 using SyveTor.License;
@@ -89,14 +91,46 @@ public class AdminPageTests : SettingsTest
     [InlineData(typeof(DeviceListPage), "table")]
     public async Task Page_renders(Type type, string expected)
     {
+        var admin = await Admin();
+        var page = Render(builder => { builder.OpenComponent(0, type); if (type == typeof(UserProfilePage)) builder.AddAttribute(1, "Id", admin.Id); builder.CloseComponent(); });
+        Assert.Contains(expected, page.Markup);
+    }
+
+    [Fact]
+    public async Task Profile_shows_the_users_name() =>
+        Assert.Equal((await Admin()).Name, Render<ProfilePage>().Find("#NA").GetAttribute("value"));
+
+    [Fact]
+    public async Task Profile_shows_the_permissions_by_name()
+    {
+        await Admin();
+        var badges = Render<ProfilePage>().FindAll(".badge").Select(b => b.TextContent.Trim());
+        Assert.Equal(ClaimService.RoleClaims.Select(c => c.LocalizedName), badges);
+    }
+
+    [Fact]
+    public void Unknown_user_profile_says_so() =>
+        Assert.Contains("Unbekanntes Benutzerprofil!", Render<UserProfilePage>(p => p.Add(x => x.Id, int.MaxValue)).Markup);
+
+    [Fact]
+    public async Task Profile_sign_out_loads_the_logout_address()
+    {
+        await Admin();
+        Button(Render<ProfilePage>(), "Abmelden").Click();
+        var navigation = Services.GetRequiredService<BunitNavigationManager>().History.Single();
+        Assert.Equal(("/Account/Logout", true), (navigation.Uri, navigation.Options.ForceLoad));
+    }
+
+    /// <summary>The signed-in user "admin" of the page tests, with a name.</summary>
+    private async Task<ApplicationUser> Admin()
+    {
         var users = App.Get<UserManager<ApplicationUser>>();
         var admin = await users.FindByNameAsync("admin");
         if (admin is null)
         {
-            await users.CreateAsync(admin = new ApplicationUser { UserName = "admin", Name = "admin" }, "Secret#123");
+            await users.CreateAsync(admin = new ApplicationUser { UserName = "admin", Name = "Anna Admin" }, "Secret#123");
             await users.AddToRoleAsync(admin, "Admin");
         }
-        var page = Render(builder => { builder.OpenComponent(0, type); if (type == typeof(UserProfilePage)) builder.AddAttribute(1, "Id", admin.Id); builder.CloseComponent(); });
-        Assert.Contains(expected, page.Markup);
+        return admin;
     }
 }

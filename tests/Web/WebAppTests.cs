@@ -3,8 +3,11 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using FluentValidation.Results;
+using IdentityManagement.Models;
 using Microsoft.AspNetCore.Identity;
 using SyveTor.License;
+using SyveTor.Middlewares;
+using SyveTor.Models;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.States;
 
@@ -76,6 +79,23 @@ public class WebAppTests
         await Data(await api.DeleteAsync($"/api/person/{personId}"));
         await Data(await api.DeleteAsync($"/api/company/{companyId}"));
         Assert.Equal(HttpStatusCode.Unauthorized, (await (await _app.Serve()).GetAsync($"/api/person/{personId}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task A_superuser_sees_the_tools_and_opens_the_jobs()
+    {
+        _app.SetLicense();
+        var name = $"su{Guid.NewGuid():N}"[..12];
+        var users = _app.Get<UserManager<ApplicationUser>>();
+        var user = new ApplicationUser { UserName = name };
+        Assert.True((await users.CreateAsync(user, "Secret-123")).Succeeded);
+        await users.AddToRoleAsync(user, Roles.Superuser);
+
+        var browser = new HttpClient { BaseAddress = (await _app.Serve()).BaseAddress };
+        var key = LoginMiddleware<ApplicationUser>.AnnounceLogin(new LoginModel { Username = name, ReturnUrl = "/jobs" });
+        var jobs = await browser.GetAsync($"/login?key={key}");
+        Assert.Equal("/jobs", jobs.RequestMessage!.RequestUri!.AbsolutePath);
+        Assert.Contains("Tools", await jobs.Content.ReadAsStringAsync());
     }
 
     /// <summary>An event of today with the person as attendee holding a badge.</summary>

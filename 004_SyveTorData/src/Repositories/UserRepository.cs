@@ -40,7 +40,7 @@ namespace SyveTor.Data.Repositories
 		public async Task<TransferObjects.UserDto> GetUserAsync(int id, CancellationToken ct = default)
 		{
 			await using var context = await _contextFactory.CreateDbContextAsync(ct);
-			return await CreateUserQuery(context).FirstAsync(p => p.Id == id, ct);
+			return await CreateUserQuery(context).FirstOrDefaultAsync(p => p.Id == id, ct);
 		}
 
 		public async Task<TransferObjects.UserDto> GetUserAsync(string userName, CancellationToken ct = default)
@@ -140,6 +140,7 @@ namespace SyveTor.Data.Repositories
 					UserName = user.UserName,
 					RoleId = role.Id,
 					RoleName = role.Name,
+					Name = user.Name,
 				};
 
 			return query;

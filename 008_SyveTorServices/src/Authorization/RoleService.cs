@@ -15,7 +15,7 @@ public sealed class RoleService
     /// AddDefaultRoles creates only these names; AddDefaultAdminRoleClaims expects "Admin" to be
     /// among them.
     /// </summary>
-    private static readonly IEnumerable<string> DefaultRoles = ["Admin", "SuperUser", "User", "Api"];
+    private static readonly IEnumerable<string> DefaultRoles = ["Admin", "Superuser", "User", "Api"];
     private readonly RoleManager<ApplicationRole> _roleManager;
     private readonly ILogger<RoleService> _logger;
     private const string ADMIN_ROLE_NAME = "Admin";

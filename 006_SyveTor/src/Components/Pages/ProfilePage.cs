@@ -154,9 +154,9 @@ public class ProfilePage : ComponentBase
                 if (claim.Type != "Permission") continue;
                 // Every badge reuses sequence 40, which is allowed in a loop. The renderer then
                 // matches these entries by position.
-                builder.OpenElement(40, "ClaimBadge");
-                builder.AddAttribute(41, "Claim", claim);
-                builder.CloseElement();
+                builder.OpenComponent<ClaimBadge>(40);
+                builder.AddComponentParameter(41, "Claim", claim);
+                builder.CloseComponent();
             }
             builder.CloseElement();
 
@@ -176,7 +176,7 @@ public class ProfilePage : ComponentBase
 
             builder.OpenComponent<DxButton>(51);
             builder.AddComponentParameter(52, "RenderStyle", ButtonRenderStyle.Danger);
-            builder.AddComponentParameter(53, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => Nav.NavigateTo("/Account/Logout")));
+            builder.AddComponentParameter(53, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => Nav.NavigateTo("/Account/Logout", true)));
             builder.AddAttribute(54, "ChildContent", (RenderFragment<RenderFragment>)(context => content =>
                 content.AddMarkupContent(55, "<span class=\"fas fa-sign-out-alt btn-icon\"></span>Abmelden\r\n            ")));
             builder.CloseComponent();
