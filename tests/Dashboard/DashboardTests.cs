@@ -34,6 +34,22 @@ public class DashboardTests : PageTest
     }
 
     [Fact]
+    public async Task Dashboard_counts_present_and_expected_attendees_per_location()
+    {
+        var location = App.Add(new Client { Name = _name, Locations = { new Location { Name = _name } } }).Locations.Single();
+        var type = App.Add(new AttendeeType { Name = _name, DefaultLayoutId = 1 });
+        var visit = App.Add(new Event { Description = _name, AttendeeTypeId = type.Id, LocationId = location.Id, StartDate = DateTime.Today,
+            EndDate = DateTime.Today.AddDays(1).AddSeconds(-1), ContactPerson = new Person { FirstName = "Host", LastName = _name } });
+        var attendees = new[] { "A", "B" }.Select(n => App.Add(new Attendee { EventId = visit.Id, AttendeeTypeId = type.Id, FirstName = n, LastName = _name,
+            Person = new Person { FirstName = n, LastName = _name } })).ToList();
+        Assert.True((await App.Get<BookingService>().CreateAttendeeBookingAsync(attendees[0].Id, location.Id, Direction.In)).IsSuccess);
+        var page = Render<Home>();
+        page.WaitForAssertion(() => Assert.Equal(["1", "2", "0", "2"],
+            page.FindAll("tr").Single(r => r.TextContent.Contains(_name)).QuerySelectorAll("td").Skip(1).Take(4).Select(c => c.TextContent.Trim())), Wait);
+        Assert.Contains("Hallo, admin!", page.Markup);
+    }
+
+    [Fact]
     public async Task Presence_shows_checked_in_person_until_checked_out()
     {
         await CheckedIn();

@@ -59,6 +59,7 @@ public static class DbContextOptionsFactory
         {
             builder.UseSqlite(config.DefaultConnection, m => m.MigrationsAssembly("SyveTor.Data").UseQuerySplittingBehavior(QuerySplittingBehavior.SplitQuery));
             builder.ReplaceService<IMethodCallTranslatorProvider, SqliteDateDiffTranslatorProvider>();
+            builder.AddInterceptors(new SqliteDateCommandInterceptor());
         }
 
         // Saving a person fills its Soundex fields.
