@@ -94,7 +94,7 @@ public static class Startup
         {
             o.TokenValidationParameters = new TokenValidationParameters
             {
-                ValidIssuer = "SMARTentry",
+                ValidIssuer = ApiTokenService.ISSUER,
                 ValidAudience = "Client",
                 ValidateLifetime = false,
                 IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(config["Jwt:Key"] ?? ""))

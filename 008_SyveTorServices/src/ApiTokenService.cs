@@ -24,7 +24,7 @@ public class ApiTokenService
     private readonly SignInManager<ApplicationUser> _signInManager;
     private readonly UserManager<ApplicationUser> _userManager;
 
-    private const string ISSUER = "SMARTentry";
+    public const string ISSUER = "SMARTentry";
     private const string AUDIENCE = "Client";
     private const string TOKEN_ROLE = "Api";
 
