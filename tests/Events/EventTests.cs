@@ -150,6 +150,22 @@ public class EventTests : PageTest
     }
 
     [Fact]
+    public async Task Form_saves_typed_start_and_end_times()
+    {
+        var day = DateTime.Today.AddDays(1);
+        var id = await NewEvent(day.AddHours(8), day.AddHours(17));
+        var page = Render<EditEventPage>(p => p.Add(x => x.Id, id));
+        page.WaitForElements("input[type=time]")[0].Change("09:30");
+        page.FindAll("input[type=time]")[1].Change("11:15");
+        Click(page, "Speichern");
+        page.WaitForAssertion(() =>
+        {
+            var saved = Context().Events.Single(e => e.Id == id);
+            Assert.Equal((day.AddHours(9.5), day.AddHours(11.25)), (saved.StartDate, saved.EndDate));
+        });
+    }
+
+    [Fact]
     public void Attendee_and_badge_lists_render()
     {
         Assert.Contains("table", Render<AttendeeListPage>().Markup);
