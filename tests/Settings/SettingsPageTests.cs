@@ -40,6 +40,18 @@ public class SettingsPageTests : SettingsTest
         Assert.Equal(Name, App.Get<SettingsService>().GetSettings<SmtpSettings>().Value.SmtpServer);
     }
 
+    [Fact]
+    public void Free_field_is_renamed_and_activated()
+    {
+        var page = Render<SettingsPage>(p => p.Add(s => s.Tab, 3));
+        page.Find("tbody input[type=checkbox]").Change(true);
+        page.FindAll("button").First(b => b.TextContent.Trim() == "Bearbeiten").Click();
+        Field(page, "Name").Change(Name);
+        Field(page, "Aktiv").Change(true);
+        page.Find(".dxbl-grid-edit-form form").Submit();
+        Assert.True(App.Db().FieldDefinition.Single(f => f.Name == Name).IsActive);
+    }
+
     /// <summary>Calls /api with the bearer token, through the program's pipeline.</summary>
     private async Task<HttpStatusCode> CallApi(string token) =>
         (await (await App.Serve()).SendAsync(new HttpRequestMessage(HttpMethod.Get, "/api/Application/GetHardwareId")

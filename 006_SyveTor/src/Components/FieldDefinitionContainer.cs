@@ -155,7 +155,7 @@ public class FieldDefinitionContainer<TModel> : ComponentBase, IDisposable
         {
             TModel model = (TModel)editFormContext.EditModel;
             form.OpenComponent<FormLayout_FieldDefinition<TModel>>(0);
-            form.AddAttribute(1, "Model", model);
+            form.AddAttribute(1, "Field", model);
             form.CloseComponent();
         }));
         builder.AddComponentReferenceCapture(20, grid => _grid = (DxGrid)grid);
