@@ -102,6 +102,16 @@ public class PersonPageTests : PageTest
     }
 
     [Fact]
+    public async Task Block_tab_shows_the_reason_given_when_blocking()
+    {
+        var person = AddPerson("Jana");
+        await App.Get<BlockService>().BlockPersonAsync(person.Id, "Hausverbot " + _name, "admin");
+        var page = Render<DetailPersonPage>(p => p.Add(x => x.Id, person.Id));
+        page.WaitForAssertion(() => page.FindAll("[role=tab]").Single(t => t.TextContent.Trim() == "Sperre").Click());
+        page.WaitForAssertion(() => Assert.Equal("Hausverbot " + _name, page.Find(".tab-pane textarea").GetAttribute("value")));
+    }
+
+    [Fact]
     public void Two_persons_are_merged_into_the_chosen_one()
     {
         var target = AddPerson("Dora", blocked: true);

@@ -389,10 +389,10 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
 
         FreeFieldUtils.PopulateFreeFields(freeFields, person, value);
 
-        // The latest import-related activity for this person, or null when there is none.
+        // The latest block or unblock entry for this person (its message is the reason), or null when there is none.
         var activityEntry = context.ActivityLog
             .Where(p => p.ObjectType == ObjectType.Person && p.ObjectReferenceId == value.Id &&
-                        (p.Action == Activity.Edit || p.Action == Activity.Create))
+                        (p.Action == Activity.Blocked || p.Action == Activity.Unblocked))
             .OrderByDescending(p => p.DateTime).FirstOrDefault();
 
         return (value, activityEntry!);
