@@ -20,7 +20,7 @@ public class MergeService
 
     /// <summary>
     /// Moves the source's bookings, invitations, badges, documents and contact roles to the target,
-    /// fills the target's empty fields from the source and soft-deletes the source.
+    /// fills the target's empty fields from the source and soft-deletes the source; a blocked source blocks the target.
     /// </summary>
     public async Task MergePersons(int targetId, int sourceId, string? userName, CancellationToken ct = default)
     {
@@ -41,6 +41,10 @@ public class MergeService
         await context.Events.Where(p => p.ContactPersonId == sourceId).ExecuteUpdateAsync(u => u.SetProperty(p => p.ContactPersonId, targetId), ct);
         await context.SoftDeletePersonAsync(sourceId, ct);
         await transaction.CommitAsync(ct);
+
+        // A blocked source blocks the merged person too, as the merge dialog says; the block service writes its own context.
+        if (source.IsBlocked && !target.IsBlocked)
+            await _blockService.BlockPersonAsync(targetId, $"Zusammengeführt mit der gesperrten Person {sourceId}: {await _blockService.GetPersonBlockCommentAsync(sourceId, true, ct)}", userName ?? "Unknown", cancellationToken: ct);
     }
 
     /// <summary>

@@ -114,8 +114,8 @@ public class PersonPageTests : PageTest
     [Fact]
     public void Two_persons_are_merged_into_the_chosen_one()
     {
-        var target = AddPerson("Dora", blocked: true);
-        var source = AddPerson("Emil");
+        var target = AddPerson("Dora");
+        var source = AddPerson("Emil", blocked: true);
         var page = List(_name);
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
         for (var i = 0; i < 2; i++)
