@@ -8,6 +8,7 @@ using SyveTor.License;
 using SyveTor.Shared.States;
 using SyveTor.Services.Authorization;
 using SyveTor.Shared.Entities;
+using SyveTor.Services;
 
 namespace SyveTor.Tests.Settings;
 
@@ -78,6 +79,19 @@ public class AdminPageTests : SettingsTest
         page.Find("form").Submit();
         Assert.Contains(context.Devices, d => d.Name == Name);
         Assert.Empty(Render<EditDevicePage>().FindAll("form"));
+    }
+
+    [Fact]
+    public void Uploaded_document_file_is_found_and_offered_for_download()
+    {
+        var document = App.Add(new Document { Name = Name, Type = DocumentType.SignSafetyInstructions });
+        using (var context = App.Db())
+            App.Add(new DocumentFile { DocumentId = document.Id, LanguageId = context.Languages.First(l => l.IsActive).Id, FileName = Name + ".frx" });
+        File.WriteAllText(Path.Combine(DocumentService.DocumentsDir, Name + ".frx"), "<Report/>");
+        var page = Render<EditDocumentPage>(p => p.Add(x => x.Id, document.Id));
+        page.WaitForAssertion(() => Button(page, "Dateien").Click());
+        var row = page.FindAll("tr").Single(r => r.TextContent.Contains(Name + ".frx"));
+        Assert.False(row.QuerySelectorAll("button").Single(b => b.TextContent.Trim() == "Herunterladen").HasAttribute("disabled"));
     }
 
     [Theory]
