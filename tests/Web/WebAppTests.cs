@@ -4,6 +4,8 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using FluentValidation.Results;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc;
+using SyveTor.Controllers;
 using SyveTor.License;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.States;
@@ -76,6 +78,14 @@ public class WebAppTests
         await Data(await api.DeleteAsync($"/api/person/{personId}"));
         await Data(await api.DeleteAsync($"/api/company/{companyId}"));
         Assert.Equal(HttpStatusCode.Unauthorized, (await (await _app.Serve()).GetAsync($"/api/person/{personId}")).StatusCode);
+    }
+
+    [Fact]
+    public void A_report_template_the_program_copied_is_downloaded()
+    {
+        var file = Assert.IsType<FileStreamResult>(new DownloadController().DownloadFile("Reports/Invite/default_invitation.frx"));
+        using var reader = new StreamReader(file.FileStream);
+        Assert.Contains("<Report", reader.ReadToEnd());
     }
 
     /// <summary>An event of today with the person as attendee holding a badge.</summary>

@@ -15,9 +15,9 @@ public class DownloadController : Controller
     {
         // GetFullPath normalises ".." segments, so the prefix test below sees the real target
         // path.
-        var basePath = Path.GetFullPath(Path.Combine(AppHelpers.GetDataPath(false), "files"));
+        var basePath = Path.GetFullPath(Path.Combine(AppHelpers.GetDataPath(false), "Files"));
         var fullPath = Path.GetFullPath(Path.Combine(basePath, fileName));
-        // A trailing separator is appended so that a sibling folder such as "files2" does not pass
+        // A trailing separator is appended so that a sibling folder such as "Files2" does not pass
         // the prefix test.
         var baseWithSeparator = basePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
         // The comparison is ordinal, so it is case-sensitive even on file systems that ignore
