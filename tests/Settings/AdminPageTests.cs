@@ -8,6 +8,7 @@ using SyveTor.License;
 using SyveTor.Shared.States;
 using SyveTor.Services.Authorization;
 using SyveTor.Shared.Entities;
+using SyveTor.Shared.Helpers;
 using SyveTor.Services;
 
 namespace SyveTor.Tests.Settings;
@@ -92,6 +93,31 @@ public class AdminPageTests : SettingsTest
         page.WaitForAssertion(() => Button(page, "Dateien").Click());
         var row = page.FindAll("tr").Single(r => r.TextContent.Contains(Name + ".frx"));
         Assert.False(row.QuerySelectorAll("button").Single(b => b.TextContent.Trim() == "Herunterladen").HasAttribute("disabled"));
+    }
+
+    [Fact]
+    public void New_print_layout_saves_twice_and_is_the_only_default()
+    {
+        File.WriteAllText(Path.Combine(AppHelpers.ServerFilesPath, "Reports", "Badges", Name + ".frx"), "<Report/>");
+        var page = Render<EditPrintLayoutPage>();
+        Field(page, "Name").Change(Name);
+        Select(Field(page, "Dateiname", "select"), Name + ".frx");
+        Field(page, "Standard").Change(true);
+        page.Find("form").Submit();
+        Field(page, "Name").Change(Name + "b");
+        page.Find("form").Submit();
+
+        using var context = App.Db();
+        try
+        {
+            Assert.Equal([Name + "b"], context.PrintLayouts.Where(l => l.Name.StartsWith(Name)).Select(l => l.Name));
+            Assert.Equal([Name + "b"], context.PrintLayouts.Where(l => l.IsDefault && l.Type == PrintLayoutType.Badge).Select(l => l.Name));
+        }
+        finally
+        {
+            context.PrintLayouts.Where(l => l.Name.StartsWith(Name)).ExecuteDelete();
+            context.PrintLayouts.Where(l => l.FileName == "default_badge.frx").ExecuteUpdate(s => s.SetProperty(l => l.IsDefault, true));
+        }
     }
 
     [Theory]

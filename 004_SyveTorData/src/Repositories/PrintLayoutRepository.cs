@@ -39,6 +39,9 @@ public class PrintLayoutRepository
             PrintLayoutEditDto.CopyTo(data, layout);
 
             await context.SaveChangesAsync(ct);
+            // A layout saved as default takes the flag from the others.
+            if (layout.IsDefault)
+                await SetDefault(layout.Id, ct);
 
             return layout.Id;
         }
