@@ -88,6 +88,24 @@ public class WebAppTests
         Assert.Contains("<Report", reader.ReadToEnd());
     }
 
+    [Fact]
+    public async Task The_welcome_screen_feed_names_the_event_its_contact_and_participants()
+    {
+        var api = await ClientWithToken();
+        _app.Get<LicenseStateProvider>().License.AddModule(ApplicationModule.WelcomeScreen);
+        var type = _app.Add(new AttendeeType { Name = $"T{Guid.NewGuid():N}"[..20], DefaultLayoutId = 1 });
+        var location = _app.Add(new Client { Name = $"C{Guid.NewGuid():N}", Locations = { new Location { Name = "Main" } } }).Locations.Single();
+        var host = _app.Add(new Person { FirstName = "Eva", LastName = "Host" });
+        var guest = _app.Add(new Person { FirstName = "Tom", LastName = "Guest", Company = new Company { Name = $"Acme {type.Name}" } });
+        var visit = _app.Add(new Event { Description = $"Feed {type.Name}", ContactPersonId = host.Id, AttendeeTypeId = type.Id, LocationId = location.Id,
+            StartDate = DateTime.Now, EndDate = DateTime.Now.AddHours(1), Attendees = { new Attendee { PersonId = guest.Id, AttendeeTypeId = type.Id, LastName = "Guest" } } });
+
+        var feed = (await Data(await api.GetAsync("/api/wesual/15")))!["events"]!.AsArray().Single(e => (int)e!["id"]! == visit.Id)!;
+        Assert.Equal((visit.Description, "Eva Host"), ((string)feed["name"]!, (string)feed["contact"]!["name"]!));
+        var participant = feed["participants"]!.AsArray().Single()!;
+        Assert.Equal(("Tom Guest", $"Acme {type.Name}"), ((string)participant["name"]!, (string)participant["company"]!["name"]!));
+    }
+
     /// <summary>An event of today with the person as attendee holding a badge.</summary>
     private (string BadgeNumber, int LocationId) CheckInData(int personId)
     {
