@@ -84,6 +84,25 @@ public class ReportTests : IDisposable
         Assert.DoesNotContain("Absent", text);
     }
 
+    [Fact]
+    public void The_invitation_shows_the_invitee_the_event_its_time_and_the_invitation_code()
+    {
+        var ev = _db.Add(new Event
+        {
+            Description = "Audit", StartDate = new DateTime(2025, 3, 4, 9, 0, 0), EndDate = new DateTime(2025, 3, 4, 11, 30, 0), ContactPerson = new Person { LastName = "Host" },
+            AttendeeType = new AttendeeType { Name = "Guest", DefaultLayout = new PrintLayout { Name = "Badge", FileName = "default_badge.frx" } },
+            LocationId = _db.Add(new Client { Name = "Site", Locations = { new Location { Name = "Main" } } }).Locations.Single().Id
+        });
+        var guest = _db.Add(new Person { FirstName = "Tom", LastName = "Guest" });
+        var invite = _db.Add(new Invitation { InvitationCode = Invitation.GenerateInvitationCode(), PersonId = guest.Id, EventId = ev.Id });
+        var file = Path.Combine(Root, $"invitation{invite.Id}.pdf");
+        using (var pdf = Get<ReportService>().GenerateInvitation(invite.Id))
+            File.WriteAllBytes(file, pdf.ToArray());
+
+        var text = Pdf.Text(file);
+        Assert.All(new[] { "Tom Guest", "Audit", "2025-03-04 09:00:00", "2025-03-04 11:30:00", invite.InvitationCode! }, s => Assert.Contains(s, text));
+    }
+
     [Theory]
     [InlineData("default_badge.frx", JobStatus.Success)]
     [InlineData("missing_badge.frx", JobStatus.Failed)]
