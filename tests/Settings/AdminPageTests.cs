@@ -10,6 +10,8 @@ using SyveTor.License;
 using SyveTor.Shared.States;
 using SyveTor.Services.Authorization;
 using SyveTor.Shared.Entities;
+using SyveTor.Shared.Helpers;
+using SyveTor.Services;
 
 namespace SyveTor.Tests.Settings;
 
@@ -80,6 +82,44 @@ public class AdminPageTests : SettingsTest
         page.Find("form").Submit();
         Assert.Contains(context.Devices, d => d.Name == Name);
         Assert.Empty(Render<EditDevicePage>().FindAll("form"));
+    }
+
+    [Fact]
+    public void Uploaded_document_file_is_found_and_offered_for_download()
+    {
+        var document = App.Add(new Document { Name = Name, Type = DocumentType.SignSafetyInstructions });
+        using (var context = App.Db())
+            App.Add(new DocumentFile { DocumentId = document.Id, LanguageId = context.Languages.First(l => l.IsActive).Id, FileName = Name + ".frx" });
+        File.WriteAllText(Path.Combine(DocumentService.DocumentsDir, Name + ".frx"), "<Report/>");
+        var page = Render<EditDocumentPage>(p => p.Add(x => x.Id, document.Id));
+        page.WaitForAssertion(() => Button(page, "Dateien").Click());
+        var row = page.FindAll("tr").Single(r => r.TextContent.Contains(Name + ".frx"));
+        Assert.False(row.QuerySelectorAll("button").Single(b => b.TextContent.Trim() == "Herunterladen").HasAttribute("disabled"));
+    }
+
+    [Fact]
+    public void New_print_layout_saves_twice_and_is_the_only_default()
+    {
+        File.WriteAllText(Path.Combine(AppHelpers.ServerFilesPath, "Reports", "Badges", Name + ".frx"), "<Report/>");
+        var page = Render<EditPrintLayoutPage>();
+        Field(page, "Name").Change(Name);
+        Select(Field(page, "Dateiname", "select"), Name + ".frx");
+        Field(page, "Standard").Change(true);
+        page.Find("form").Submit();
+        Field(page, "Name").Change(Name + "b");
+        page.Find("form").Submit();
+
+        using var context = App.Db();
+        try
+        {
+            Assert.Equal([Name + "b"], context.PrintLayouts.Where(l => l.Name.StartsWith(Name)).Select(l => l.Name));
+            Assert.Equal([Name + "b"], context.PrintLayouts.Where(l => l.IsDefault && l.Type == PrintLayoutType.Badge).Select(l => l.Name));
+        }
+        finally
+        {
+            context.PrintLayouts.Where(l => l.Name.StartsWith(Name)).ExecuteDelete();
+            context.PrintLayouts.Where(l => l.FileName == "default_badge.frx").ExecuteUpdate(s => s.SetProperty(l => l.IsDefault, true));
+        }
     }
 
     [Theory]

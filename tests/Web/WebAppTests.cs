@@ -5,6 +5,8 @@ using System.Text.Json.Nodes;
 using FluentValidation.Results;
 using IdentityManagement.Models;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc;
+using SyveTor.Controllers;
 using SyveTor.License;
 using SyveTor.Middlewares;
 using SyveTor.Models;
@@ -96,6 +98,32 @@ public class WebAppTests
         var jobs = await browser.GetAsync($"/login?key={key}");
         Assert.Equal("/jobs", jobs.RequestMessage!.RequestUri!.AbsolutePath);
         Assert.Contains("Tools", await jobs.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public void A_report_template_the_program_copied_is_downloaded()
+    {
+        var file = Assert.IsType<FileStreamResult>(new DownloadController().DownloadFile("Reports/Invite/default_invitation.frx"));
+        using var reader = new StreamReader(file.FileStream);
+        Assert.Contains("<Report", reader.ReadToEnd());
+    }
+
+    [Fact]
+    public async Task The_welcome_screen_feed_names_the_event_its_contact_and_participants()
+    {
+        var api = await ClientWithToken();
+        _app.Get<LicenseStateProvider>().License.AddModule(ApplicationModule.WelcomeScreen);
+        var type = _app.Add(new AttendeeType { Name = $"T{Guid.NewGuid():N}"[..20], DefaultLayoutId = 1 });
+        var location = _app.Add(new Client { Name = $"C{Guid.NewGuid():N}", Locations = { new Location { Name = "Main" } } }).Locations.Single();
+        var host = _app.Add(new Person { FirstName = "Eva", LastName = "Host" });
+        var guest = _app.Add(new Person { FirstName = "Tom", LastName = "Guest", Company = new Company { Name = $"Acme {type.Name}" } });
+        var visit = _app.Add(new Event { Description = $"Feed {type.Name}", ContactPersonId = host.Id, AttendeeTypeId = type.Id, LocationId = location.Id,
+            StartDate = DateTime.Now, EndDate = DateTime.Now.AddHours(1), Attendees = { new Attendee { PersonId = guest.Id, AttendeeTypeId = type.Id, LastName = "Guest" } } });
+
+        var feed = (await Data(await api.GetAsync("/api/wesual/15")))!["events"]!.AsArray().Single(e => (int)e!["id"]! == visit.Id)!;
+        Assert.Equal((visit.Description, "Eva Host"), ((string)feed["name"]!, (string)feed["contact"]!["name"]!));
+        var participant = feed["participants"]!.AsArray().Single()!;
+        Assert.Equal(("Tom Guest", $"Acme {type.Name}"), ((string)participant["name"]!, (string)participant["company"]!["name"]!));
     }
 
     /// <summary>An event of today with the person as attendee holding a badge.</summary>
