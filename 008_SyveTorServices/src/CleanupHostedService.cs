@@ -34,8 +34,8 @@ public class CleanUpHostedService : IHostedService, IDisposable
     private readonly PersonDocumentService _personDocumentService;
     private readonly PersonRepository _personRepo;
     /// <summary>
-    /// Long-lived scope: the repositories, services and DbContext resolved through it are shared by
-    /// all cleanup runs.
+    /// Long-lived scope: the repositories and services resolved through it are shared by all
+    /// cleanup runs.
     /// </summary>
     private readonly IServiceScope _scope;
     private readonly IServiceProvider _serviceProvider;
@@ -73,6 +73,8 @@ public class CleanUpHostedService : IHostedService, IDisposable
     {
         _logger.LogInformation("CleanUp Service is starting ...");
         InitService();
+        // Schedules the daily clean-up from the stored settings, as a settings change does.
+        OnSettingsChanged(this, new SettingsChangedEventArgs(_settingsContainer));
         return Task.CompletedTask;
     }
 
@@ -96,8 +98,6 @@ public class CleanUpHostedService : IHostedService, IDisposable
     private void InitService()
     {
         SettingsService.SettingsChanged += OnSettingsChanged;
-        // No timer is created here; the first cleanup is only scheduled after a SystemSettings
-        // change is raised.
         _isInitialized = true; // Enable timer!
     }
 
@@ -223,7 +223,7 @@ public class CleanUpHostedService : IHostedService, IDisposable
         try
         {
             // Log is Server generated, no need to authenticate. No UserProfileId.
-            using var dbContext = _scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
+            using var dbContext = _scope.ServiceProvider.GetRequiredService<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
             var logEntriesRemoved = dbContext.Log
                 .Where(p => EF.Functions.DateDiffDay(p.Timestamp, DateTime.Today) >= 30)
                 .ExecuteDelete();

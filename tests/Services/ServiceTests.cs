@@ -210,4 +210,49 @@ public class ServiceTests
             .OrderBy(p => p.FirstName).Select(p => ValueTuple.Create(p.FirstName!, p.Company!.Name, p.Source!)));
         Assert.Equal(new[] { _p + " GmbH" }, db.Companies.Where(c => c.Name.StartsWith(_p)).Select(c => c.Name));
     }
+
+    /// <summary>Saves the clean-up time a second ahead, as the settings page does, and returns the clean-up job run after it.</summary>
+    private static async Task<Job?> CleanUpAtNextSecond(Func<Task>? afterSave = null)
+    {
+        var settings = App.Get<SettingsService>();
+        var system = settings.GetSettings<SystemSettings>();
+        system.Value.StartTime = DateTime.Now.AddSeconds(1).TimeOfDay;
+        await using var db = Db();
+        var last = await db.Jobs.MaxAsync(j => (int?)j.Id) ?? 0;
+        settings.UpdateSettings(system);
+        if (afterSave != null) await afterSave();
+        Job? job = null;
+        for (var i = 0; i < 50 && job?.Status is null or JobStatus.Running; i++)
+        {
+            await Task.Delay(100);
+            job = await db.Jobs.AsNoTracking().SingleOrDefaultAsync(j => j.Type == JobType.CleanUp && j.Id > last);
+        }
+        return job;
+    }
+
+    [Fact]
+    public async Task The_clean_up_runs_at_the_stored_time_after_a_start()
+    {
+        CleanUpHostedService? cleanUp = null;
+        // Made and started after the time was saved, as after a restart.
+        var job = await CleanUpAtNextSecond(() => (cleanUp = ActivatorUtilities.CreateInstance<CleanUpHostedService>(App.Services)).StartAsync(default));
+        await cleanUp!.StopAsync(default);
+        cleanUp.Dispose();
+        Assert.Equal(JobStatus.Success, job?.Status);
+    }
+
+    [Fact]
+    public async Task A_second_clean_up_in_the_same_process_trims_the_log_again()
+    {
+        using var cleanUp = ActivatorUtilities.CreateInstance<CleanUpHostedService>(App.Services);
+        await cleanUp.StartAsync(default);
+        for (var run = 0; run < 2; run++)
+        {
+            App.Add(new LogEntry { Timestamp = DateTime.Today.AddDays(-40), Message = _p });
+            Assert.Equal(JobStatus.Success, (await CleanUpAtNextSecond())?.Status);
+            await using var db = Db();
+            Assert.False(db.Log.Any(l => l.Message == _p), $"run {run + 1} left the old log entry");
+        }
+        await cleanUp.StopAsync(default);
+    }
 }
