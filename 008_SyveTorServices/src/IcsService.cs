@@ -16,16 +16,18 @@ public class IcsService : IDisposable
     private readonly InvitationService _invitationService;
     private readonly JobService _jobService;
     private readonly ILogger _logger;
+    private readonly IServiceScopeFactory _scopeFactory;
     private Settings<ImapSettings> _icsSettings;
 
     public IcsService(IDbContextFactory<ApplicationDbContext> contextFactory, InvitationService invitationService, JobService jobService,
-        Settings<ImapSettings> icsSettings, ILogger<IcsService> logger)
+        Settings<ImapSettings> icsSettings, ILogger<IcsService> logger, IServiceScopeFactory scopeFactory)
     {
         _contextFactory = contextFactory;
         _invitationService = invitationService;
         _jobService = jobService;
         _logger = logger;
         _icsSettings = icsSettings;
+        _scopeFactory = scopeFactory;
         SettingsService.SettingsChanged += SettingsChanged;
     }
 
@@ -53,8 +55,10 @@ public class IcsService : IDisposable
                 await _jobService.UpdateJobAsync(jobId, JobStatus.Success, $"Skipped ({skip}): {message.Subject}", ct);
                 return;
             }
+            // Each mail gets an InvitationService of its own, with the settings in force now.
+            using var scope = _scopeFactory.CreateScope();
             foreach (var calendar in calendars)
-                await _invitationService.CreateOrUpdateEvent(calendar, ct);
+                await scope.ServiceProvider.GetRequiredService<InvitationService>().CreateOrUpdateEvent(calendar, ct);
             await _jobService.UpdateJobAsync(jobId, JobStatus.Success, message.Subject, ct);
         }
         catch (Exception e)

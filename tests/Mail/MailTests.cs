@@ -11,12 +11,15 @@ using MimeKit;
 using SyveTor.Data;
 using SyveTor.Services;
 using SyveTor.Services.MailSender;
+using SyveTor.Services.Settings;
 using SyveTor.Shared.Entities;
+using SyveTor.Shared.Enums;
 using SyveTor.Shared.Helpers;
 using SyveTor.Shared.Mapping;
 using SyveTor.Shared.States;
 using SyveTor.Shared.TransferObjects;
 using SyveTor.Tests.Data;
+using SyveTor.Tests.Web;
 
 namespace SyveTor.Tests.Mail;
 
@@ -120,37 +123,61 @@ public class MailTests : IDisposable
     {
         var host = Host();
         NewEvent(host);
-        var message = new MimeMessage { Subject = "Besuch", From = { MailboxAddress.Parse(sender) } };
-        message.Body = new Multipart("mixed") { new TextPart("plain") { Text = "Einladung" }, new TextPart("calendar") { Text = """
-            BEGIN:VCALENDAR
-            VERSION:2.0
-            PRODID:test
-            METHOD:REQUEST
-            BEGIN:VEVENT
-            UID:visit-42
-            DTSTAMP:20250301T080000Z
-            DTSTART:20250310T080000Z
-            DTEND:20250310T100000Z
-            SUMMARY:Lieferantenbesuch
-            ORGANIZER;CN=Eva Host:mailto:host@localhost
-            ATTENDEE;CN=Tom Guest:mailto:guest@example.org
-            ATTENDEE;CN=Inbox:mailto:inbox@localhost
-            END:VEVENT
-            END:VCALENDAR
-            """.Replace("\n", "\r\n") } };
-
-        await Get<IcsService>().ParseMessage(message);
+        await Get<IcsService>().ParseMessage(IcsMail(sender, "host@localhost", "visit-42", "guest@example.org", "inbox@localhost"));
 
         await using var context = _db.Factory.CreateDbContext();
         var ev = await context.Events.Include(e => e.Attendees).SingleOrDefaultAsync(e => e.ExtUid == "visit-42");
         Assert.Equal(imported, ev != null);
         if (ev != null)
         {
-            Assert.Equal(("Lieferantenbesuch", host.Id), (ev.Description, ev.ContactPersonId));
+            Assert.Equal(("Lieferantenbesuch", host.Id, EventSource.Ics), (ev.Description, ev.ContactPersonId, ev.Source));
             Assert.Equal(new DateTime(2025, 3, 10, 8, 0, 0, DateTimeKind.Utc).ToLocalTime(), ev.StartDate);
             Assert.Equal("guest@example.org", context.Persons.Single(p => p.Id == ev.Attendees.Single().PersonId).EmailAddress);
         }
         Assert.Equal(JobStatus.Success, context.Jobs.Single(j => j.Type == JobType.IcsJob).Status);
+    }
+
+    /// <summary>A mail from <paramref name="sender"/> with a REQUEST from <paramref name="host"/> that lists the attendees.</summary>
+    private static MimeMessage IcsMail(string sender, string host, string uid, params string[] attendees)
+    {
+        var message = new MimeMessage { Subject = "Besuch", From = { MailboxAddress.Parse(sender) } };
+        message.Body = new Multipart("mixed") { new TextPart("plain") { Text = "Einladung" }, new TextPart("calendar") { Text = $"""
+            BEGIN:VCALENDAR
+            VERSION:2.0
+            PRODID:test
+            METHOD:REQUEST
+            BEGIN:VEVENT
+            UID:{uid}
+            DTSTAMP:20250301T080000Z
+            DTSTART:20250310T080000Z
+            DTEND:20250310T100000Z
+            SUMMARY:Lieferantenbesuch
+            ORGANIZER;CN=Eva Host:mailto:{host}
+            {string.Concat(attendees.Select(a => $"ATTENDEE;CN={a}:mailto:{a}\n"))}END:VEVENT
+            END:VCALENDAR
+            """.Replace("\n", "\r\n") } };
+        return message;
+    }
+
+    [Fact]
+    public async Task An_ics_mail_is_handled_with_the_inbox_address_saved_after_the_start()
+    {
+        // As the program joins it: the receiver's IcsService is made at start, the inbox address saved later.
+        var app = TestApp.Shared;
+        var ics = app.Services.CreateScope().ServiceProvider.GetRequiredService<IcsService>();
+        var p = "ML" + Guid.NewGuid().ToString("N")[..8];
+        var settings = app.Get<SettingsService>();
+        var imap = settings.GetSettings<ImapSettings>();
+        imap.Value.IcsMailAddress = p + "@localhost";
+        settings.UpdateSettings(imap);
+        app.Add(new Person { LastName = p, EmailAddress = p + "-host@localhost", CanHost = true });
+        app.Add(new Client { Name = p, Locations = { new Location { Name = p, IsDefault = true } } });
+
+        await ics.ParseMessage(IcsMail(p + "-host@localhost", p + "-host@localhost", p, p + "-a@example.org", p + "-b@example.org", p + "@localhost"));
+
+        await using var db = app.Db();
+        Assert.Equal(new[] { p + "-a@example.org", p + "-b@example.org" },
+            db.Attendees.Where(a => a.Event.ExtUid == p).Select(a => a.Person!.EmailAddress!).Order());
     }
 
     [Theory]

@@ -85,6 +85,7 @@ public class EventEditRepository(IDbContextFactory<ApplicationDbContext> context
         if (data == null)
         {
             data = new EditEventDto();
+            data.Source = Shared.Enums.EventSource.Ics;
             data.AttendeeTypeId = await context.AttendeeTypes.Where(p => p.IsDefault).Select(p => p.Id).FirstAsync(ct);
             data.LocationId = await context.Locations.Where(p => p.IsDefault).Select(p => p.Id).FirstAsync(ct);
         }
