@@ -4,7 +4,12 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using FluentValidation.Results;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using SyveTor.License;
+using SyveTor.Models;
+using SyveTor.Services;
+using SyveTor.Services.LdapAuthentication;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.States;
 
@@ -40,6 +45,28 @@ public class WebAppTests
     {
         Assert.True(response.IsSuccessStatusCode, $"{response.StatusCode} {await response.Content.ReadAsStringAsync()}");
         return (await response.Content.ReadFromJsonAsync<JsonObject>())!["data"];
+    }
+
+    [Fact]
+    public async Task A_name_ending_with_the_directory_domain_signs_in_against_the_directory_only()
+    {
+        var name = $"ldap{Guid.NewGuid():N}"[..12] + "@syvetor.test";
+        var users = _app.Get<UserManager<ApplicationUser>>();
+        var user = new ApplicationUser { UserName = name };
+        Assert.True((await users.CreateAsync(user, "Secret-123")).Succeeded);
+        await users.AddToRoleAsync(user, ApplicationRole.ADMIN);
+        // No directory listens on port 1 of the loopback address.
+        LoginService Login(string domain)
+        {
+            var services = _app.Services.CreateScope().ServiceProvider;
+            var ldap = Options.Create(new LdapConfiguration { Path = "127.0.0.1:1", UserDomainName = domain });
+            return ActivatorUtilities.CreateInstance<LoginService>(services, ldap, ActivatorUtilities.CreateInstance<LdapAuthenticationService>(services, ldap));
+        }
+
+        Assert.True((await Login("@other.test").LogInAsync(new LoginModel { Username = name, Password = "Secret-123" })).Succeeded);
+        var model = new LoginModel { Username = name, Password = "Secret-123" };
+        Assert.False((await Login("@syvetor.test").LogInAsync(model)).Succeeded);
+        Assert.Equal("Der Benutzername oder das Password ist falsch.", model.Error);
     }
 
     [Fact]
