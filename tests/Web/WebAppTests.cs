@@ -12,8 +12,8 @@ using SyveTor.Controllers;
 using SyveTor.License;
 using SyveTor.Middlewares;
 using SyveTor.Models;
-using SyveTor.Services.LdapAuthentication;
 using SyveTor.Services;
+using SyveTor.Services.LdapAuthentication;
 using SyveTor.Shared.Entities;
 using SyveTor.Shared.States;
 
