@@ -46,7 +46,8 @@ public class DashboardTests : PageTest
         var page = Render<Home>();
         page.WaitForAssertion(() => Assert.Equal(["1", "2", "0", "2"],
             page.FindAll("tr").Single(r => r.TextContent.Contains(_name)).QuerySelectorAll("td").Skip(1).Take(4).Select(c => c.TextContent.Trim())), Wait);
-        Assert.Contains("Hallo, admin!", page.Markup);
+        // The greeting names the signed-in user by name, else by login name (other page tests may give "admin" a name).
+        Assert.Contains($"Hallo, {App.Db().Users.SingleOrDefault(u => u.UserName == "admin")?.Name ?? "admin"}!", page.Markup);
     }
 
     [Fact]
