@@ -1,5 +1,6 @@
 using Bunit;
 using Bunit.TestDoubles;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Identity;
 using FluentValidation.Results;
 using Microsoft.EntityFrameworkCore;
@@ -98,21 +99,35 @@ public class AdminPageTests : SettingsTest
     }
 
     [Fact]
-    public void New_print_layout_saves_twice_and_is_the_only_default()
+    public void New_print_layout_opens_under_its_route_and_Neu_adds_another_as_the_only_default()
     {
-        File.WriteAllText(Path.Combine(AppHelpers.ServerFilesPath, "Reports", "Badges", Name + ".frx"), "<Report/>");
-        var page = Render<EditPrintLayoutPage>();
+        foreach (var file in new[] { Name + ".frx", Name + "b.frx" })
+            File.WriteAllText(Path.Combine(AppHelpers.ServerFilesPath, "Reports", "Badges", file), "<Report/>");
+        var navigation = Services.GetRequiredService<NavigationManager>();
+        var page = Render<EditPrintLayoutPage>(p => p.Add(x => x.Id, 0));
         Field(page, "Name").Change(Name);
         Select(Field(page, "Dateiname", "select"), Name + ".frx");
-        Field(page, "Standard").Change(true);
         page.Find("form").Submit();
+        var id = int.Parse(navigation.Uri.Split('/').Last());
+        page.Render(p => p.Add(x => x.Id, id));
+        Field(page, "Name").Change(Name + "a");
+        page.Find("form").Submit();
+        Assert.EndsWith($"/edit/printlayout/{id}", navigation.Uri);
+
+        Button(page, "Neu").Click();
+        Assert.EndsWith("/edit/printlayout/0", navigation.Uri);
+        page.Render(p => p.Add(x => x.Id, 0));
+        Assert.Equal("", Field(page, "Name").GetAttribute("value") ?? "");
         Field(page, "Name").Change(Name + "b");
+        Select(Field(page, "Dateiname", "select"), Name + "b.frx");
+        Field(page, "Standard").Change(true);
         page.Find("form").Submit();
 
         using var context = App.Db();
         try
         {
-            Assert.Equal([Name + "b"], context.PrintLayouts.Where(l => l.Name.StartsWith(Name)).Select(l => l.Name));
+            Assert.Equal([Name + "a", Name + "b"], context.PrintLayouts.Where(l => l.Name.StartsWith(Name)).OrderBy(l => l.Id).Select(l => l.Name));
+            Assert.Equal(Name + "a", context.PrintLayouts.Find(id)!.Name);
             Assert.Equal([Name + "b"], context.PrintLayouts.Where(l => l.IsDefault && l.Type == PrintLayoutType.Badge).Select(l => l.Name));
         }
         finally
