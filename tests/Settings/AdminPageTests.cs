@@ -1,3 +1,4 @@
+using DevExpress.Blazor;
 using Bunit;
 using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Components;
@@ -86,14 +87,15 @@ public class AdminPageTests : SettingsTest
     }
 
     [Fact]
-    public void Uploaded_document_file_is_found_and_offered_for_download()
+    public async Task Uploaded_document_file_is_listed_and_offered_for_download()
     {
         var document = App.Add(new Document { Name = Name, Type = DocumentType.SignSafetyInstructions });
-        using (var context = App.Db())
-            App.Add(new DocumentFile { DocumentId = document.Id, LanguageId = context.Languages.First(l => l.IsActive).Id, FileName = Name + ".frx" });
-        File.WriteAllText(Path.Combine(DocumentService.DocumentsDir, Name + ".frx"), "<Report/>");
+        Directory.CreateDirectory(DocumentService.UploadsDir);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "Templates", "Documents", "form.frx"), Path.Combine(DocumentService.UploadsDir, Name + ".frx"));
         var page = Render<EditDocumentPage>(p => p.Add(x => x.Id, document.Id));
         page.WaitForAssertion(() => Button(page, "Dateien").Click());
+        var upload = page.FindComponents<DxUpload>().First().Instance;
+        await page.InvokeAsync(() => upload.FileUploaded.InvokeAsync(new FileUploadEventArgs(new UploadFileInfo(Name + ".frx", 1))));
         var row = page.FindAll("tr").Single(r => r.TextContent.Contains(Name + ".frx"));
         Assert.False(row.QuerySelectorAll("button").Single(b => b.TextContent.Trim() == "Herunterladen").HasAttribute("disabled"));
     }

@@ -104,7 +104,8 @@ public partial class DocumentForm : ComponentBase
         {
             await Service.AddOrUpdateReportFile(_value, e.FileInfo.Name, e.LanguageId);
             await OnUploadFinished.InvokeAsync();
-            UpdateFilesTabIconCssClass();
+            // The files tab lists the uploaded file: the document is read again with its files.
+            await OnParametersSetAsync();
             await InvokeAsync(StateHasChanged);
         }
         catch (ServiceException ex)
@@ -122,7 +123,7 @@ public partial class DocumentForm : ComponentBase
         {
             await Service.AddOrUpdateVideoFile(_value, e.FileInfo.Name, e.LanguageId);
             await OnUploadFinished.InvokeAsync();
-            UpdateFilesTabIconCssClass();
+            await OnParametersSetAsync();
             await InvokeAsync(StateHasChanged);
         }
         catch (ServiceException ex)
