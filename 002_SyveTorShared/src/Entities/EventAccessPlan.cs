@@ -27,16 +27,16 @@ public class EventAccessPlan : Entity
     public int Days { get; set; } // no date entity for flexibility reasons
 
     /// <summary>
-    /// The Range of 0 to 2359 is applied to a TimeSpan, while the message describes a value in HHMM
+    /// The Range of 00:00 to 23:59 is applied to a TimeSpan, while the message describes a value in HHMM
     /// form.
     /// </summary>
     [Required]
-    [Range(0, 2359, ErrorMessage = "The time has to be between 0 and 2359")]
+    [Range(typeof(TimeSpan), "00:00", "23:59", ErrorMessage = "The time has to be between 0 and 2359")]
     [Description("The time after which the access is granted.")]
     public TimeSpan StartTime { get; set; }
 
     [Required]
-    [Range(0, 2359, ErrorMessage = "The time has to be between 0 and 2359")]
+    [Range(typeof(TimeSpan), "00:00", "23:59", ErrorMessage = "The time has to be between 0 and 2359")]
     [Description("The time until the access is granted.")]
     public TimeSpan EndTime { get; set; }
 }
