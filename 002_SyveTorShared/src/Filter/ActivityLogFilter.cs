@@ -90,7 +90,7 @@ namespace SyveTor.Shared.Filter
         /// still counts as set.
         /// </summary>
         public override bool IsModified => _filterText != null || _startDate != null || _endDate != null ||
-                                           _objectReference != null || _objectType != null;
+                                           _objectReference != null || _objectType != null || _activity != null;
 
         /// <summary>
         /// Static, so the wrapped values are built once and shared by every filter instance.
