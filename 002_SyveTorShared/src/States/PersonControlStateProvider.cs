@@ -36,13 +36,13 @@ namespace SyveTor.Shared.States
                             return _empty;
                         }
                             
-                        // The filtered and unfiltered results are live views of the list,
-                        // evaluated after the lock has been released.
+                        // The filtered and unfiltered results are copies of the list,
+                        // taken while the lock is held.
                         if (locationId is > 0)
                         {
-                            return _entriesIn.Where(p => p.LocationId == locationId);
+                            return _entriesIn.Where(p => p.LocationId == locationId).ToList();
                         }
-                        return _entriesIn;
+                        return _entriesIn.ToList();
                     }
                 default:
                     lock (_lock)
@@ -54,9 +54,9 @@ namespace SyveTor.Shared.States
                             
                         if (locationId is > 0)
                         {
-                            return _entriesOut.Where(p => p.LocationId == locationId);
+                            return _entriesOut.Where(p => p.LocationId == locationId).ToList();
                         }
-                        return _entriesOut;
+                        return _entriesOut.ToList();
                     }
             }
         }
