@@ -37,9 +37,8 @@ namespace SyveTor.Shared.States
         {
             lock (_lock)
             {
-                // The query is deferred, so it runs after the lock is released; callers
-                // enumerating it race with writers.
-                return _hashSet.Where(a => a.Events.Any(e => e.Value.EventId == eventId));
+                // The query is evaluated inside the lock, so callers receive a snapshot.
+                return _hashSet.Where(a => a.Events.Any(e => e.Value.EventId == eventId)).ToList();
             }
         }
 
@@ -182,8 +181,7 @@ namespace SyveTor.Shared.States
         {
             lock (_lock)
             {
-                // The returned query is lazy over the live set; it is evaluated outside the lock
-                // when enumerated.
+                // The query is evaluated inside the lock, so callers receive a snapshot of the set.
                 IQueryable<PresenceDto> query = _hashSet.AsQueryable();
 
                 if (filter != null)
@@ -191,7 +189,7 @@ namespace SyveTor.Shared.States
 
                 // A null filter returns every entry; the result is never null despite the nullable
                 // return type.
-                return query;
+                return query.ToList();
             }
         }
 
@@ -209,7 +207,7 @@ namespace SyveTor.Shared.States
                 var filterText = filter.FilterText.ToLower();
                 query = query.Where(p =>
                              p.CompanyName != null && p.CompanyName.ToLower().Contains(filterText) ||
-                             p.FirstName != null && (p.FirstName.ToLower() + ' ' + p.LastName.ToLower()).Contains(filterText) ||
+                             p.FirstName != null && (p.FirstName.ToLower() + ' ' + (p.LastName ?? "").ToLower()).Contains(filterText) ||
                              p.LastName != null && p.LastName.ToLower().Contains(filterText));
             }
 
