@@ -21,11 +21,11 @@ public class BadgeListDto : BaseDto
     public BadgeListDto(Badge value) => CopyTo(value, this);
 
     /// <summary>
-    /// Id is not set here, so a DTO built this way keeps Id 0; event, location and attendee fields
-    /// stay null unless the mapping register fills them.
+    /// Event, location and attendee fields stay null unless the mapping register fills them.
     /// </summary>
     public static void CopyTo(Badge source, BadgeListDto target)
     {
+        target.Id = source.Id;
         target.BadgeNumber = source.BadgeNumber;
         target.CreatedAt = source.CreatedAt;
         target.IsActive = source.IsActive;
