@@ -38,12 +38,13 @@ public class EditBadgeDto : BaseDto
     public EditBadgeDto(Badge value) => CopyTo(value, this);
 
     /// <summary>
-    /// PersonId is not read into the DTO, so it stays null; saving it back then clears the badge's
+    /// PersonId is read into the DTO, so saving it back keeps the badge's
     /// person.
     /// </summary>
     public static void CopyTo(Badge source, EditBadgeDto target)
     {
         target.Id = source.Id;
+        target.PersonId = source.PersonId;
         target.ExternalBadgeRef = source.ExternalBadgeRef;
         target.ExternalPersonRef = source.ExternalPersonRef;
         target.IsActive = source.IsActive;
@@ -64,7 +65,7 @@ public class EditBadgeDto : BaseDto
         target.AttendeeId = source.AttendeeId;
         target.PrintLayoutId = source.PrintLayoutId;
         target.AttendeeId = source.AttendeeId;
-        // Assigned here but not in the entity-to-DTO copy above, so a round trip does not preserve
+        // Assigned here and in the entity-to-DTO copy above, so a round trip preserves
         // it.
         target.PersonId = source.PersonId;
     }
