@@ -275,9 +275,9 @@ namespace SyveTor.Data
             {
                 // This runs before the state filter, so every tracked person passes through it,
                 // unchanged ones included.
-                if (entry is EntityEntry<Person> personEntry)
+                if (entry.Entity is Person person)
                 {
-                    Data.EntityConfiguration.PersonConfiguration.BeforeSave(personEntry);
+                    Data.EntityConfiguration.PersonConfiguration.BeforeSave(Entry(person));
                 }
 
                 // Only added, modified and deleted entries can produce change entries.
