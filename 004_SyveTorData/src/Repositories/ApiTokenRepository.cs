@@ -69,9 +69,10 @@ public class ApiTokenRepository
         
         // ExecuteUpdateAsync sends one UPDATE straight to the database without loading or tracking
         // the row. A missing id updates nothing and does not throw.
-        await context.ApiTokens.Where(p => p.Id == id).ExecuteUpdateAsync(setter => setter.SetProperty(p => p.IsActive, false), ct);
+        var updated = await context.ApiTokens.Where(p => p.Id == id).ExecuteUpdateAsync(setter => setter.SetProperty(p => p.IsActive, false), ct);
         
-        return await context.SaveChangesAsync(ct);
+        await context.SaveChangesAsync(ct);
+        return updated;
     }
     
     public async Task UpdateUserAsync(string token)
