@@ -81,10 +81,10 @@ public class AttendeeTypeRepository(IDbContextFactory<ApplicationDbContext> cont
     public async Task<List<SelectAttendeeTypeDto>> GetSelectAsync(int locationId, CancellationToken ct = default)
     {
         await using ApplicationDbContext context = await _contextFactory.CreateDbContextAsync(ct);
-        // Unlike GetDefaultIdAsync and IsInLocationAsync, a LocationId of 0 is not treated as
+        // As in GetDefaultIdAsync and IsInLocationAsync, a LocationId of 0 is treated as
         // shared here.
         List<SelectAttendeeTypeDto> list = await context.AttendeeTypes.Where(p => p.IsBlocked != true &&
-            (p.LocationId == locationId || p.LocationId == null))
+            (p.LocationId == locationId || p.LocationId == null || p.LocationId == 0))
             .Select(p => new SelectAttendeeTypeDto
             {
                 Id = p.Id,
