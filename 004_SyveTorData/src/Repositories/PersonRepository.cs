@@ -266,7 +266,7 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
             if (!string.IsNullOrWhiteSpace(selfRegisterPerson.EmailAddress))
                 queryResult = queryResult.Where(a =>
                     a.EmailAddress != null &&
-                    EF.Functions.Like(a.EmailAddress, selfRegisterPerson.EmailAddress));
+                    a.EmailAddress.ToLower() == selfRegisterPerson.EmailAddress.ToLower());
         }
         else
         {
@@ -477,10 +477,8 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
         if (filter.IsBlocked.HasValue)
         {
             var blocked = filter.IsBlocked.Value;
-            // Matches a person whose own flag or whose company's flag equals the requested value.
-            // Filtering for not blocked therefore still returns blocked persons at unblocked
-            // companies.
-            query = query.Where(p => p.IsBlocked == blocked || p.Company != null && p.Company.IsBlocked == blocked);
+            // A person counts as blocked when their own flag or their company's flag is set.
+            query = query.Where(p => (p.IsBlocked || p.Company != null && p.Company.IsBlocked) == blocked);
         }
 
         if (filter.IsDeleted.HasValue)
