@@ -275,6 +275,7 @@ namespace SE_Visit.SALTO
                             if (tag != null)
                                 tag.RemoveAll();
 
+                            bNeedsUpdate = true;
                             if (extPermissionIds != null)
                             {
                                 foreach (AccessPermission perms in extPermissionIds)
@@ -347,8 +348,7 @@ namespace SE_Visit.SALTO
                             #endregion
                         }
                     }
-                    // With an empty (non-null) permission list and no changes found, nothing is
-                    // sent back. The cleared lists are then not saved.
+                    // When the record holds no prs element, nothing is sent back.
                     if (bNeedsUpdate)
                     {
                         return (ImportUserDetailPut(xUser, ref res));
@@ -670,14 +670,13 @@ namespace SE_Visit.SALTO
                         byte[] bytes = new byte[500 * 1000];
                         // A single Receive is performed, so a response split across several TCP
                         // segments is cut at the first chunk.
-                        sock.Receive(bytes, sizeCnt, bytes.Length - sizeCnt, SocketFlags.None);
+                        sizeCnt = sock.Receive(bytes, sizeCnt, bytes.Length - sizeCnt, SocketFlags.None);
 
                         //6. Beenden (close())
                         sock.Close();
 
-                        // The whole 500,000-byte buffer is decoded, so the string carries trailing
-                        // NUL characters after the received data.
-                        res = Encoding.GetEncoding("UTF-8").GetString(bytes);
+                        // Only the received bytes are decoded.
+                        res = Encoding.GetEncoding("UTF-8").GetString(bytes, 0, sizeCnt);
                     }
                     catch (SocketException e)
                     {
