@@ -278,7 +278,7 @@ public class AssignPersonDocumentDialog : ComponentBase
         builder.AddComponentParameter(1, "HeaderText", _headerText);
         builder.AddComponentParameter(2, "ShowFooter", true);
         builder.AddComponentParameter(3, "Visible", ShowModal);
-        builder.AddComponentParameter(4, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => { ShowModal = value; }));
+        builder.AddComponentParameter(4, "VisibleChanged", EventCallback.Factory.Create<bool>(this, async value => { var wasShown = ShowModal; ShowModal = value; if (wasShown && !value) { await OnClose.InvokeAsync(_changes); } }));
         builder.AddComponentParameter(5, "Content", new RenderFragment(RenderContent));
         // Sequence 54 is used because the content fragment uses 6 to 53.
         builder.AddComponentParameter(54, "FooterContentTemplate", new RenderFragment<IPopupElementInfo>(context => RenderFooter));
