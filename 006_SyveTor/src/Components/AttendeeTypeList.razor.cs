@@ -58,6 +58,7 @@ public class AttendeeTypeList : ComponentBase, IDisposable
         {
             // A failed save, for example one blocked by a database constraint, is reported as a
             // toast instead of being thrown.
+            _dbContext.ChangeTracker.Clear();
             Toaster.ShowError(e.Message);
         }
         finally
