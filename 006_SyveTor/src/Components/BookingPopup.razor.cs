@@ -1,6 +1,7 @@
 using System.Linq.Expressions;
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -26,6 +27,7 @@ public class BookingPopup : ComponentBase
     [Inject] private InvitationService InvitationService { get; set; }
     [Inject] private ToastService Toast { get; set; }
     [Inject] private IJSRuntime Js { get; set; }
+    [Inject] private AuthenticationStateProvider AuthenticationStateProvider { get; set; }
 
     readonly InputModel _inputModel = new();
     /// <summary>
@@ -351,6 +353,7 @@ public class BookingPopup : ComponentBase
             if (messages.IsSuccess)
             {
                 Toast.ShowSuccess("Person wurde erfolgreich gebucht.");
+                await RefreshAttendeeAsync();
 
             }
             else
@@ -373,6 +376,7 @@ public class BookingPopup : ComponentBase
             if (messages.IsSuccess)
             {
                 Toast.ShowSuccess("Person wurde erfolgreich gebucht.");
+                await RefreshAttendeeAsync();
 
             }
             else
@@ -383,6 +387,17 @@ public class BookingPopup : ComponentBase
         catch (Exception e)
         {
             Toast.ShowError(e.Message);
+        }
+    }
+
+    private async Task RefreshAttendeeAsync()
+    {
+        var ev = await EventService.GetAsync(_bookingModel.EventId, _cts.Token);
+        var attendee = ev.Attendees.FirstOrDefault(a => a.Id == _bookingModel.Attendee.Id);
+        if (attendee is not null)
+        {
+            _bookingModel.Attendee.Status = attendee.Status;
+            _bookingModel.Attendee.LastBooking = attendee.LastBooking;
         }
     }
 
@@ -411,7 +426,7 @@ public class BookingPopup : ComponentBase
     /// </summary>
     private async Task PrintBadge()
     {
-        ClaimsPrincipal user = ClaimsPrincipal.Current;
+        ClaimsPrincipal user = (await AuthenticationStateProvider.GetAuthenticationStateAsync()).User;
         await BadgeService.PrintBadgeAsync(_bookingModel.BadgeId, _bookingModel.LocationId, user, _cts.Token);
     }
     #endregion
@@ -419,7 +434,7 @@ public class BookingPopup : ComponentBase
     #region InputModel
     private class InputModel
     {
-        public string BadgeNumber { get; set; }
+        public string BadgeNumber { get; set; } = "";
     }
     #endregion
 
