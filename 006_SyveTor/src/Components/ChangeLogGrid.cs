@@ -92,7 +92,11 @@ namespace SyveTor.Components
 
         private void OnFilterChanged(object? sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            GridReloadData();
+            _ = InvokeAsync(() =>
+            {
+                GridReloadData();
+                StateHasChanged();
+            });
         }
 
         GridDevExtremeDataSource<ChangeEntry> GridDataSource { get; set; } = null!;
