@@ -43,7 +43,7 @@ public partial class CompanyInput : InputBase<int>
         // parent binding and form validation in sync.
         Value = args.CompanyId;
         ValueChanged.InvokeAsync(Value);
-        EditContext.NotifyFieldChanged(FieldIdentifier.Create(() => Value));
+        EditContext.NotifyFieldChanged(FieldIdentifier);
         // Dialog close may arrive outside the render cycle, so the re-render is dispatched.
         InvokeAsync(StateHasChanged);
     }
@@ -55,7 +55,7 @@ public partial class CompanyInput : InputBase<int>
         // 0 means no company; it also disables the remove button.
         Value = 0;
         ValueChanged.InvokeAsync(Value);
-        EditContext.NotifyFieldChanged(FieldIdentifier.Create(() => Value));
+        EditContext.NotifyFieldChanged(FieldIdentifier);
     }
 
     protected override bool TryParseValueFromString(string value, out int result, out string validationErrorMessage)
