@@ -73,10 +73,18 @@ namespace SyveTor.Components
 
         protected override async Task OnInitializedAsync()
         {
+            await base.OnInitializedAsync();
+        }
+
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
             // Puts the caret in the text box so a scan needs no tap first; the class passed
             // matches the CssClass set on the DxTextBox.
-            await InvokeAsync(() => Focus("focusinput"));
-            await base.OnInitializedAsync();
+            if (firstRender)
+            {
+                await Focus("focusinput");
+            }
+            await base.OnAfterRenderAsync(firstRender);
         }
 
         private async Task Focus(string cssClass)
@@ -111,7 +119,7 @@ namespace SyveTor.Components
                 }
                 this.CodeScanned?.Invoke(code);
             }
-            else if (e.Key == "Esc")
+            else if (e.Key == "Escape" || e.Key == "Esc")
             {
                 StartResetTimer();
             }
