@@ -204,6 +204,8 @@ public partial class DocumentForm : ComponentBase
         if (submit)
         {
             await Service.DeleteFileAsync(Id, languageId);
+            // The files tab no longer lists the deleted file: the document is read again with its files.
+            await OnParametersSetAsync();
         }
 
         _showDeleteDialog = false;
