@@ -54,6 +54,7 @@ public partial class DocumentList : ComponentBase, IDisposable
         }
         catch (Exception ex)
         {
+            _dbContext.ChangeTracker.Clear();
             Toaster.ShowError(ex.Message);
             return;
         }
