@@ -46,15 +46,17 @@ public partial class EventStatusForm : ComponentBase
         
         try
         {
-            // A null result throws a plain Exception that this catch does not handle, so it
-            // escapes the component.
+            // A null result throws a plain Exception that the catch below reports like a
+            // service error.
             Value = await EventService.GetEventViaIdAsync(Id) ?? throw new Exception("Der Termin konnte nicht gefunden werden.");
         }
-        catch (ServiceException e)
+        catch (Exception e)
         {
             Toaster.ShowError(e.Message);
-            // Ctx stays unset on a service error, so HasChanges stays false and Save stays
+            // Ctx is cleared on a load error, so HasChanges stays false and Save stays
             // disabled.
+            Value = null;
+            Ctx = null;
             return;
         }
         Ctx = new EditContext(Value);
