@@ -94,9 +94,13 @@ public class FieldDefinitionContainer<TModel> : ComponentBase, IDisposable
         }
         catch (Exception e1)
         {
-            // A failed save only shows a toast. The state provider update and the grid reload
-            // below still run with the unsaved values left on the tracked entity.
+            // A failed save shows a toast and puts the tracked entity back to its stored values;
+            // the state provider update and the grid reload below are skipped.
             Toaster.ShowError(e1.Message);
+            var entry = _dbContext.Entry(dbTask);
+            entry.CurrentValues.SetValues(entry.OriginalValues);
+            entry.State = EntityState.Unchanged;
+            return;
         }
 
         // Other components that read field definitions through the state provider get the edited
