@@ -92,9 +92,14 @@ public class FieldDefinitionContainer : ComponentBase, IDisposable
         }
         catch (Exception ex)
         {
-            // A failed save only shows a toast. Execution still goes on to push the changed values
-            // to the state provider and to reload the grid.
+            // A failed save shows a toast, puts the tracked entity back to its loaded values and
+            // keeps the edit form open, so neither the state provider nor the grid gets the values.
             Toaster.ShowError(ex.Message);
+            var entry = _dbContext.Entry(dataItem);
+            entry.CurrentValues.SetValues(entry.OriginalValues);
+            entry.State = EntityState.Unchanged;
+            e.Cancel = true;
+            return;
         }
 
         // Other components read field definitions from the shared state, so they see the edited
