@@ -21,8 +21,13 @@ namespace SyveTor.Components
 
         protected override void OnInitialized()
         {
-            // FilterCriteria must already hold a binary operator whose right side is a constant. A
-            // null criteria or any other shape throws during initialization.
+            // FilterCriteria must be null or hold a binary operator whose right side is a constant. A
+            // null criteria leaves the editor empty; any other shape throws during initialization.
+            if (FilterContext.FilterCriteria is null)
+            {
+                SelectedValue = null;
+                return;
+            }
             var binaryOperator = FilterContext.FilterCriteria as BinaryOperator;
             if (binaryOperator == null)
             {
