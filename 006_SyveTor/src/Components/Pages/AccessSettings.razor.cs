@@ -77,6 +77,7 @@ namespace SyveTor.Components.Pages
                 // A failed save shows its message as a toast, and the grid still reloads so it
                 // shows what is stored.
                 Toaster.ShowError(ex.Message);
+                _dbContext.ChangeTracker.Clear();
             }
 
             GridReloadData();
