@@ -46,6 +46,11 @@ public partial class ActionAttendeeGridDisplayTemplate
             _invitationText = "Einladung gesendet am " + Attendee.InvitationDate?.ToString("dd.MM.yyyy");
             _invitationColor = "text-success";
         }
+        else
+        {
+            _invitationText = string.Empty;
+            _invitationColor = "text-light";
+        }
         // For example badge number 42 gives the title "Ausweis: '42'".
         _badgeTitle = Attendee.Badge == null ? "kein Ausweis" : "Ausweis: '" + Attendee.Badge.BadgeNumber + "'";
         _badgeCssColor = Attendee.Badge == null ? "text-light" : "text-success";
