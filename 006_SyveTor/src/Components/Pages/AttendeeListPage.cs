@@ -138,7 +138,7 @@ public class AttendeeListPage : ComponentBase, IDisposable
 
     private void ActionSelected()
     {
-        if (SelectedItem != null)
+        if (SelectedItem != null && _actionButtonEnabled)
         {
             NavigationManager.NavigateTo($"/action/event/{SelectedItem.EventId}", false, false);
         }
