@@ -107,7 +107,7 @@ public class DetailPersonPage : ComponentBase
     /// If loading throws, _value keeps its previous value, which is null on first load. Setting
     /// _loaded then shows the "could not load" alert instead of the spinner.
     /// </summary>
-    protected override async Task OnInitializedAsync()
+    protected override async Task OnParametersSetAsync()
     {
         try
         {
