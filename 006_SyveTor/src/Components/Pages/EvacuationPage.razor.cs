@@ -33,7 +33,7 @@ public partial class EvacuationPage
                 // buttons are enabled again even while the browser call is pending.
                 _busy = false;
                 await InvokeAsync(StateHasChanged);
-                _ = await Js.InvokeAsync<string>("open", file, "_blank");
+                await Js.InvokeVoidAsync("open", file, "_blank");
             }
         }
         catch (Exception exception)
