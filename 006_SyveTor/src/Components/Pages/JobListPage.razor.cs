@@ -77,7 +77,7 @@ namespace SyveTor.Components.Pages
         // ---------------------------
         // INITIALISIERUNG
         // ---------------------------
-        protected override async void OnInitialized()
+        protected override async Task OnInitializedAsync()
         {
             // The context must exist before CreateDataSource, because the query is built directly
             // on it. It lives as long as the page and is released in Dispose.
