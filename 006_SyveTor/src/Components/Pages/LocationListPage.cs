@@ -2,6 +2,7 @@ using DevExpress.Blazor;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.EntityFrameworkCore;
 using SyveTor.Components.Shared;
 using SyveTor.Data;
 using SyveTor.Helpers;
@@ -87,9 +88,9 @@ namespace SyveTor.Components.Pages
             }
             catch (Exception ex)
             {
-                // Only the exception message reaches the user; the entity stays tracked by the
-                // context, and a failed new item was already added, so a later SaveChangesAsync
-                // can retry it.
+                // Only the exception message reaches the user; the rejected entity is detached
+                // from the context, so a later SaveChangesAsync does not retry it.
+                Service.Entry(item).State = EntityState.Detached;
                 Toaster.ShowError(ex.Message);
             }
 
@@ -106,9 +107,17 @@ namespace SyveTor.Components.Pages
                 return;
 
             Service.Remove(item);
-            // There is no try/catch here, unlike saving, so a failing delete surfaces as an
-            // unhandled exception instead of a notification.
-            await Service.SaveChangesAsync();
+            // As with saving, a failing delete is shown as a notification and the entity is
+            // detached, so it is not deleted again by a later SaveChangesAsync.
+            try
+            {
+                await Service.SaveChangesAsync();
+            }
+            catch (Exception ex)
+            {
+                Service.Entry(item).State = EntityState.Detached;
+                Toaster.ShowError(ex.Message);
+            }
             GridReloadData();
         }
 
