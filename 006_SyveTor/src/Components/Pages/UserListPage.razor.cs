@@ -93,12 +93,12 @@ namespace SyveTor.Components.Pages
         }
 
         /// <summary>
-        /// Selecting a fresh, empty DTO makes the next render pass its Id to the edit dialog
-        /// instead of the previous row's Id. Show(true) then opens the dialog for creation.
+        /// Clearing the selection makes the next render pass Id 0 to the edit dialog instead of
+        /// the previous row's Id. Show(true) then opens the dialog for creation.
         /// </summary>
         private async Task CreateNewUser()
         {
-            SelectedUserObject = new ListUserDto();
+            SelectedUserObject = default;
             await _userEditDialog.Show(true);
             await InvokeAsync(StateHasChanged);
         }
