@@ -50,10 +50,23 @@ public class PersonControlCard : ComponentBase
 	private void CheckCallback()
 	{
 		_checkButtonEnabled = false;
-		// The continuation runs when the task completes, whether it succeeded or faulted, so the
-		// button is re-enabled either way. It only sets the field and does not ask for a
-		// re-render, so the enabled state shows on the next render.
-		OnCheck.InvokeAsync(Item).ContinueWith(_ => _checkButtonEnabled = true);
+		// The button is re-enabled when the task completes, whether it succeeded or faulted, and
+		// the card is re-rendered so the enabled state shows at once.
+		_ = CheckAsync();
+	}
+
+	private async Task CheckAsync()
+	{
+		try {
+			await OnCheck.InvokeAsync(Item);
+		}
+		catch (Exception ex) {
+			await DispatchExceptionAsync(ex);
+		}
+		finally {
+			_checkButtonEnabled = true;
+			StateHasChanged();
+		}
 	}
 
 	/// <summary>
