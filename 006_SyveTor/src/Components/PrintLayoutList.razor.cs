@@ -45,12 +45,13 @@ public partial class PrintLayoutList : ComponentBase, IDisposable
         try
         {
             // The grid query is AsNoTracking, so this attaches the selected entity and marks it
-            // deleted; a failed save leaves it attached to this long-lived context.
+            // deleted; a failed save detaches it again from this long-lived context.
             _dbContext.Remove(SelectedLayout);
             await _dbContext.SaveChangesAsync();
 
         }catch(Exception ex)
         {
+            _dbContext.ChangeTracker.Clear();
             Toaster.ShowError(ex.Message);
         }finally
         {
