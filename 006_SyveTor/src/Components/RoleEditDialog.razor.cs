@@ -58,6 +58,12 @@ public class RoleEditDialog : ComponentBase
 
     private async Task Save()
     {
+        if (_role is null)
+        {
+            Result = IdentityResult.Failed(new IdentityError { Code = "Role", Description = "Die Rolle ist nicht geladen." });
+            return;
+        }
+
         Result = IdentityResult.Success;
         try
         {
