@@ -12,6 +12,7 @@ namespace SyveTor.Components.Shared;
 public class RequestDialog : ComponentBase
 {
     private bool _buttonsEnabled = true;
+    private bool _closedByOk;
     /// <summary>
     /// Open only through Show(); the popup's VisibleChanged writes the state back when it closes
     /// itself.
@@ -65,6 +66,7 @@ public class RequestDialog : ComponentBase
         ButtonsEnabled = false;
         await InvokeAsync(StateHasChanged);
         await OnClose.InvokeAsync(true);
+        _closedByOk = true;
         ShowModal = false;
         // Re-enabled only after the handler finishes; an exception from OnClose skips this and
         // leaves the buttons disabled and the popup open.
@@ -86,6 +88,7 @@ public class RequestDialog : ComponentBase
     /// </summary>
     private async Task OnClosing(PopupClosingEventArgs obj)
     {
+        if (_closedByOk) { _closedByOk = false; return; }
         await OnClose.InvokeAsync(false);
     }
 
