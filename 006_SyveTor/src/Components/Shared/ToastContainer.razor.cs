@@ -101,8 +101,13 @@ public class ToastContainer : ComponentBase, IDisposable
         builder.AddAttribute(1, "id", "toast-container");
         builder.AddAttribute(2, "class", "toast-container position-fixed top-0 end-0 p-3");
         builder.AddAttribute(3, "style", "z-index: 2000");
-        // Oldest toast first; the enumeration happens without the lock.
-        foreach (var toast in Toasts.Values.OrderBy(p => p.Time))
+        // Oldest toast first; the toasts are copied under the lock before enumeration.
+        ToastInfo[] snapshot;
+        lock (_lock)
+        {
+            snapshot = Toasts.Values.OrderBy(p => p.Time).ToArray();
+        }
+        foreach (var toast in snapshot)
         {
             builder.OpenComponent<Toast>(4);
             builder.AddComponentParameter(5, "ToastInfo", toast);
