@@ -50,8 +50,9 @@ public class CompanyController : ApiControllerBase
     {
         try
         {
-            // The route id is not used; the update targets data.Id from the body.
-            await _service.SaveEditDto(data.Id, data, "Unkonwn User");
+            // The update targets the route id.
+            data.Id = id;
+            await _service.SaveEditDto(id, data, "Unkonwn User");
 
             return Ok(new ApiResponse()
             {
