@@ -8,6 +8,7 @@ namespace SyveTor.Controllers;
 
 [Route("api/[controller]/")]
 [ApiController]
+[Authorize(AuthenticationSchemes = "Bearer")]
 public class PersonControlController : ApiControllerBase
 {
     private readonly PersonControlService _controlService;
