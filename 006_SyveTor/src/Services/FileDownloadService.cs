@@ -26,7 +26,7 @@ public class FileDownloadService(IJSRuntime jsRuntime, ILogger<FileDownloadServi
     /// </summary>
     public async Task DownloadFileFromPath(string filePath)
     {
-        await using var fileStream = File.Open(filePath, FileMode.Open);
+        await using var fileStream = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
         await DownloadFile(fileStream, Path.GetFileName(filePath));
     }
@@ -36,8 +36,8 @@ public class FileDownloadService(IJSRuntime jsRuntime, ILogger<FileDownloadServi
     /// </summary>
     public Task DownloadFile(Stream content, string fileName)
     {
-        byte[] data = new byte[content.Length];
-        content.Read(data);
+        byte[] data = new byte[content.Length - content.Position];
+        content.ReadExactly(data);
         return InvokeDownload(data, fileName);
     }
 
