@@ -59,8 +59,8 @@ public class BookingService
     /// </summary>
     public async Task<ResultCollection> CreateBookingsAsync(IEnumerable<ControlEntryDto> controlEntries, int locationId, Direction direction, CancellationToken ct = default)
     {
-        // Each booking replaces this collection, so only the last matching entry's result is
-        // returned.
+        // Each booking's results are added to this collection, so all matching entries' results
+        // are returned.
         var collection = new ResultCollection();
         IList<ControlEntryDto> toDelete = new List<ControlEntryDto>();
 
@@ -75,9 +75,10 @@ public class BookingService
             if (!entry.BadgeId.HasValue)
                 throw new InvalidDataException($"No badge for controlentry id = {entry.Id} found!");
 
-            collection = await CreateBookingAsync(entry.BadgeId.Value, locationId, entry.Direction, ct);
+            var entryResults = await CreateBookingAsync(entry.BadgeId.Value, locationId, entry.Direction, ct);
+            collection.Add(entryResults);
             // Failed entries are kept so they can be retried.
-            if (collection.IsSuccess) toDelete.Add(entry);
+            if (entryResults.IsSuccess) toDelete.Add(entry);
         }
 
         // Removal happens after the loop so the enumerated entries are not changed while being
