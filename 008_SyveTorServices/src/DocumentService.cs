@@ -78,9 +78,7 @@ namespace SyveTor.Services
             {
                 // use existing file
                 file = await _fileRepository.LoadAsync(doc.Id, languageId);
-                // The old files are deleted before the new one is moved in, so a failed move
-                // leaves the record pointing at a missing file.
-                DeleteDocumentFile(file);
+                // The old files are deleted only after the new one has been moved in.
             }
             else
             {
@@ -91,9 +89,13 @@ namespace SyveTor.Services
             // The new file name is prefixed with document and language id, e.g. "7_2_form.frx", so
             // templates for different languages do not collide.
             var newFile = InternalMoveUploadedFile(oldFile, doc.Id, languageId);
+            var newFileName = Path.GetFileName(newFile);
+            if (string.Equals(file.FileName, newFileName, StringComparison.OrdinalIgnoreCase))
+                file.FileName = string.Empty;
+            DeleteDocumentFile(file);
 
             // save filename
-            file.FileName = Path.GetFileName(newFile);
+            file.FileName = newFileName;
             int fileId = await _fileRepository.SaveAsync(file.Id, file);
             // The preview needs the saved file id because it is written to a folder named after
             // that id.
@@ -112,7 +114,6 @@ namespace SyveTor.Services
             {
                 // use existing file
                 file = await _fileRepository.LoadAsync(doc.Id, localLanguageId);
-                DeleteDocumentFile(file);
             }
             else
             {
@@ -121,9 +122,13 @@ namespace SyveTor.Services
             }
 
             var newFile = InternalMoveUploadedFile(oldFile, doc.Id, localLanguageId);
+            var newFileName = Path.GetFileName(newFile);
+            if (string.Equals(file.FileName, newFileName, StringComparison.OrdinalIgnoreCase))
+                file.FileName = string.Empty;
+            DeleteDocumentFile(file);
 
             // save filename
-            file.FileName = Path.GetFileName(newFile);
+            file.FileName = newFileName;
             await _fileRepository.SaveAsync(file.Id, file); 
         }
 
