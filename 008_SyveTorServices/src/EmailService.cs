@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 
 namespace SyveTor.Services
 {
-    public class EmailService
+    public class EmailService : IDisposable
     {
         #region Private Fields
 
@@ -117,8 +117,9 @@ namespace SyveTor.Services
             {
                 // Surrounding whitespace in the host name is trimmed; a null server passes through
                 // as null.
-                await ImapClientInstance.ConnectAsync(_icsSettings.Value.IcsImapServer?.Trim(), _icsSettings.Value.IcsImapPort, _icsSettings.Value.IcsEnableSsl, ct);
-                if (!_icsSettings.Value.IcsNoAuth)
+                if (!ImapClientInstance.IsConnected)
+                    await ImapClientInstance.ConnectAsync(_icsSettings.Value.IcsImapServer?.Trim(), _icsSettings.Value.IcsImapPort, _icsSettings.Value.IcsEnableSsl, ct);
+                if (!_icsSettings.Value.IcsNoAuth && !ImapClientInstance.IsAuthenticated)
                 {
                     // Removing XOAUTH means authentication uses a mechanism that accepts a plain
                     // user name and password.
@@ -143,8 +144,9 @@ namespace SyveTor.Services
         {
             try
             {
-                await SmtpClientInstance.ConnectAsync(_smtpSettings.Value.SmtpServer?.Trim(), _smtpSettings.Value.SmtpPort, _smtpSettings.Value.EnableSsl, ct);
-                if (!_smtpSettings.Value.NoAuth)
+                if (!SmtpClientInstance.IsConnected)
+                    await SmtpClientInstance.ConnectAsync(_smtpSettings.Value.SmtpServer?.Trim(), _smtpSettings.Value.SmtpPort, _smtpSettings.Value.EnableSsl, ct);
+                if (!_smtpSettings.Value.NoAuth && !SmtpClientInstance.IsAuthenticated)
                 {
                     SmtpClientInstance.AuthenticationMechanisms.Remove("XOAUTH");
                     await SmtpClientInstance.AuthenticateAsync(_smtpSettings.Value.User, _smtpSettings.Value.Pass, ct);
