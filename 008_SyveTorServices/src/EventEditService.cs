@@ -369,7 +369,8 @@ public class EventEditService
         var e = personModel.Event;
         if (e.Id == 0)
         {
-            await _eventEditRepository.SaveEditDto(e.Id, e, "Device");
+            (e.Id, _) = await _eventEditRepository.SaveEditDto(e.Id, e, "Device");
+            personModel.Attendee.EventId = e.Id;
         }
     }
 
@@ -388,6 +389,7 @@ public class EventEditService
         // and invitations.
         newValue.Id          = 0;
         newValue.Description += " Kopie";
+        newValue.Attendees   = [];
         
         // Attendees are added again through AddAttendee, so blocked or deleted persons are
         // dropped. A failure turns the result into a warning but does not stop the clone.
