@@ -25,6 +25,18 @@ namespace SyveTor.Services.Helpers
         {
             if (!_logger.IsEnabled(LogLevel.Trace)) return;
 
+            var secrets = AuthenticationSecretDetector?.DetectSecrets(buffer, offset, count);
+            if (secrets != null && secrets.Count > 0)
+            {
+                var copy = new byte[count];
+                Buffer.BlockCopy(buffer, offset, copy, 0, count);
+                foreach (var secret in secrets)
+                    for (int i = secret.StartIndex; i < secret.StartIndex + secret.Length; i++)
+                        copy[i - offset] = (byte)'*';
+                buffer = copy;
+                offset = 0;
+            }
+
             _logger.LogTrace("IMAP-Client -> [{m}]", Encoding.UTF8.GetString(buffer, offset, count).Trim());
         }
 
