@@ -23,6 +23,7 @@ public class MailReceiverHostedService : IHostedService, IDisposable
     private readonly IServiceScope _serviceScope;
     private Settings<ImapSettings> _icsSettings;
     private Task? _backgroundTask;
+    private volatile bool _stopRequested;
 
     public MailReceiverHostedService(
         ILogger<MailReceiverHostedService> logger,
@@ -58,6 +59,7 @@ public class MailReceiverHostedService : IHostedService, IDisposable
 
     public Task StopAsync(CancellationToken cancellationToken)
     {
+        _stopRequested = true;
         _imapIdleClient.Exit();
         _imapIdleClient.NewMailFound -= ImapIdleClientOnNewMailFound;
         _logger.LogInformation("ICS Service is stopped.");
@@ -76,15 +78,22 @@ public class MailReceiverHostedService : IHostedService, IDisposable
             return;
         }
 
-        // Prevents a second IMAP loop; a faulted task also blocks a restart, because only
-        // completed or cancelled tasks are replaced.
-        if (_backgroundTask is null or { Status: TaskStatus.RanToCompletion or TaskStatus.Canceled })
+        // Prevents a second IMAP loop; any finished task, including a faulted one, is replaced.
+        if (_backgroundTask is null or { IsCompleted: true })
         {
             _logger.LogInformation("ICS Service is starting");
+            _stopRequested = false;
             // The handler is added once per new background task, so no duplicate subscriptions
             // build up.
+            _imapIdleClient.NewMailFound -= ImapIdleClientOnNewMailFound;
             _imapIdleClient.NewMailFound += ImapIdleClientOnNewMailFound;
             _backgroundTask = _imapIdleClient.RunAsync(_icsSettings.Value);
+        }
+        else if (_stopRequested)
+        {
+            // A stopped loop is still ending; start again once it has finished.
+            _stopRequested = false;
+            _backgroundTask!.ContinueWith(_ => { if (!_stopRequested) Start(); }, TaskScheduler.Default);
         }
     }
 
