@@ -296,6 +296,8 @@ public class PersonControlService
             return DocumentNeededStatusResult.None();
 
 
+        DocumentNeededStatusResult? almostExpired = null;
+
         // Is every needed document availble
         foreach (var neededDoc in neededDocs)
         {
@@ -313,10 +315,10 @@ public class PersonControlService
             // WarningTime is in days. A value of 0 or less turns off the warning, and an equal
             // value warns; for example, WarningTime 3 warns at 3 days left.
             if (neededDoc.Document?.WarningTime > 0 && validityTime <= neededDoc.Document.WarningTime)
-                return DocumentNeededStatusResult.AlmostExpired($"{neededDoc.Document?.Name} ist fast abgelaufen ({neededDoc.PersonDocument.ValidUntil:dd.MM.yy})");
+                almostExpired ??= DocumentNeededStatusResult.AlmostExpired($"{neededDoc.Document?.Name} ist fast abgelaufen ({neededDoc.PersonDocument.ValidUntil:dd.MM.yy})");
         }
 
-        return DocumentNeededStatusResult.Success();
+        return almostExpired ?? DocumentNeededStatusResult.Success();
     }
 
     private ResultCollection CheckTasks(Attendee attendee)
