@@ -60,15 +60,15 @@ public class PersonDocumentService
                 PersonDocument = await Repository.GetPersonDocumentAsync(attendee.PersonId.GetValueOrDefault(), d.Id)
             });
 
-        // With onlyNeeded, documents are dropped if they never expire (ValidityTime 0 or less) or
-        // if the signed copy is still valid after today. What remains are the documents that are
+        // With onlyNeeded, documents are dropped if they never expire (ValidityTime 0 or less) and
+        // have a signed copy, or if the signed copy is still valid after today. What remains are the documents that are
         // missing or expire today or earlier.
         if (onlyNeeded)
         {
             var noNeedDocs = new List<AssignPersonDocumentDto>();
 
             foreach (var ad in docs)
-                if ((ad.Document.ValidityTime > 0 && ad.PersonDocument?.ValidUntil > DateTime.Today) || ad.Document.ValidityTime <= 0)
+                if ((ad.Document.ValidityTime > 0 && ad.PersonDocument?.ValidUntil > DateTime.Today) || (ad.Document.ValidityTime <= 0 && ad.PersonDocument != null))
                     noNeedDocs.Add(ad);
 
             foreach (var ad in noNeedDocs)
