@@ -61,14 +61,14 @@ public class PrinterService
 
         try
         {
-            // Enumerating installed printers can throw; the error is logged and the list treated
-            // as empty, so no new printers get added.
+            // Enumerating installed printers can throw; the error is logged and the sync is
+            // skipped, so no printers get added or deactivated.
             installedPrinters = System.Drawing.Printing.PrinterSettings.InstalledPrinters.Cast<string>().ToList();
         }
         catch (Exception e)
         {
             _logger.LogError(e, "Error while retrieving printers from system.");
-            installedPrinters = new List<string>();
+            return;
         }
 
         var printers = await _repository.LoadAllAsync(ct); 
