@@ -152,7 +152,13 @@ public class SettingsService
         where T : class, new()
     {
         // model already cached => return cached entry
-        if (SettingsCache.TryGetValue(typeInfo.Scope, out var value))
+        object value;
+        lock (SettingsCache)
+        {
+            SettingsCache.TryGetValue(typeInfo.Scope, out value);
+        }
+
+        if (value != null)
         {
             // The cast assumes the scope's cache entry was built for the same T; two types
             // registered for one scope would make this throw InvalidCastException.
@@ -182,8 +188,12 @@ public class SettingsService
         var model = CreateSettingsModel<T>(values, typeInfo);
 
         // cache model
-        SettingsCache[typeInfo.Scope] = model;
-        return model;
+        lock (SettingsCache)
+        {
+            SettingsCache[typeInfo.Scope] = model;
+        }
+
+        return CreateSettingsModel<T>(values, typeInfo);
     }
 
     private static Entities.Settings<T> CreateSettingsModel<T>(Dictionary<string, string> values,
@@ -369,7 +379,11 @@ public class SettingsService
         // create new setting model from DB values
         var model = CreateSettingsModel<T>(values.ToDictionary(p => p.Key, p => p.Value), typeInfo);
 
-        SettingsCache[settings.Scope] = model;
+        lock (SettingsCache)
+        {
+            SettingsCache[settings.Scope] = model;
+        }
+
         InvokeSettingsChanged(model);
     }
 
@@ -380,7 +394,10 @@ public class SettingsService
     {
         // Only the values are dropped; registrations in SettingsTypeCache remain, and the next
         // read reloads from the database.
-        SettingsCache.Clear();
+        lock (SettingsCache)
+        {
+            SettingsCache.Clear();
+        }
     }
 
     internal static void RegisterModelForScope(Type modelType, SettingsScope scope)
