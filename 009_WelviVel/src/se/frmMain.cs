@@ -361,7 +361,7 @@ public partial class frmMain : Form
                         {
                             // The line is replaced whole, with backslashes doubled for JSON. For
                             // example, SRV\SQL is written as SRV\\SQL.
-                            list.Add("	\"DefaultConnection\":\"" + GetConnectionString(true).Replace(@"\",@"\\") + "\"");
+                            list.Add("	\"DefaultConnection\":\"" + GetConnectionString(true).Replace(@"\",@"\\").Replace("\"", "\\\"") + "\"");
                             found = true;
                         }
                         else
