@@ -186,8 +186,8 @@ namespace WelviVel.Classes
                     ret += $"    }},\r\n";
                     ret += $"    \"Certificates\": {{\r\n";
                     ret += $"      \"Default\": {{\r\n";
-                    ret += $"        \"Path\": \"{data.CertificatePath.Replace(@"\",@"\\")}\",\r\n";
-                    ret += $"        \"Password\": \"{data.CertificatePassword.Replace(@"\",@"\\")}\"\r\n";
+                    ret += $"        \"Path\": \"{data.CertificatePath.Replace(@"\",@"\\").Replace("\"", "\\\"")}\",\r\n";
+                    ret += $"        \"Password\": \"{data.CertificatePassword.Replace(@"\",@"\\").Replace("\"", "\\\"")}\"\r\n";
                     ret += $"      }}\r\n";
                     ret += $"    }}";
                 }
