@@ -162,7 +162,7 @@ namespace SyveTor.Components.Pages.Events
 
     void ActionSelected()
     {
-        if (SelectedItem != null)
+        if (SelectedItem != null && _actionButtonEnabled)
             NavigationManager.NavigateTo($"/action/event/{SelectedEvent.Id}");
     }
 
