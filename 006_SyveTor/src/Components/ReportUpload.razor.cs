@@ -95,9 +95,10 @@ namespace SyveTor.Components
 
         async Task OnFileUploadStarted(FileUploadEventArgs e)
         {
-            // A new upload clears the size alert, but uploadError stays set from any earlier
+            // A new upload clears the size alert and any error from an earlier
             // failure.
             maxFileSizeSurpassed = false;
+            uploadError = null;
             busy = true;
 
             // The re-render happens before the parent callback so that the spinner is already
