@@ -29,7 +29,7 @@ public class DownloadController : Controller
 
         // FileStreamResult disposes the stream after sending; a nonexistent file throws here, and
         // the result is always served as text/plain.
-        var fs = new FileStream(fullPath, FileMode.Open);
+        var fs = new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         return new FileStreamResult(fs, "text/plain")
         {
             FileDownloadName = fileName
