@@ -82,6 +82,10 @@ public class SaltoClientTests : IDisposable
         Assert.Equal(("2024-05-01", "2024-05-03"), (_server.Users["U1"].Element("pperrippa")!.Value, _server.Users["U1"].Element("pperrispa")!.Value));
         Assert.Equal("Cole", salto.GetPersons(out _)["U1"].LastName);
 
+        // An empty list takes every right away.
+        Assert.True(salto.UpdatePermissions(new SaltoUser { ExtUserId = "U1" }, new List<AccessPermission>(), DateTime.Today, DateTime.Today, out res), res);
+        Assert.Empty(_server.Rights("U1"));
+
         Assert.True(salto.UpdatePermissions(new SaltoUser { ExtUserId = "U1" }, new[] { new AccessPermission { Type = "MasterZone", ExtId = "Z2" } },
             DateTime.Today, DateTime.Today, out res), res);
         Assert.Equal(new[] { "zones/Z2" }, _server.Rights("U1"));
