@@ -137,6 +137,26 @@ public class ServiceTests
     }
 
     [Fact]
+    public async Task A_booking_is_refused_while_a_needed_document_is_missing_even_if_another_is_almost_expired()
+    {
+        var (attendee, locationId) = NewAttendee();
+        var signed = App.Add(new Document { Name = _p + " Pass", Type = DocumentType.SignSafetyInstructions, ValidityTime = 365, WarningTime = 3 });
+        var missing = App.Add(new Document { Name = _p + " Rules", Type = DocumentType.SignSafetyInstructions, ValidityTime = 365 });
+        App.Add(new PersonDocument { DocumentId = signed.Id, PersonId = attendee.PersonId!.Value, FileName = _p + ".pdf", Timestamp = DateTime.Now,
+            ValidUntil = DateTime.Today.AddDays(2), State = PersonDocumentState.Valid });
+        await using (var db = Db())
+        {
+            db.AttendeeTypes.Include(t => t.Documents).Single(t => t.Id == attendee.AttendeeTypeId).Documents.AddRange(db.Documents.Where(d => d.Id == signed.Id || d.Id == missing.Id));
+            await db.SaveChangesAsync();
+        }
+
+        var result = await App.Get<BookingService>().CreateAttendeeBookingAsync(attendee.Id, locationId, Direction.In);
+        Assert.False(result.IsSuccess);
+        Assert.Contains(_p + " Rules nicht zugewiesen", result.Messages);
+        Assert.False(App.Get<PresenceStateProvider>().AnyAttendee(attendee.Id));
+    }
+
+    [Fact]
     public async Task Assigning_and_revoking_a_badge_queues_its_access_export_jobs()
     {
         var settings = App.Get<SettingsService>();
