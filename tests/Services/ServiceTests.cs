@@ -165,7 +165,8 @@ public class ServiceTests
         access.Value.ExportActive = true;
         settings.UpdateSettings(access);
         var (attendee, _) = NewAttendee();
-        var badge = App.Add(new Badge { ExternalBadgeRef = _p, IsReusable = true, PrintLayoutId = 1 });
+        // The guest's own badge: it stays the guest's through the assignment and the revoke.
+        var badge = App.Add(new Badge { ExternalBadgeRef = _p, IsReusable = true, PrintLayoutId = 1, PersonId = attendee.PersonId });
         try
         {
             var badges = App.Get<BadgeService>();
@@ -175,7 +176,7 @@ public class ServiceTests
             await using var db = Db();
             var jobs = db.Jobs.Where(j => j.Type == JobType.AccessExport && (j.EntitySource == "Attendee" && j.SourceId == attendee.Id || j.EntitySource == "Badge" && j.SourceId == badge.Id));
             Assert.Equal(new[] { ("Attendee", attendee.Id), ("Badge", badge.Id) }, jobs.OrderBy(j => j.Id).AsEnumerable().Select(j => (j.EntitySource!, j.SourceId)));
-            Assert.Equal((null, false), await db.Badges.Where(b => b.Id == badge.Id).Select(b => ValueTuple.Create(b.AttendeeId, b.IsActive)).SingleAsync());
+            Assert.Equal((null, false, attendee.PersonId), await db.Badges.Where(b => b.Id == badge.Id).Select(b => ValueTuple.Create(b.AttendeeId, b.IsActive, b.PersonId)).SingleAsync());
             Assert.Equal(new[] { Activity.BadgeAssigned, Activity.BadgeRevoked },
                 db.ActivityLog.Where(e => e.ObjectType == ObjectType.Event && e.ObjectReferenceId == attendee.EventId).OrderBy(e => e.Id).Select(e => e.Action));
             // Done here, so that no export started by a later test picks these up.
