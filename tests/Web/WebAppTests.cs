@@ -92,6 +92,11 @@ public class WebAppTests
 
         var companyId = (int)(await Data(await api.PostAsJsonAsync("/api/company", new { Name = $"Acme {Guid.NewGuid():N}" })))!;
         Assert.NotNull(await Data(await api.GetAsync($"/api/company/{companyId}")));
+        // The route names the company to update: a body without an Id renames it, it adds none.
+        var renamed = $"Acme {Guid.NewGuid():N}";
+        await Data(await api.PutAsJsonAsync($"/api/company/{companyId}", new { Name = renamed }));
+        Assert.Equal(renamed, (string)(await Data(await api.GetAsync($"/api/company/{companyId}")))!["name"]!);
+        Assert.Equal([companyId], _app.Db().Companies.Where(c => c.Name == renamed).Select(c => c.Id).ToList());
 
         var personId = (int)(await Data(await api.PostAsJsonAsync("/api/person", new { FirstName = "Ann", LastName = "Api", CompanyId = companyId })))!;
         Assert.Equal("Api", (string)(await Data(await api.GetAsync($"/api/person/{personId}")))!["lastName"]!);
