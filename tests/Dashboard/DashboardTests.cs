@@ -101,10 +101,12 @@ public class DashboardTests : PageTest
         var client = await App.Serve();
         var token = await client.PostAsJsonAsync("/api/token", new GenerateTokenApiDto { UserName = _name, Password = "Pa$$w0rd-" + _name, TokenName = "door" });
         var body = await token.Content.ReadFromJsonAsync<ApiResponse<string>>();
+        var doorEvent = new ExternalBookingDto { Direction = Direction.In, ExternalBadgeRef = _name, Sender = "door", CreateDate = DateTime.Now, LocationId = 1 };
+        Assert.Equal(System.Net.HttpStatusCode.Unauthorized, (await client.PostAsJsonAsync("/api/personcontrol", doorEvent)).StatusCode);
         using var post = new HttpRequestMessage(HttpMethod.Post, "/api/personcontrol")
         {
             Headers = { Authorization = new AuthenticationHeaderValue("Bearer", body!.Data) },
-            Content = JsonContent.Create(new ExternalBookingDto { Direction = Direction.In, ExternalBadgeRef = _name, Sender = "door", CreateDate = DateTime.Now, LocationId = 1 }),
+            Content = JsonContent.Create(doorEvent),
         };
         var response = await client.SendAsync(post);
         Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
