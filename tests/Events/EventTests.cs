@@ -125,11 +125,17 @@ public class EventTests : PageTest
         var number = Context().Badges.Single(b => b.Id == badge).BadgeNumber;
         Assert.StartsWith("BDG:", number);
         var popup = Render<BookingPopup>(p => p.Add(x => x.Visible, true));
+        // A submit with nothing typed finds no badge.
+        popup.Find("form").Submit();
+        popup.WaitForAssertion(() => Assert.Contains("Unbekannte Ausweisnummer.", popup.Markup));
         popup.Find("#badgenumber").Change(number);
         popup.Find("form").Submit();
         popup.WaitForAssertion(() => Assert.Contains(_name + "A", popup.Markup));
         popup.WaitForElements("button").First(b => b.TextContent.Trim() == "Einbuchen").Click();
         popup.WaitForAssertion(() => Assert.Equal(AttendanceState.Present, AttendeeA(id).Status));
+        // The popup shows the new status: now only "Ausbuchen" is offered.
+        popup.WaitForAssertion(() => Assert.Equal([true, false],
+            new[] { "Einbuchen", "Ausbuchen" }.Select(t => popup.FindAll("button").Single(b => b.TextContent.Trim() == t).HasAttribute("disabled"))));
     }
 
     [Fact]
