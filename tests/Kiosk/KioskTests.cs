@@ -114,6 +114,8 @@ public class KioskTests : PageTest
     public async Task A_spontaneous_registration_makes_a_person_and_an_attendee_with_a_queued_badge_print()
     {
         var host = App.Add(new Person { FirstName = "Host", LastName = _n, CanHost = true });
+        App.Add(new Person { FirstName = "Barred", LastName = _n, CanHost = true, IsBlocked = true, Company = new Company { Name = "Open " + _n } });
+        App.Add(new Person { FirstName = "Closed", LastName = _n, CanHost = true, Company = new Company { Name = "Shut " + _n, IsBlocked = true } });
         var page = await OpenDevice(NewType(false), selfRegistration: true);
 
         page.Find("button.p-5").Click();
@@ -124,6 +126,8 @@ public class KioskTests : PageTest
         page.Find("#register-form").Submit();
         page.WaitForElement("tr.dxbl-grid-filter-row, table");
         page.Find("input").Change(_n);
+        // Neither the blocked host at an unblocked company nor the host at a blocked company is offered.
+        page.WaitForAssertion(() => Assert.Equal([$"Host {_n}"], page.FindAll("tbody tr").Select(r => r.QuerySelector("span")!.TextContent)));
         page.WaitForAssertion(() => page.FindAll("tr").Single(r => r.TextContent.Contains(_n)).Click());
         page.FindAll("button.device-btn")[1].Click();
 
