@@ -138,6 +138,16 @@ public class KioskTests : PageTest
     }
 
     [Fact]
+    public async Task A_self_registered_email_finds_the_stored_person_ignoring_case_but_not_as_a_pattern()
+    {
+        var stored = App.Add(new Person { FirstName = "Max", LastName = _n, EmailAddress = $"Max.x{_n}@Firma.de" });
+        Task<PersonEditDto> Find(string email) => App.Get<PersonService>().FindOrCreatePersonAsync(new SelfRegisterModel { FirstName = "Max", LastName = _n, EmailAddress = email });
+
+        Assert.Equal(stored.Id, (await Find($"max.x{_n}@firma.de")).Id);
+        Assert.Equal(0, (await Find($"max._{_n}@firma.de")).Id);
+    }
+
+    [Fact]
     public async Task A_wrong_code_shows_the_error_step_and_returns_to_the_start()
     {
         var page = await OpenDevice(NewType(false));
