@@ -91,6 +91,18 @@ public class DashboardTests : PageTest
     }
 
     [Fact]
+    public void Change_log_search_text_leaves_only_the_matching_entry()
+    {
+        foreach (var field in new[] { "A", "B" })
+            App.Add(new ChangeEntry { Timestamp = DateTime.Now, User = "admin", FieldName = _name + field });
+        var page = Render<ChangeLogPage>();
+        page.WaitForAssertion(() => Assert.Contains(_name + "B", page.Find("#archive-grid tbody").TextContent), Wait);
+        page.Find(".card input[type=text]").Change(_name + "A");
+        page.WaitForAssertion(() => Assert.DoesNotContain(_name + "B", page.Find("#archive-grid tbody").TextContent), Wait);
+        Assert.Contains(_name + "A", page.Find("#archive-grid tbody").TextContent);
+    }
+
+    [Fact]
     public async Task A_posted_door_event_shows_on_the_person_control_console()
     {
         App.Add(new Badge { IsActive = true, PrintLayoutId = 1, ExternalBadgeRef = _name, Person = new Person { FirstName = "Ida", LastName = _name } });
