@@ -105,6 +105,9 @@ public class DashboardTests : PageTest
     [Fact]
     public async Task A_posted_door_event_shows_on_the_person_control_console()
     {
+        // An earlier entry that fails (blocked person), before the posted one that books.
+        App.Add(new Badge { IsActive = true, PrintLayoutId = 1, ExternalBadgeRef = "B" + _name, Person = new Person { FirstName = "Barred", LastName = _name, IsBlocked = true } });
+        await App.Get<PersonControlService>().AddEntryAsync(new ExternalBookingDto { Direction = Direction.In, ExternalBadgeRef = "B" + _name, Sender = "door", CreateDate = DateTime.Now, LocationId = 1 });
         App.Add(new Badge { IsActive = true, PrintLayoutId = 1, ExternalBadgeRef = _name, Person = new Person { FirstName = "Ida", LastName = _name } });
         var users = App.Get<UserManager<ApplicationUser>>();
         var user = new ApplicationUser { UserName = _name };
@@ -127,8 +130,12 @@ public class DashboardTests : PageTest
         App.Get<LicenseStateProvider>().SetLicense(license, new FluentValidation.Results.ValidationResult());
         try
         {
+            var toasts = Render<ToastContainer>();
             var page = Render<PersonControlPage>(p => p.Add(c => c.Id, 1));
             page.WaitForAssertion(() => Assert.Contains(_name, page.Markup), Wait);
+            // Checking all entries reports the failed one although the last one was booked.
+            page.FindAll("button").First(b => b.TextContent.Trim() == "Bestätigen").Click();
+            toasts.WaitForAssertion(() => Assert.Contains("Die Person ist gesperrt", toasts.Markup), Wait);
         }
         finally
         {
