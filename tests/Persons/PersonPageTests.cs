@@ -183,6 +183,11 @@ public class PersonPageTests : PageTest
         page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "open"));
         var pdf = Path.Combine(AppHelpers.ServerTempPath, Path.GetFileName((string)JSInterop.Invocations.First(i => i.Identifier == "open").Arguments[0]!));
         Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+
+        // Navigating to another person on the same page shows that person.
+        var other = AddPerson("Jonas");
+        page.Render(p => p.Add(x => x.Id, other.Id));
+        page.WaitForAssertion(() => Assert.Contains("Jonas", page.FindComponent<PersonDetailsView>().Markup));
     }
 
     [Fact]
