@@ -165,9 +165,9 @@ public class AssignBadgeDialog : ComponentBase
         {
             // The current user's principal is passed so the service can record or authorize who
             // assigned the badge.
-            var state = (await AuthState.GetAuthenticationStateAsync()).User;
+            var user = (await AuthState.GetAuthenticationStateAsync()).User;
 
-            var result = await BadgeService.AssignBadgeAsync(Attendee.Id, ExternalBadgeRef, state);
+            var result = await BadgeService.AssignBadgeAsync(Attendee.Id, ExternalBadgeRef, user);
 
             if (result.IsSuccess)
             {

@@ -66,7 +66,7 @@ public partial class EventStatusForm : ComponentBase
     {
         try
         {
-            var missingData = await EventService.SaveDataAsync(Id, Value);
+            var id = await EventService.SaveDataAsync(Id, Value);
             // Runs only after a successful save, so failed saves keep the form dirty and Save
             // enabled.
             Ctx.MarkAsUnmodified();
@@ -75,7 +75,7 @@ public partial class EventStatusForm : ComponentBase
             // Reports the saved status to the parent only after the save succeeded.
             await StatusChanged.InvokeAsync(Value.Status);
 
-            return missingData;
+            return id;
         }
         catch (Exception e)
         {

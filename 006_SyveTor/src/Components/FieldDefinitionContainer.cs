@@ -72,32 +72,32 @@ public class FieldDefinitionContainer<TModel> : ComponentBase, IDisposable
         if (e.IsNew)
             return;
 
-        TModel editTask = (TModel)e.EditModel;
+        TModel editModel = (TModel)e.EditModel;
         // The row is looked up through FieldDefinition rather than Set<TModel>, so FindAsync can
         // return the tracked entity for any derived type by Id. If the row is gone, the edit is
         // silently discarded.
-        var dbTask = await _dbContext.FieldDefinition.FindAsync(editTask.Id);
-        if (dbTask is null)
+        var dataItem = await _dbContext.FieldDefinition.FindAsync(editModel.Id);
+        if (dataItem is null)
             return;
 
         // Only these five properties are copied from the edit model; Identifier, FieldTarget and
         // IsFreeField keep their stored values.
-        dbTask.Name = editTask.Name;
-        dbTask.Type = editTask.Type;
-        dbTask.Values = editTask.Values;
-        dbTask.IsActive = editTask.IsActive;
-        dbTask.IsRequired = editTask.IsRequired;
+        dataItem.Name = editModel.Name;
+        dataItem.Type = editModel.Type;
+        dataItem.Values = editModel.Values;
+        dataItem.IsActive = editModel.IsActive;
+        dataItem.IsRequired = editModel.IsRequired;
 
         try
         {
             await _dbContext.SaveChangesAsync();
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
             // A failed save shows a toast and puts the tracked entity back to its stored values;
             // the state provider update and the grid reload below are skipped.
-            Toaster.ShowError(e1.Message);
-            var entry = _dbContext.Entry(dbTask);
+            Toaster.ShowError(ex.Message);
+            var entry = _dbContext.Entry(dataItem);
             entry.CurrentValues.SetValues(entry.OriginalValues);
             entry.State = EntityState.Unchanged;
             return;
@@ -105,7 +105,7 @@ public class FieldDefinitionContainer<TModel> : ComponentBase, IDisposable
 
         // Other components that read field definitions through the state provider get the edited
         // values without reloading from the database.
-        FieldDef.UpdateDefinition(new EditFieldDto(dbTask));
+        FieldDef.UpdateDefinition(new EditFieldDto(dataItem));
 
         GridReloadData();
     }

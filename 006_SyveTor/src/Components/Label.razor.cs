@@ -30,9 +30,9 @@ namespace SyveTor.Components
             {
                 name = attribute.Name;
             }
-            else if (member.Member.GetCustomAttribute(typeof(DisplayNameAttribute)) is DisplayNameAttribute dattribute)
+            else if (member.Member.GetCustomAttribute(typeof(DisplayNameAttribute)) is DisplayNameAttribute displayNameAttribute)
             {
-                name = dattribute.DisplayName;
+                name = displayNameAttribute.DisplayName;
             }
 
             return name;

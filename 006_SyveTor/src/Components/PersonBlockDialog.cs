@@ -54,8 +54,8 @@ public class PersonBlockDialog : ComponentBase
         // The stored comment is prefilled. When non-blank, Ok is enabled without typing.
         Comment = await Service.GetPersonBlockCommentAsync(Id, IsBlocked);
 
-        var autSta = await AuthState.GetAuthenticationStateAsync();
-        _userName = autSta.User.Identity?.Name;
+        var authState = await AuthState.GetAuthenticationStateAsync();
+        _userName = authState.User.Identity?.Name;
         // The presence flag is taken once here and only drives the warning. Blocking goes ahead
         // whether or not the person is on site.
         _isPresent = PresenceService.State.AnyPerson(Id);

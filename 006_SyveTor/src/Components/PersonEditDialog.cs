@@ -48,9 +48,9 @@ public class PersonEditDialog : ComponentBase
     /// Remembers which request opened the discard dialog, so OnDialogClose can resume the matching
     /// action.
     /// </summary>
-    private bool _newV = false;
+    private bool _newRequested = false;
     private void BackRequest(bool showDialog){ 
-        _newV = false;
+        _newRequested = false;
         if (showDialog && HasChanges) {
             DiscardChangesDialog?.Show();
             return;
@@ -67,7 +67,7 @@ public class PersonEditDialog : ComponentBase
     }
 
     private Task NewValueRequest(bool showDialog){ 
-        _newV = true;
+        _newRequested = true;
         if (showDialog && HasChanges) {
             DiscardChangesDialog?.Show();
             return Task.CompletedTask;
@@ -82,7 +82,7 @@ public class PersonEditDialog : ComponentBase
         if (submit == false) return;
         if (Form == null) return;
 
-        if (_newV) {
+        if (_newRequested) {
             await NewValueRequest(false);
         }
         else

@@ -516,11 +516,11 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
 
     private async Task CreateCheckInOutBookingAsync()
     {
-        var checkin = await BookingService.CreateAttendeeBookingAsync(ProcessItem.PersonModel.Attendee.Id,
+        var result = await BookingService.CreateAttendeeBookingAsync(ProcessItem.PersonModel.Attendee.Id,
             Device.LocationId, ProcessItem.BookingDirection);
 
-        if (!checkin.IsSuccess)
-            throw new ServiceException(checkin.Messages);
+        if (!result.IsSuccess)
+            throw new ServiceException(result.Messages);
     }
 
     private void SendCheckInMail()
@@ -558,7 +558,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
         return results;
     }
 
-    private async Task AfterDaterOverview()
+    private async Task AfterDataOverview()
     {
         if (ProcessItem.NeedsSignature)
         {
@@ -720,14 +720,14 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
                 builder.OpenComponent<DeviceDocumentModule>(34);
                 builder.AddComponentParameter(35, "AbortRequested", EventCallback.Factory.Create(this, ShowAbortRequest));
                 // After the documents come the signature or, without one, the saving.
-                builder.AddComponentParameter(36, "ProcessFinished", EventCallback.Factory.Create(this, AfterDaterOverview));
+                builder.AddComponentParameter(36, "ProcessFinished", EventCallback.Factory.Create(this, AfterDataOverview));
                 builder.CloseComponent();
                 break;
 
             case DeviceProcessState.DataOverview:
                 builder.OpenComponent<DeviceDataOverviewModule>(37);
                 builder.AddComponentParameter(38, "AbortRequested", EventCallback.Factory.Create(this, ShowAbortRequest));
-                builder.AddComponentParameter(39, "ProcessFinished", EventCallback.Factory.Create(this, AfterDaterOverview));
+                builder.AddComponentParameter(39, "ProcessFinished", EventCallback.Factory.Create(this, AfterDataOverview));
                 builder.CloseComponent();
                 break;
 

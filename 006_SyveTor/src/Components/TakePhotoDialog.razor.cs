@@ -124,9 +124,9 @@ public class TakePhotoDialog : ComponentBase
     private async Task OnFileSelection(InputFileChangeEventArgs e)
     {
         var fileContent = new StreamContent(e.File.OpenReadStream(15728640));
-        var reader = await fileContent.ReadAsByteArrayAsync();
+        var bytes = await fileContent.ReadAsByteArrayAsync();
 
-        _uploadPic = $"data:{e.File.ContentType};base64,{Convert.ToBase64String(reader)}";
+        _uploadPic = $"data:{e.File.ContentType};base64,{Convert.ToBase64String(bytes)}";
 
         // The hidden img element must render with the new source before setFrame copies it onto
         // the canvas, which is why the render comes before the script call.

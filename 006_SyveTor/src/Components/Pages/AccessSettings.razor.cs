@@ -51,17 +51,17 @@ namespace SyveTor.Components.Pages
         }
         async Task OnEditModelSaving(GridEditModelSavingEventArgs e)
         {
-            var customer = (Access)e.EditModel;
+            var editModel = (Access)e.EditModel;
             // New rows get a fresh entity; edits copy onto the tracked entity so only these four
             // fields are written from the form model.
-            var entity = e.IsNew ? new Access() : await _dbContext.Access.FindAsync(customer.Id);
+            var entity = e.IsNew ? new Access() : await _dbContext.Access.FindAsync(editModel.Id);
             // The row was removed meanwhile, so nothing is saved and the grid is not reloaded.
             if (entity is null) return;
 
-            entity.Name = customer.Name;
-            entity.LocationId = customer.LocationId;
-            entity.Flag = customer.Flag;
-            entity.RefNo = customer.RefNo;
+            entity.Name = editModel.Name;
+            entity.LocationId = editModel.LocationId;
+            entity.Flag = editModel.Flag;
+            entity.RefNo = editModel.RefNo;
 
 
             try

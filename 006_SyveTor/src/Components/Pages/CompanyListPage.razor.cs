@@ -190,7 +190,7 @@ public partial class CompanyListPage : ComponentBase, IDisposable
         Grid.Reload();
     }
 
-    private void EditItem(int personId) => Nav.NavigateTo($"/edit/company/{personId}");
+    private void EditItem(int companyId) => Nav.NavigateTo($"/edit/company/{companyId}");
 
     private Task SaveGridLayout(GridPersistentLayoutEventArgs args)
     {

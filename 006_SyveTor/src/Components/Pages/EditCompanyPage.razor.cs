@@ -15,7 +15,7 @@ namespace SyveTor.Components.Pages;
 public partial class EditCompanyPage
 {
     private RequestDialog _discardChangesDialog;
-    private bool _newV;
+    private bool _newRequested;
 
     [Parameter]
     public int Id { get; set; }
@@ -31,13 +31,13 @@ public partial class EditCompanyPage
 
     private void BackRequest(bool showDialog)
     {
-        _newV = false;
+        _newRequested = false;
         Nav.NavigateTo("/companies");
     }
 
     /// <summary>
     /// Closing without confirming keeps the page as it is; a confirmed close starts a new entry
-    /// when _newV is set, otherwise it returns to the company list.
+    /// when _newRequested is set, otherwise it returns to the company list.
     /// </summary>
     private void OnDialogClose(bool submit)
     {
@@ -46,7 +46,7 @@ public partial class EditCompanyPage
             return;
         }
 
-        if (_newV)
+        if (_newRequested)
         {
             UpdatePage(0);
         }

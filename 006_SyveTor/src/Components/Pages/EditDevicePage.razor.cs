@@ -17,7 +17,7 @@ namespace SyveTor.Components.Pages;
 public partial class EditDevicePage
 {
     private RequestDialog _discardChangesDialog;
-    private bool _newV;
+    private bool _newRequested;
 
     [Parameter]
     public int Id { get; set; }
@@ -31,12 +31,12 @@ public partial class EditDevicePage
     {
         // Remembers which navigation was asked for, so OnDialogClose can repeat the same one after
         // the user confirms.
-        _newV = false;
+        _newRequested = false;
         Nav.NavigateTo("/devices");
     }
     private void NewValueRequest(bool showDialog)
     {
-        _newV = true;
+        _newRequested = true;
         // Id 0 on the edit route stands for a new device.
         Nav.NavigateTo("edit/device/0");
     }
@@ -48,7 +48,7 @@ public partial class EditDevicePage
     {
         if (submit)
         {
-            if (_newV)
+            if (_newRequested)
             {
                 NewValueRequest(false);
             }

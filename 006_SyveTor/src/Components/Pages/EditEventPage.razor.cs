@@ -42,7 +42,7 @@ public class EditEventPage : ComponentBase
 	/// Holds the target id while the discard prompt is open. It is only used after the user
 	/// confirms.
 	/// </summary>
-	private int _tmpId;
+	private int _pendingId;
 
 	private readonly ActivityLogFilter _activityLogFilter = new ActivityLogFilter();
 	private readonly ChangeLogFilter _changeLogFilter = new ChangeLogFilter();
@@ -69,7 +69,7 @@ public class EditEventPage : ComponentBase
 		if (!submit)
 			return;
 
-		UpdatePage(_tmpId);
+		UpdatePage(_pendingId);
 	}
 	private void UpdatePage(int id)
 	{
@@ -84,7 +84,7 @@ public class EditEventPage : ComponentBase
 	{
 		if (showDialog)
 		{
-			_tmpId = id;
+			_pendingId = id;
 			_discardChangesDialog?.Show();
 			return;
 		}

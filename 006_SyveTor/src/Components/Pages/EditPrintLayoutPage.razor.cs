@@ -27,7 +27,7 @@ public partial class EditPrintLayoutPage : OwningComponentBase<ApplicationDbCont
 
     private RequestDialog _discardChangesDialog = null!;
     
-    private bool _newV;
+    private bool _newRequested;
 
     private bool _busy;
     
@@ -58,8 +58,8 @@ public partial class EditPrintLayoutPage : OwningComponentBase<ApplicationDbCont
             return;
         }
         
-        // _newV records which request was pending: true means New, false means Back.
-        if (_newV)
+        // _newRequested records which request was pending: true means New, false means Back.
+        if (_newRequested)
         {
             NewValueRequest(false);
         }
@@ -71,7 +71,7 @@ public partial class EditPrintLayoutPage : OwningComponentBase<ApplicationDbCont
 
     private void BackRequest(bool showDialog)
     {
-        _newV = false;
+        _newRequested = false;
         // Goes back through browser history, so the target is whatever page the browser visited
         // before, not a fixed route.
         Js.InvokeAsync<String>("history.back");
@@ -79,7 +79,7 @@ public partial class EditPrintLayoutPage : OwningComponentBase<ApplicationDbCont
 
     private void NewValueRequest(bool showDialog)
     {
-        _newV = true;
+        _newRequested = true;
         // Id 0 routes to this page for a new layout; forceLoad false keeps the navigation inside
         // the running app.
         NavigationManager.NavigateTo("edit/printlayout/0", forceLoad: false);

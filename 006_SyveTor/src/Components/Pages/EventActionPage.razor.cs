@@ -647,7 +647,7 @@ public class EventActionPage : ComponentBase, IDisposable
     /// Builds the text for the booking confirmation dialog. Returns an empty string when nothing is
     /// selected.
     /// </summary>
-    private string GetSelectedNameAndDirection()
+    private string GetBookingConfirmationText()
     {
         string res = "";
 
@@ -1151,7 +1151,7 @@ public class EventActionPage : ComponentBase, IDisposable
         builder.AddComponentParameter(303, "ChildContent", (RenderFragment)(content =>
         {
             content.OpenElement(0, "p");
-            content.AddContent(1, GetSelectedNameAndDirection());
+            content.AddContent(1, GetBookingConfirmationText());
             content.CloseElement();
         }));
         builder.AddComponentReferenceCapture(304, dialog => _checkInDialog = (global::SyveTor.Components.RequestDialog)dialog);

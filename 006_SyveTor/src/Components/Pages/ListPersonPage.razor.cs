@@ -141,7 +141,7 @@ public class ListPersonPage : ComponentBase, IDisposable
             case "merge":
                 // The first selected row becomes the default target in the radio group. The user
                 // can switch it before confirming.
-                Selected = FirstSelectedItem;
+                MergeTarget = FirstSelectedItem;
                 _mergeDialog.Show();
                 break;
         }
@@ -203,17 +203,17 @@ public class ListPersonPage : ComponentBase, IDisposable
         Nav.NavigateTo($"/edit/person/{personId}");
     }
 
-    PersonListDto Selected { get; set; }
+    PersonListDto MergeTarget { get; set; }
     async Task OnMergeDialogClose(bool submit)
     {
         if (!submit)
             return;
 
-        var targetId = Selected.Id;
+        var targetId = MergeTarget.Id;
         // Merging is only enabled with exactly two rows selected, so the source is whichever
         // selected person is not the chosen target. With Ids 5 and 9 selected and 9 picked as
         // target, the source is 5.
-        var sourceId = SelectedPersons.Where(p => p.Id != Selected.Id).Select(p => p.Id).First();
+        var sourceId = SelectedPersons.Where(p => p.Id != MergeTarget.Id).Select(p => p.Id).First();
         // Selection is cleared before the merge runs, so the grid no longer holds the row that the
         // merge removes.
         await Grid.DeselectAllAsync();
@@ -394,9 +394,9 @@ public class ListPersonPage : ComponentBase, IDisposable
 
             dialog.OpenComponent<DxRadioGroup<object, PersonListDto>>(2);
             dialog.AddComponentParameter(3, "Items", Grid.SelectedDataItems);
-            dialog.AddComponentParameter(4, "Value", Selected);
-            dialog.AddComponentParameter(5, "ValueChanged", EventCallback.Factory.Create<PersonListDto>(this, value => Selected = value));
-            dialog.AddComponentParameter(6, "ValueExpression", (Expression<Func<PersonListDto>>)(() => Selected));
+            dialog.AddComponentParameter(4, "Value", MergeTarget);
+            dialog.AddComponentParameter(5, "ValueChanged", EventCallback.Factory.Create<PersonListDto>(this, value => MergeTarget = value));
+            dialog.AddComponentParameter(6, "ValueExpression", (Expression<Func<PersonListDto>>)(() => MergeTarget));
             dialog.AddComponentParameter(7, "ItemTemplate", (RenderFragment<object>)(item => itemBuilder =>
             {
                 if (item is not PersonListDto person)

@@ -206,9 +206,9 @@ namespace SyveTor.Components.Pages
             // 10th and an entry on the 9th of the previous month at 23:59 gives 31.
             // ExecuteDeleteAsync runs one DELETE on the server without loading or tracking
             // entities, so the shared Context's change tracker is not touched.
-            var ct = await Context.Log.Where(p => EF.Functions.DateDiffDay(p.Timestamp, DateTime.Today) >= 30).ExecuteDeleteAsync();
+            var deletedCount = await Context.Log.Where(p => EF.Functions.DateDiffDay(p.Timestamp, DateTime.Today) >= 30).ExecuteDeleteAsync();
 
-            Logger.LogWarning("Log was trimmed. {0} entries where deleted.", ct);
+            Logger.LogWarning("Log was trimmed. {0} entries where deleted.", deletedCount);
             // The grid is reloaded after the delete so the instant feedback source re-queries and
             // removed rows disappear.
             Grid.Reload();

@@ -89,9 +89,9 @@ public partial class M365Settings
 		{
 			// An MSAL service failure arrives wrapped, and its response body carries the server's
 			// error details, so it is shown instead of the outer message.
-			if (ex.InnerException is MsalServiceException soe)
+			if (ex.InnerException is MsalServiceException msalException)
 			{
-				_errorMessage = soe.ResponseBody;
+				_errorMessage = msalException.ResponseBody;
 			}
 			else
 			{

@@ -62,10 +62,10 @@ public partial class PrinterListPage : ComponentBase, IDisposable, IAsyncDisposa
     private void CreateDataSource()
     {
         // No tracking is needed because the grid only reads rows.
-        var dbSet = _dbContext.Printer.AsNoTracking();
-        dbSet = _repository.ApplyFilter(dbSet, _filter);
+        var query = _dbContext.Printer.AsNoTracking();
+        query = _repository.ApplyFilter(query, _filter);
 
-        GridDataSource = new GridDevExtremeDataSource<Printer>(dbSet);
+        GridDataSource = new GridDevExtremeDataSource<Printer>(query);
     }
 
     private void GridReloadData()

@@ -212,9 +212,9 @@ namespace SyveTor.Components.Pages.Events
     {
         var todayStart = DateTime.Today;
         var weekNumber = Calendar.ReadOnly(CultureInfo.CurrentCulture.Calendar).GetWeekOfYear(todayStart, CalendarWeekRule.FirstDay, DayOfWeek.Monday);
-        var weekstart = DateTimeHelper.FirstDateOfWeek(todayStart.Year, weekNumber);
-        var weekend = DateTimeHelper.LastDateOfWeek(todayStart.Year, weekNumber).AddDays(1);
-        ApplyDateTimeFilter(weekend, weekstart);
+        var firstDayOfWeek = DateTimeHelper.FirstDateOfWeek(todayStart.Year, weekNumber);
+        var lastDayOfWeek = DateTimeHelper.LastDateOfWeek(todayStart.Year, weekNumber).AddDays(1);
+        ApplyDateTimeFilter(lastDayOfWeek, firstDayOfWeek);
     }
     void FilterAllClick()
     {
