@@ -139,16 +139,16 @@ public class AttendeeList : ComponentBase
 
         // The sequence numbers passed to the builder must stay constant per call site so Blazor's
         // diffing can match elements between renders; renumbering or reusing them breaks updates.
-        __builder.OpenElement(0, "div"); // odiv
+        __builder.OpenElement(0, "div");
         __builder.AddAttribute(1, "class", "mb-2 d-flex justify-content-between align-items-center");
 
-        __builder.OpenElement(2, "div"); // odiv
+        __builder.OpenElement(2, "div");
         __builder.AddAttribute(3, "class", "m-1 flex-fill");
-        __builder.OpenComponent<DxToolbar>(4); // odiv.toolbar
+        __builder.OpenComponent<DxToolbar>(4);
         __builder.AddComponentParameter(5, "ItemRenderStyleMode", RuntimeHelpers.TypeCheck<ToolbarRenderStyleMode>(ToolbarRenderStyleMode.Plain));
         __builder.AddAttribute(6, "ChildContent", (RenderFragment)(__builder2 =>
         {
-            __builder2.OpenComponent<DxToolbarItem>(7); // odiv.toolbar, item 
+            __builder2.OpenComponent<DxToolbarItem>(7);
             __builder2.AddComponentParameter(8, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, this.OnAttendeeAddClicked)));
             __builder2.AddComponentParameter(9, "Enabled", RuntimeHelpers.TypeCheck<bool>(Enabled));
             __builder2.AddComponentParameter(10, "IconCssClass", "fas fa-plus-circle");
@@ -157,7 +157,7 @@ public class AttendeeList : ComponentBase
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(13, "\r\n            ");
 
-            __builder2.OpenComponent<DxToolbarItem>(14); // odiv.toolbar, item 
+            __builder2.OpenComponent<DxToolbarItem>(14);
             __builder2.AddComponentParameter(15, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, this.OnAttendeeRemoveClicked)));
             // Removal needs both an editable list and at least one selected row.
             __builder2.AddComponentParameter(16, "Enabled", RuntimeHelpers.TypeCheck<bool>(Enabled && AnySelected));
@@ -172,7 +172,7 @@ public class AttendeeList : ComponentBase
             __builder2.AddComponentParameter(21, "Module", RuntimeHelpers.TypeCheck<ApplicationModule>(ApplicationModule.ImportExport));
             __builder2.AddAttribute(22, "Licensed", (RenderFragment)(__builder3 =>
             {
-              __builder3.OpenComponent<DxToolbarItem>(23); // odiv.toolbar, item 
+              __builder3.OpenComponent<DxToolbarItem>(23);
               __builder3.AddComponentParameter(24, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, this.OnAttendeeImportClicked)));
               __builder3.AddComponentParameter(25, "Enabled", RuntimeHelpers.TypeCheck<bool>(Enabled));
               __builder3.AddComponentParameter(26, "IconCssClass", "fas fa-file-import");
@@ -183,7 +183,7 @@ public class AttendeeList : ComponentBase
             __builder2.CloseComponent();
         }));
         __builder.CloseComponent();
-        __builder.CloseElement(); // odiv.toolbar
+        __builder.CloseElement();
         __builder.AddMarkupContent(29, "\r\n    ");
 
         __builder.OpenElement(30, "div"); // div.selectedRows
@@ -203,7 +203,7 @@ public class AttendeeList : ComponentBase
         __builder.AddMarkupContent(39, "Alle abwählen");
         __builder.CloseElement(); // div.selectedRows.a
         __builder.CloseElement(); // div.selectedRows
-        __builder.CloseElement(); // odiv
+        __builder.CloseElement();
         __builder.AddMarkupContent(40, "\r\n\r\n");
 
         __builder.OpenComponent<DxGrid>(41);

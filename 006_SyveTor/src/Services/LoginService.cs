@@ -61,7 +61,7 @@ public class LoginService(UserManager<ApplicationUser> userManager, SignInManage
     }
 
     /// <summary>
-    /// Login des angegebenen Benutzers im Balzor-Server.
+    /// Login des angegebenen Benutzers im Blazor-Server.
     /// </summary>
     /// <param name="model">Benutzerdaten.</param>
     /// <returns>Wurde der Login erfolgreich durchgeführt?</returns>

@@ -1,6 +1,5 @@
 using DevExpress.Blazor;
 using Mapster;
-using dbo = SyveTor.Shared.Entities;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
