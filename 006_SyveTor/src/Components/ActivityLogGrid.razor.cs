@@ -214,7 +214,7 @@ public class ActivityLogGrid : ComponentBase, IDisposable
         builder.AddComponentParameter(18, "PagerNavigationMode", PagerNavigationMode.NumericButtons);
         builder.AddComponentParameter(19, "PageSizeSelectorVisible", true);
         builder.AddComponentParameter(20, "PageSizeSelectorAllRowsItemVisible", false);
-        builder.AddComponentParameter(21, "PageSizeSelectorItems", (IReadOnlyList<int>)ComponentsSettings.DefaultPageSizes);
+        builder.AddComponentParameter(21, "PageSizeSelectorItems", ComponentsSettings.DefaultPageSizes);
         builder.AddComponentParameter(22, "PageSize", 20);
         builder.AddAttribute(23, "Columns", (RenderFragment)BuildColumns);
         // Keeps the reference that GridReloadData uses to reload the grid.

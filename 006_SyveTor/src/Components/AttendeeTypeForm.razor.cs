@@ -369,9 +369,9 @@ public class AttendeeTypeForm : ComponentBase
             page.AddAttribute(3, "Template", (RenderFragment<object>)(_ => b =>
             {
                 b.OpenComponent<AccessSelector>(0);
-                // The cast hands AccessSelector the loaded list as a read-only view. This depends
-                // on _allAccesses having been loaded in OnInitializedAsync.
-                b.AddComponentParameter(1, "Items", (IReadOnlyList<SelectAccessDto>)_allAccesses);
+                // AccessSelector gets the loaded list itself. This depends on _allAccesses having
+                // been loaded in OnInitializedAsync.
+                b.AddComponentParameter(1, "Items", _allAccesses);
                 b.AddComponentParameter(2, "SelectedItems", Accesses);
                 b.AddComponentParameter(3, "SelectedItemsChanged", EventCallback.Factory.Create<IEnumerable<SelectAccessDto>>(this, v => Accesses = v));
                 b.CloseComponent();

@@ -169,7 +169,7 @@ namespace SyveTor.Components
             __builder.AddComponentParameter(18, "PageSizeSelectorVisible", true);
             __builder.AddComponentParameter(19, "PageSizeSelectorAllRowsItemVisible", false);
             // "All rows" is hidden, so a page never loads the whole change log at once.
-            __builder.AddComponentParameter(20, "PageSizeSelectorItems", (IReadOnlyList<int>)ComponentsSettings.DefaultPageSizes);
+            __builder.AddComponentParameter(20, "PageSizeSelectorItems", ComponentsSettings.DefaultPageSizes);
             __builder.AddComponentParameter(21, "PageSize", 20);
             __builder.AddAttribute(22, "Columns", (RenderFragment)((__builder2) =>
             {

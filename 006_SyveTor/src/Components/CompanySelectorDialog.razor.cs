@@ -244,7 +244,7 @@ public class CompanySelectorDialog : ComponentBase, IDisposable
             content.AddComponentParameter(25, "PagerNavigationMode", PagerNavigationMode.NumericButtons);
             content.AddComponentParameter(26, "PageSizeSelectorVisible", true);
             content.AddComponentParameter(27, "PageSizeSelectorAllRowsItemVisible", false);
-            content.AddComponentParameter(28, "PageSizeSelectorItems", (IReadOnlyList<int>)ComponentsSettings.DefaultPageSizes);
+            content.AddComponentParameter(28, "PageSizeSelectorItems", ComponentsSettings.DefaultPageSizes);
             content.AddComponentParameter(29, "PageSize", 20);
             content.AddComponentParameter(30, "SelectedDataItem", SelectedItem);
             content.AddComponentParameter(31, "SelectedDataItemChanged", EventCallback.Factory.Create<object>(this, value => SelectedItem = value));

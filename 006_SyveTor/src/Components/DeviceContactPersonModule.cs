@@ -243,7 +243,7 @@ namespace SyveTor.Components
                 // person grid
                 container.OpenComponent<DxGrid>(32);
                 container.AddComponentParameter(33, "AllowSort", true);
-                container.AddComponentParameter(34, "Data", (object)GridDataSource);
+                container.AddComponentParameter(34, "Data", GridDataSource);
                 container.AddComponentParameter(35, "SelectionMode", GridSelectionMode.Single);
                 container.AddComponentParameter(36, "AllowSelectRowByClick", true);
                 container.AddComponentParameter(37, "SizeMode", (SizeMode?)SizeMode.Large);

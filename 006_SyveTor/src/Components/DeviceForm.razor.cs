@@ -390,9 +390,7 @@ public class DeviceForm : ComponentBase
             AddTemplate(group, 163, item =>
             {
                 item.OpenComponent<LanguageTagBox>(164);
-                // The cast picks the IEnumerable parameter type the tag box expects from the
-                // read-only collection.
-                item.AddComponentParameter(165, "Data", (IEnumerable<ListLanguageDto>)_languages);
+                item.AddComponentParameter(165, "Data", _languages);
                 item.AddComponentParameter(166, "Enabled", Enabled);
                 item.AddComponentParameter(167, "Values", SelectedLanguages);
                 item.AddComponentParameter(168, "ValuesChanged", EventCallback.Factory.Create<IEnumerable<ListLanguageDto>>(this, value => SelectedLanguages = value));

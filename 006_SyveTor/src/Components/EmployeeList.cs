@@ -172,7 +172,7 @@ public class EmployeeList : ComponentBase, IDisposable
         builder.AddComponentParameter(43, "PagerNavigationMode", PagerNavigationMode.NumericButtons);
         builder.AddComponentParameter(44, "PageSizeSelectorVisible", true);
         builder.AddComponentParameter(45, "PageSizeSelectorAllRowsItemVisible", false);
-        builder.AddComponentParameter(46, "PageSizeSelectorItems", (IReadOnlyList<int>)ComponentsSettings.DefaultPageSizes);
+        builder.AddComponentParameter(46, "PageSizeSelectorItems", ComponentsSettings.DefaultPageSizes);
         builder.AddComponentParameter(47, "PageSize", 20);
         // Two-way binding of the selection; the setter in the callback triggers a re-render, which
         // updates the Enabled state of the edit and delete buttons.

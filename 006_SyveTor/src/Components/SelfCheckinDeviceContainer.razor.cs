@@ -618,15 +618,15 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
             builder.AddComponentParameter(51, "OnClose", EventCallback.Factory.Create<bool>(this, AbortRequestSubmit));
             builder.AddComponentParameter(52, "SizeMode", DevExpress.Blazor.SizeMode.Large);
             builder.AddComponentParameter(53, "OkButtonText",
-                (string)((ICulturedStringLocalizer)Locale)["ok", ProcessItem.UiCulture]);
+                (string)Locale["ok", ProcessItem.UiCulture]);
             builder.AddComponentParameter(54, "CancelButtonText",
-                (string)((ICulturedStringLocalizer)Locale)["abort", ProcessItem.UiCulture]);
+                (string)Locale["abort", ProcessItem.UiCulture]);
             builder.AddAttribute(55, "ChildContent", (RenderFragment)(content =>
             {
                 content.OpenElement(56, "p");
                 content.AddAttribute(57, "class", "text-lg-start");
                 content.AddContent(58,
-                    (string)((ICulturedStringLocalizer)Locale)["device_abort_question", ProcessItem.UiCulture]);
+                    (string)Locale["device_abort_question", ProcessItem.UiCulture]);
                 content.CloseElement();
             }));
             builder.AddComponentReferenceCapture(59, value => AbortRequest = (RequestDialog)value);
@@ -636,7 +636,7 @@ public class SelfCheckinDeviceContainer : ComponentBase, IDisposable, IAsyncDisp
         {
             builder.OpenElement(60, "p");
             builder.AddContent(61,
-                (string)((ICulturedStringLocalizer)Locale)["device_no_device_loaded", ProcessItem.UiCulture]);
+                (string)Locale["device_no_device_loaded", ProcessItem.UiCulture]);
             builder.CloseElement();
         }
 

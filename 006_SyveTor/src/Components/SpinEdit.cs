@@ -28,9 +28,9 @@ public class SpinEdit : ComponentBase
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<DxSpinEdit<int>>(0);
-        __builder.AddComponentParameter(1, "Value", (object)_intValue);
-        __builder.AddComponentParameter(2, "ValueExpression", (object)(Expression<Func<int>>)(() => _intValue));
-        __builder.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<int>((object)this, new Func<int, Task>(EventCalled)));
+        __builder.AddComponentParameter(1, "Value", _intValue);
+        __builder.AddComponentParameter(2, "ValueExpression", (Expression<Func<int>>)(() => _intValue));
+        __builder.AddComponentParameter(3, "ValueChanged", EventCallback.Factory.Create<int>(this, EventCalled));
         __builder.CloseComponent();
     }
 

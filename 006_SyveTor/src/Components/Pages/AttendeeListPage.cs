@@ -268,7 +268,7 @@ public class AttendeeListPage : ComponentBase, IDisposable
             builder.AddComponentParameter(24, "PageSizeSelectorVisible", true);
             // Without an "all rows" option, every request stays limited to the page sizes listed.
             builder.AddComponentParameter(25, "PageSizeSelectorAllRowsItemVisible", false);
-            builder.AddComponentParameter(26, "PageSizeSelectorItems", (IReadOnlyList<int>)ComponentsSettings.DefaultPageSizes);
+            builder.AddComponentParameter(26, "PageSizeSelectorItems", ComponentsSettings.DefaultPageSizes);
             builder.AddComponentParameter(27, "PageSize", 10);
             // The selection is kept in a field and updated through an EventCallback, which
             // re-renders the page so the toolbar's Enabled states follow the selected row.

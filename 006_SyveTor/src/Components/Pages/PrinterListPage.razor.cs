@@ -86,7 +86,7 @@ public partial class PrinterListPage : ComponentBase, IDisposable, IAsyncDisposa
         }
         if (_grid is not null)
         {
-            await ((IAsyncDisposable)_grid).DisposeAsync();
+            await _grid.DisposeAsync();
         }
     }
 

@@ -269,7 +269,7 @@ namespace SyveTor.Components.Pages
             builder.AddMarkupContent(22, "<label class=\"col-form-label col-form-label-sm dxbs-fl-cpt\">Rolle</label>");
             builder.OpenComponent<DxComboBox<string, string>>(23);
             builder.AddAttribute(24, "NullText", "Alle");
-            builder.AddAttribute(25, "Data", (IEnumerable<string>)UserRoles);
+            builder.AddAttribute(25, "Data", UserRoles);
             builder.AddAttribute(26, "Value", UserRole);
             builder.AddAttribute(27, "ValueChanged", EventCallback.Factory.Create<string>(this, value => UserRole = value));
             builder.AddAttribute(28, "ValueExpression", (Expression<Func<string>>)(() => UserRole));
@@ -339,7 +339,7 @@ namespace SyveTor.Components.Pages
             // Benutzer-Grid
             builder.OpenComponent<DxGrid>(66);
             builder.AddAttribute(67, "id", "user-grid");
-            builder.AddAttribute(68, "Data", (object)GridUserDataSource);
+            builder.AddAttribute(68, "Data", GridUserDataSource);
             builder.AddAttribute(69, "PageSizeSelectorVisible", true);
             builder.AddAttribute(70, "PageSizeSelectorAllRowsItemVisible", false);
             builder.AddAttribute(71, "PageSizeSelectorItems", ComponentsSettings.DefaultPageSizes);
@@ -443,7 +443,7 @@ namespace SyveTor.Components.Pages
 
             builder.OpenComponent<DxGrid>(126);
             builder.AddAttribute(127, "id", "role-grid");
-            builder.AddAttribute(128, "Data", (object)GridRoleDataSource);
+            builder.AddAttribute(128, "Data", GridRoleDataSource);
             builder.AddAttribute(129, "PageSizeSelectorVisible", true);
             builder.AddAttribute(130, "PageSizeSelectorAllRowsItemVisible", false);
             builder.AddAttribute(131, "PageSizeSelectorItems", ComponentsSettings.DefaultPageSizes);
