@@ -130,7 +130,7 @@ public class AttendeeTypeList : ComponentBase, IDisposable
             __builder2.OpenComponent<DxToolbarItem>(20);
             __builder2.AddComponentParameter(21, "Text", "Löschen");
             __builder2.AddComponentParameter(22, "Tooltip", "Löschen");
-            __builder2.AddComponentParameter(23, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, (Action<ToolbarItemClickEventArgs>)(_ => _deleteDialog.Show()))));
+            __builder2.AddComponentParameter(23, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, _ => _deleteDialog.Show())));
             // Default types cannot be deleted; with nothing selected the button is disabled as
             // well.
             var canDelete = SelectedType is { IsDefault: false };
@@ -153,7 +153,7 @@ public class AttendeeTypeList : ComponentBase, IDisposable
         // Shows five rows per page, and the page size selector is hidden.
         __builder.AddComponentParameter(35, "PageSize", RuntimeHelpers.TypeCheck<int>(5));
         __builder.AddComponentParameter(36, "SelectedDataItem", RuntimeHelpers.TypeCheck<object>(SelectedItem));
-        __builder.AddComponentParameter(37, "SelectedDataItemChanged", RuntimeHelpers.TypeCheck<EventCallback<object>>(EventCallback.Factory.Create<object>(this, EventCallback.Factory.CreateInferred<object>(this, __value => SelectedItem = __value, SelectedItem))));
+        __builder.AddComponentParameter(37, "SelectedDataItemChanged", RuntimeHelpers.TypeCheck<EventCallback<object>>(EventCallback.Factory.CreateInferred<object>(this, __value => SelectedItem = __value, SelectedItem)));
         __builder.AddAttribute(38, "Columns", (RenderFragment)(__builder2 =>
         {
             __builder2.OpenComponent<DxGridSelectionColumn>(39);

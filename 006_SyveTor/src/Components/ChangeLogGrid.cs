@@ -154,7 +154,7 @@ namespace SyveTor.Components
                 __builder2.AddComponentParameter(9, "IconCssClass", "fas fa-sync");
                 // The toolbar refresh rebuilds the source with the current filter and picks up
                 // entries written since the last load.
-                __builder2.AddComponentParameter(10, "Click", EventCallback.Factory.Create<global::DevExpress.Blazor.ToolbarItemClickEventArgs>(this, new Action(() => GridReloadData())));
+                __builder2.AddComponentParameter(10, "Click", EventCallback.Factory.Create<global::DevExpress.Blazor.ToolbarItemClickEventArgs>(this, () => GridReloadData()));
                 __builder2.AddComponentParameter(11, "RenderStyle", ButtonRenderStyle.Secondary);
                 __builder2.CloseComponent();
             }));

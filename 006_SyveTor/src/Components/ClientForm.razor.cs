@@ -91,7 +91,7 @@ namespace SyveTor.Components
                 builder.OpenComponent<EditForm>(0);
                 builder.AddComponentParameter(1, "EditContext", Ctx);
                 // The int result of Submit is discarded here; only the toast reports the outcome.
-                builder.AddComponentParameter(2, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, new Func<Task>(Submit)));
+                builder.AddComponentParameter(2, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, Submit));
                 builder.AddAttribute(3, "ChildContent", (RenderFragment<EditContext>)(formContext => formBuilder =>
                 {
                     formBuilder.OpenComponent<DataAnnotationsValidator>(4);

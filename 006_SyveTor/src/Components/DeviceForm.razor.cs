@@ -139,9 +139,7 @@ public class DeviceForm : ComponentBase
         {
             builder.OpenComponent<EditForm>(2);
             builder.AddComponentParameter(3, "EditContext", Ctx);
-            // Submit returns a value, so it is cast to Func<Task> to get the EventCallback
-            // overload that awaits it.
-            builder.AddComponentParameter(4, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, (Func<Task>)Submit));
+            builder.AddComponentParameter(4, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, Submit));
             // The form context argument is not used; fields bind directly to _value.
             builder.AddAttribute(5, "ChildContent", (RenderFragment<EditContext>)(editFormContext => RenderFormContent));
             builder.CloseComponent();

@@ -64,13 +64,13 @@ namespace SyveTor.Components
             ResetDevice();
             // Device state is shared, so every container instance receives every start; the
             // handler filters by device id.
-            DeviceService.State.OnStart += new Action<int, int>(StateOnStart);
+            DeviceService.State.OnStart += StateOnStart;
         }
 
         public void Dispose()
         {
             // Removal works because delegates built from the same instance method compare equal.
-            DeviceService.State.OnStart -= new Action<int, int>(StateOnStart);
+            DeviceService.State.OnStart -= StateOnStart;
         }
 
         private void StateOnStart(int deviceId, int attendeeId)
@@ -146,7 +146,7 @@ namespace SyveTor.Components
             // Delay in milliseconds: 10 seconds after an error, 4 seconds otherwise.
             Timer.SetTimer(isError ? 10000 : 4000);
             // Each call adds another handler to the shared timer service.
-            Timer.OnElapsed += new System.Action<ElapsedEventArgs>(TimerElapsedHandler);
+            Timer.OnElapsed += TimerElapsedHandler;
         }
 
         private void TimerElapsedHandler(ElapsedEventArgs e)

@@ -67,7 +67,7 @@ public class UserRoleSelector : OwningComponentBase<UserService>
         __builder.AddComponentParameter(3, "TextFieldName", "Name");
         __builder.AddComponentParameter(4, "SearchMode", ListSearchMode.AutoSearch);
         __builder.AddComponentParameter(5, "Value", SelectedItem);
-        __builder.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<RoleDto>(this, (Action<RoleDto>)(value => SelectedItem = value)));
+        __builder.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<RoleDto>(this, value => SelectedItem = value));
         __builder.AddComponentParameter(7, "ValueExpression", (Expression<Func<RoleDto>>)(() => SelectedItem));
         __builder.CloseComponent();
     }

@@ -178,7 +178,7 @@ namespace SyveTor.Components.Pages
                 toolbar.AddComponentParameter(31, "Tooltip", "Aktualisieren");
                 toolbar.AddComponentParameter(32, "BeginGroup", true);
                 toolbar.AddComponentParameter(33, "IconCssClass", "fas fa-sync");
-                toolbar.AddComponentParameter(34, "Click", EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, new Action(GridReloadData)));
+                toolbar.AddComponentParameter(34, "Click", EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, GridReloadData));
                 toolbar.AddComponentParameter(35, "RenderStyle", ButtonRenderStyle.Secondary);
                 toolbar.CloseComponent();
             }));

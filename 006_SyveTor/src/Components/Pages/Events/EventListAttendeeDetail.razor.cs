@@ -113,7 +113,7 @@ public class EventListAttendeeDetail : ComponentBase, IDisposable
         // the clicked row.
         builder.AddComponentParameter(24, "SelectedDataItem", SelectedItem);
         builder.AddComponentParameter(25, "SelectedDataItemChanged",
-            EventCallback.Factory.Create<object>(this, new Action<object>(value => SelectedItem = value)));
+            EventCallback.Factory.Create<object>(this, value => SelectedItem = value));
         builder.AddAttribute(26, "Columns", (RenderFragment)(columns =>
         {
             columns.OpenComponent<DxGridDataColumn>(27);
