@@ -1,7 +1,6 @@
 using DevExpress.Blazor;
 
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.CompilerServices;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 
@@ -145,39 +144,39 @@ public class AttendeeList : ComponentBase
         __builder.OpenElement(2, "div");
         __builder.AddAttribute(3, "class", "m-1 flex-fill");
         __builder.OpenComponent<DxToolbar>(4);
-        __builder.AddComponentParameter(5, "ItemRenderStyleMode", RuntimeHelpers.TypeCheck<ToolbarRenderStyleMode>(ToolbarRenderStyleMode.Plain));
+        __builder.AddComponentParameter(5, "ItemRenderStyleMode", ToolbarRenderStyleMode.Plain);
         __builder.AddAttribute(6, "ChildContent", (RenderFragment)(__builder2 =>
         {
             __builder2.OpenComponent<DxToolbarItem>(7);
-            __builder2.AddComponentParameter(8, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, this.OnAttendeeAddClicked)));
-            __builder2.AddComponentParameter(9, "Enabled", RuntimeHelpers.TypeCheck<bool>(Enabled));
+            __builder2.AddComponentParameter(8, "Click", EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, this.OnAttendeeAddClicked));
+            __builder2.AddComponentParameter(9, "Enabled", Enabled);
             __builder2.AddComponentParameter(10, "IconCssClass", "fas fa-plus-circle");
-            __builder2.AddComponentParameter(11, "BeginGroup", RuntimeHelpers.TypeCheck<bool>(true));
-            __builder2.AddComponentParameter(12, "RenderStyle", RuntimeHelpers.TypeCheck<ButtonRenderStyle>(ButtonRenderStyle.Secondary));
+            __builder2.AddComponentParameter(11, "BeginGroup", true);
+            __builder2.AddComponentParameter(12, "RenderStyle", ButtonRenderStyle.Secondary);
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(13, "\r\n            ");
 
             __builder2.OpenComponent<DxToolbarItem>(14);
-            __builder2.AddComponentParameter(15, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, this.OnAttendeeRemoveClicked)));
+            __builder2.AddComponentParameter(15, "Click", EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, this.OnAttendeeRemoveClicked));
             // Removal needs both an editable list and at least one selected row.
-            __builder2.AddComponentParameter(16, "Enabled", RuntimeHelpers.TypeCheck<bool>(Enabled && AnySelected));
+            __builder2.AddComponentParameter(16, "Enabled", Enabled && AnySelected);
             __builder2.AddComponentParameter(17, "IconCssClass", "fas fa-minus-circle");
-          __builder2.AddComponentParameter(18, "RenderStyle", RuntimeHelpers.TypeCheck<ButtonRenderStyle>(ButtonRenderStyle.Secondary));
+          __builder2.AddComponentParameter(18, "RenderStyle", ButtonRenderStyle.Secondary);
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(19, "\r\n\r\n            ");
 
             // The CSV import button renders only inside the Licensed fragment, so it is absent
             // when the ExtendedAttendee module is not licensed.
             __builder2.OpenComponent<SyveTor.Components.LicenseView>(20);
-            __builder2.AddComponentParameter(21, "Module", RuntimeHelpers.TypeCheck<ApplicationModule>(ApplicationModule.ImportExport));
+            __builder2.AddComponentParameter(21, "Module", ApplicationModule.ImportExport);
             __builder2.AddAttribute(22, "Licensed", (RenderFragment)(__builder3 =>
             {
               __builder3.OpenComponent<DxToolbarItem>(23);
-              __builder3.AddComponentParameter(24, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, this.OnAttendeeImportClicked)));
-              __builder3.AddComponentParameter(25, "Enabled", RuntimeHelpers.TypeCheck<bool>(Enabled));
+              __builder3.AddComponentParameter(24, "Click", EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, this.OnAttendeeImportClicked));
+              __builder3.AddComponentParameter(25, "Enabled", Enabled);
               __builder3.AddComponentParameter(26, "IconCssClass", "fas fa-file-import");
               __builder3.AddComponentParameter(27, "Text", "CSV Import");
-              __builder3.AddComponentParameter(28, "RenderStyle", RuntimeHelpers.TypeCheck<ButtonRenderStyle>(ButtonRenderStyle.Secondary));
+              __builder3.AddComponentParameter(28, "RenderStyle", ButtonRenderStyle.Secondary);
               __builder3.CloseComponent();
             }));
             __builder2.CloseComponent();
@@ -209,18 +208,18 @@ public class AttendeeList : ComponentBase
         __builder.OpenComponent<DxGrid>(41);
         // The grid binds directly to EventData.Attendees, so EventData must be set before the
         // first render; Refresh reloads the grid after that list changes.
-        __builder.AddComponentParameter(42, "Data", RuntimeHelpers.TypeCheck<object>(EventData.Attendees));
-        __builder.AddComponentParameter(43, "SelectionMode", RuntimeHelpers.TypeCheck<GridSelectionMode>(GridSelectionMode));
+        __builder.AddComponentParameter(42, "Data", EventData.Attendees);
+        __builder.AddComponentParameter(43, "SelectionMode", GridSelectionMode);
         // Rows are keyed by PersonId, so selection and row identity follow that field rather than
         // object position.
-        __builder.AddComponentParameter(44, "KeyFieldName", RuntimeHelpers.TypeCheck<string>("PersonId"));
-        __builder.AddComponentParameter(45, "RowDoubleClick", RuntimeHelpers.TypeCheck<EventCallback<GridRowClickEventArgs>>(EventCallback.Factory.Create<GridRowClickEventArgs>(this, (Action<GridRowClickEventArgs>)OnRowDoubleClick)));
-        __builder.AddComponentParameter(46, "RowClick", RuntimeHelpers.TypeCheck<EventCallback<GridRowClickEventArgs>>(EventCallback.Factory.Create<GridRowClickEventArgs>(this, (Action<GridRowClickEventArgs>)OnRowClick)));
+        __builder.AddComponentParameter(44, "KeyFieldName", "PersonId");
+        __builder.AddComponentParameter(45, "RowDoubleClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, (Action<GridRowClickEventArgs>)OnRowDoubleClick));
+        __builder.AddComponentParameter(46, "RowClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, (Action<GridRowClickEventArgs>)OnRowClick));
         __builder.AddComponentParameter(47, "CustomizeElement", (Action<GridCustomizeElementEventArgs>)OnRowDecoration);
-        __builder.AddComponentParameter(48, "SelectedDataItems", RuntimeHelpers.TypeCheck<IReadOnlyList<object>>(SelectedRows));
+        __builder.AddComponentParameter(48, "SelectedDataItems", SelectedRows);
         // Two-way binding: every selection change from the grid goes through the SelectedRows
         // setter and its re-render.
-        __builder.AddComponentParameter(49, "SelectedDataItemsChanged", RuntimeHelpers.TypeCheck<EventCallback<IReadOnlyList<object>>>(EventCallback.Factory.Create<IReadOnlyList<object>>(this, EventCallback.Factory.CreateInferred<IReadOnlyList<object>>(this, __value => SelectedRows = __value, SelectedRows))));
+        __builder.AddComponentParameter(49, "SelectedDataItemsChanged", EventCallback.Factory.Create<IReadOnlyList<object>>(this, EventCallback.Factory.CreateInferred<IReadOnlyList<object>>(this, __value => SelectedRows = __value, SelectedRows)));
         __builder.AddAttribute(50, "Columns", (RenderFragment)(__builder2 =>
         {
             // Editable mode shows checkboxes. Read-only mode puts an empty data column of the same
@@ -237,24 +236,24 @@ public class AttendeeList : ComponentBase
               __builder2.CloseComponent();
             }
             __builder2.OpenComponent<DxGridDataColumn>(55);
-            __builder2.AddComponentParameter(56, "FieldName", RuntimeHelpers.TypeCheck<string>("FirstName"));
+            __builder2.AddComponentParameter(56, "FieldName", "FirstName");
             __builder2.AddComponentParameter(57, "Caption", "Vorname");
-            __builder2.AddComponentParameter(58, "AllowSort", RuntimeHelpers.TypeCheck<bool?>(true));
+            __builder2.AddComponentParameter(58, "AllowSort", true);
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(59, "\r\n        ");
             __builder2.OpenComponent<DxGridDataColumn>(60);
-            __builder2.AddComponentParameter(61, "FieldName", RuntimeHelpers.TypeCheck<string>("LastName"));
+            __builder2.AddComponentParameter(61, "FieldName", "LastName");
             __builder2.AddComponentParameter(62, "Caption", "Nachname");
             // Rows are initially sorted by last name ascending.
-            __builder2.AddComponentParameter(63, "SortIndex", RuntimeHelpers.TypeCheck<int>(0));
-            __builder2.AddComponentParameter(64, "SortOrder", RuntimeHelpers.TypeCheck<GridColumnSortOrder>(GridColumnSortOrder.Ascending));
-            __builder2.AddComponentParameter(65, "AllowSort", RuntimeHelpers.TypeCheck<bool?>(true));
+            __builder2.AddComponentParameter(63, "SortIndex", 0);
+            __builder2.AddComponentParameter(64, "SortOrder", GridColumnSortOrder.Ascending);
+            __builder2.AddComponentParameter(65, "AllowSort", true);
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(66, "\r\n        ");
             __builder2.OpenComponent<DxGridDataColumn>(67);
-            __builder2.AddComponentParameter(68, "FieldName", RuntimeHelpers.TypeCheck<string>("CompanyName"));
+            __builder2.AddComponentParameter(68, "FieldName", "CompanyName");
             __builder2.AddComponentParameter(69, "Caption", "Firma");
-            __builder2.AddComponentParameter(70, "AllowSort", RuntimeHelpers.TypeCheck<bool?>(true));
+            __builder2.AddComponentParameter(70, "AllowSort", true);
             __builder2.CloseComponent();
         }));
         // _grid is assigned only after the first render, so Refresh and the row handlers must not

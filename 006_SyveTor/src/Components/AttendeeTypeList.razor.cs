@@ -1,6 +1,5 @@
 using DevExpress.Blazor;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.CompilerServices;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.EntityFrameworkCore;
 using SyveTor.Data;
@@ -107,34 +106,34 @@ public class AttendeeTypeList : ComponentBase, IDisposable
         __builder.OpenElement(0, "div");
         __builder.AddAttribute(1, "class", "mb-2");
         __builder.OpenComponent<DxToolbar>(2);
-        __builder.AddComponentParameter(3, "ItemRenderStyleMode", RuntimeHelpers.TypeCheck<ToolbarRenderStyleMode>(ToolbarRenderStyleMode.Plain));
+        __builder.AddComponentParameter(3, "ItemRenderStyleMode", ToolbarRenderStyleMode.Plain);
         __builder.AddAttribute(4, "ChildContent", (RenderFragment)(__builder2 =>
         {
             __builder2.OpenComponent<DxToolbarItem>(5);
             __builder2.AddComponentParameter(6, "Text", "Neu");
             __builder2.AddComponentParameter(7, "Tooltip", "Neu");
-            __builder2.AddComponentParameter(8, "BeginGroup", RuntimeHelpers.TypeCheck<bool>(true));
-            __builder2.AddComponentParameter(9, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, _ => NavigationManager.NavigateTo("/edit/type/"))));
-            __builder2.AddComponentParameter(10, "RenderStyle", RuntimeHelpers.TypeCheck<ButtonRenderStyle>(ButtonRenderStyle.Primary));
+            __builder2.AddComponentParameter(8, "BeginGroup", true);
+            __builder2.AddComponentParameter(9, "Click", EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, _ => NavigationManager.NavigateTo("/edit/type/")));
+            __builder2.AddComponentParameter(10, "RenderStyle", ButtonRenderStyle.Primary);
             __builder2.AddComponentParameter(11, "IconCssClass", "fas fa-plus");
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(12, "\r\n\r\n        ");
             __builder2.OpenComponent<DxToolbarItem>(13);
             __builder2.AddComponentParameter(14, "Text", "Bearbeiten");
             __builder2.AddComponentParameter(15, "Tooltip", "Bearbeiten");
-            __builder2.AddComponentParameter(16, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, EditSelected)));
-            __builder2.AddComponentParameter(17, "Enabled", RuntimeHelpers.TypeCheck<bool>(SelectedItem != null));
+            __builder2.AddComponentParameter(16, "Click", EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, EditSelected));
+            __builder2.AddComponentParameter(17, "Enabled", SelectedItem != null);
             __builder2.AddComponentParameter(18, "IconCssClass", "fas fa-pen");
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(19, "\r\n\r\n        ");
             __builder2.OpenComponent<DxToolbarItem>(20);
             __builder2.AddComponentParameter(21, "Text", "Löschen");
             __builder2.AddComponentParameter(22, "Tooltip", "Löschen");
-            __builder2.AddComponentParameter(23, "Click", RuntimeHelpers.TypeCheck<EventCallback<ToolbarItemClickEventArgs>>(EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, _ => _deleteDialog.Show())));
+            __builder2.AddComponentParameter(23, "Click", EventCallback.Factory.Create<ToolbarItemClickEventArgs>(this, _ => _deleteDialog.Show()));
             // Default types cannot be deleted; with nothing selected the button is disabled as
             // well.
             var canDelete = SelectedType is { IsDefault: false };
-            __builder2.AddComponentParameter(24, "Enabled", RuntimeHelpers.TypeCheck<bool>(canDelete));
+            __builder2.AddComponentParameter(24, "Enabled", canDelete);
             __builder2.AddComponentParameter(25, "IconCssClass", "fas fa-trash");
             __builder2.CloseComponent();
         }));
@@ -143,17 +142,17 @@ public class AttendeeTypeList : ComponentBase, IDisposable
         __builder.AddMarkupContent(26, "\r\n\r\n\r\n");
 
         __builder.OpenComponent<DxGrid>(27);
-        __builder.AddComponentParameter(28, "Data", RuntimeHelpers.TypeCheck<object>(GridDataSource));
-        __builder.AddComponentParameter(29, "SelectionMode", RuntimeHelpers.TypeCheck<GridSelectionMode>(GridSelectionMode.Single));
-        __builder.AddComponentParameter(30, "AllowSelectRowByClick", RuntimeHelpers.TypeCheck<bool>(true));
-        __builder.AddComponentParameter(31, "AllowSort", RuntimeHelpers.TypeCheck<bool>(true));
-        __builder.AddComponentParameter(32, "RowDoubleClick", RuntimeHelpers.TypeCheck<EventCallback<GridRowClickEventArgs>>(EventCallback.Factory.Create<GridRowClickEventArgs>(this, EditSelected)));
-        __builder.AddComponentParameter(33, "PageSizeSelectorVisible", RuntimeHelpers.TypeCheck<bool>(false));
-        __builder.AddComponentParameter(34, "PageSizeSelectorAllRowsItemVisible", RuntimeHelpers.TypeCheck<bool>(false));
+        __builder.AddComponentParameter(28, "Data", GridDataSource);
+        __builder.AddComponentParameter(29, "SelectionMode", GridSelectionMode.Single);
+        __builder.AddComponentParameter(30, "AllowSelectRowByClick", true);
+        __builder.AddComponentParameter(31, "AllowSort", true);
+        __builder.AddComponentParameter(32, "RowDoubleClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, EditSelected));
+        __builder.AddComponentParameter(33, "PageSizeSelectorVisible", false);
+        __builder.AddComponentParameter(34, "PageSizeSelectorAllRowsItemVisible", false);
         // Shows five rows per page, and the page size selector is hidden.
-        __builder.AddComponentParameter(35, "PageSize", RuntimeHelpers.TypeCheck<int>(5));
-        __builder.AddComponentParameter(36, "SelectedDataItem", RuntimeHelpers.TypeCheck<object>(SelectedItem));
-        __builder.AddComponentParameter(37, "SelectedDataItemChanged", RuntimeHelpers.TypeCheck<EventCallback<object>>(EventCallback.Factory.CreateInferred<object>(this, __value => SelectedItem = __value, SelectedItem)));
+        __builder.AddComponentParameter(35, "PageSize", 5);
+        __builder.AddComponentParameter(36, "SelectedDataItem", SelectedItem);
+        __builder.AddComponentParameter(37, "SelectedDataItemChanged", EventCallback.Factory.CreateInferred<object>(this, __value => SelectedItem = __value, SelectedItem));
         __builder.AddAttribute(38, "Columns", (RenderFragment)(__builder2 =>
         {
             __builder2.OpenComponent<DxGridSelectionColumn>(39);
@@ -162,7 +161,7 @@ public class AttendeeTypeList : ComponentBase, IDisposable
             __builder2.AddMarkupContent(41, "\r\n        ");
             __builder2.OpenComponent<DxGridDataColumn>(42);
             __builder2.AddComponentParameter(43, "Width", "30px");
-            __builder2.AddComponentParameter(44, "TextAlignment", RuntimeHelpers.TypeCheck<GridTextAlignment>(GridTextAlignment.Center));
+            __builder2.AddComponentParameter(44, "TextAlignment", GridTextAlignment.Center);
             __builder2.AddAttribute(45, "CellDisplayTemplate", (RenderFragment<GridDataColumnCellDisplayTemplateContext>)((context) => (__builder3) => {
                 var type = context.DataItem as AttendeeType;
                 // Default takes precedence over blocked for the icon, so a type that is both shows
@@ -179,16 +178,16 @@ public class AttendeeTypeList : ComponentBase, IDisposable
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(48, "\r\n        ");
             __builder2.OpenComponent<DxGridDataColumn>(49);
-            __builder2.AddComponentParameter(50, "FieldName", RuntimeHelpers.TypeCheck<string>("Name"));
-            __builder2.AddComponentParameter(51, "SortOrder", RuntimeHelpers.TypeCheck<GridColumnSortOrder>(GridColumnSortOrder.Ascending));
-            __builder2.AddComponentParameter(52, "SortIndex", RuntimeHelpers.TypeCheck<int>(1));
+            __builder2.AddComponentParameter(50, "FieldName", "Name");
+            __builder2.AddComponentParameter(51, "SortOrder", GridColumnSortOrder.Ascending);
+            __builder2.AddComponentParameter(52, "SortIndex", 1);
             __builder2.CloseComponent();
         }));
         __builder.AddComponentReferenceCapture(53, __value => _grid = (DxGrid)__value);
         __builder.CloseComponent();
         __builder.AddMarkupContent(54, "\r\n\r\n");
         __builder.OpenComponent<RequestDialog>(55);
-        __builder.AddComponentParameter(56, "OnClose", RuntimeHelpers.TypeCheck<EventCallback<bool>>(EventCallback.Factory.Create<bool>(this, OnCloseDeleteRequest)));
+        __builder.AddComponentParameter(56, "OnClose", EventCallback.Factory.Create<bool>(this, OnCloseDeleteRequest));
         __builder.AddComponentParameter(57, "Title", "Besuchertyp löschen");
         __builder.AddAttribute(58, "ChildContent", (RenderFragment)(__builder2 =>
         {
