@@ -51,8 +51,7 @@ public partial class AttendeeTypeNullSelector
     private async Task LoadItems()
     {
         // The list is mutated below, so it is assumed to be a fresh instance per call.
-        var items = await Service.GetSelectAsync(_locationId);
-        Items = items;
+        Items = await Service.GetSelectAsync(_locationId);
         
         // Id 0 stands for "all"; it is inserted after every reload so it stays first.
         Items.Insert(0, new SelectAttendeeTypeDto{Id = 0, Name = "Alle"});

@@ -198,8 +198,7 @@ namespace SyveTor.Components
                 {
                     // The value is pattern-matched rather than cast, so a null or unexpected value
                     // renders an empty cell instead of throwing.
-                    var act = context.Value;
-                    if (act is ChangeAction action)
+                    if (context.Value is ChangeAction action)
                     {
                         __builder3.OpenElement(40, "span");
                         __builder3.AddContent(41, action.GetDisplayName());
@@ -214,8 +213,7 @@ namespace SyveTor.Components
                 __builder2.AddComponentParameter(46, "Visible", ObjectColumnEnabled);
                 __builder2.AddAttribute(47, "CellDisplayTemplate", (RenderFragment<DevExpress.Blazor.GridDataColumnCellDisplayTemplateContext>)((context) => (__builder3) =>
                 {
-                    var objType = context.Value;
-                    if (objType is ObjectType objectType)
+                    if (context.Value is ObjectType objectType)
                     {
                         __builder3.OpenElement(48, "span");
                         __builder3.AddContent(49, objectType.GetDisplayName());

@@ -46,8 +46,7 @@ namespace SyveTor.Components
         {
             try
             {
-                var result = await Service.CreateEditDto(Id);
-                _value = result;
+                _value = await Service.CreateEditDto(Id);
                 // A new EditContext is needed for each loaded DTO because an EditContext stays
                 // bound to the model it was created with. This also resets the modified state.
                 Ctx = new(_value);

@@ -28,12 +28,10 @@ public partial class CompanyInput : InputBase<int>
         using var context = ContextFactory.CreateDbContext();
 
         // An id of 0 or an unknown id yields null, which shows an empty text box.
-        var name = await context.Companies
+        _companyName = await context.Companies
             .Where(p => p.Id == id)
             .Select(p => p.Name)
             .FirstOrDefaultAsync();
-
-        _companyName = name;
     }
 
     private void OnClose(SelectCompanyEventArgs args)

@@ -74,11 +74,9 @@ namespace SyveTor.Components
         private DocumentFile? CurrentFile()
         {
             var doc = _documentsEnumerator!.Current;
-            var file = doc.Files.Any(p => p.Language.LocaleName == ProcessItem.UiCulture.Name)
+            return doc.Files.Any(p => p.Language.LocaleName == ProcessItem.UiCulture.Name)
                 ? doc.Files.FirstOrDefault(p => p.Language.LocaleName == ProcessItem.UiCulture.Name)
                 : doc.Files.FirstOrDefault(p => p.Language.IsDefault);
-
-            return file;
         }
 
 

@@ -42,9 +42,7 @@ public class RoleEditDialog : ComponentBase
         // component.
         if (_role is not null)
         {
-            var claims = await RoleService.GetClaimsAsync(_role);
-
-            _role.PermissionClaims = claims;
+            _role.PermissionClaims = await RoleService.GetClaimsAsync(_role);
         }
 
         await InvokeAsync(StateHasChanged);

@@ -48,9 +48,7 @@ public partial class SignatureCanvas : ComponentBase, IAsyncDisposable
         // image) is returned, and an empty string stands for no usable data.
         if (string.IsNullOrWhiteSpace(s)) return "";
         if (!s.Contains(",")) return "";
-        var str = s.Split(",")[1];
-
-        return str;
+        return s.Split(",")[1];
     }
 
     /// <summary>

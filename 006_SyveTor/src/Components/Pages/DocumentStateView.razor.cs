@@ -33,8 +33,7 @@ public class DocumentStateView : ComponentBase
 
     private async Task LoadData()
     {
-        var documents = await DocumentService.Repository.GetDocumentsForPersonAsync(PersonId);
-        Documents = documents;
+        Documents = await DocumentService.Repository.GetDocumentsForPersonAsync(PersonId);
         // The fetch ends after rendering has finished, so a new render has to be requested
         // explicitly.
         await InvokeAsync(StateHasChanged);

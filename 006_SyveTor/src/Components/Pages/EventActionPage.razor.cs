@@ -88,8 +88,7 @@ public class EventActionPage : ComponentBase, IDisposable
     {
         get
         {
-            object? first = SelectedItems?.FirstOrDefault();
-            return first as Attendee;
+            return SelectedItems?.FirstOrDefault() as Attendee;
         }
     }
 
@@ -169,10 +168,8 @@ public class EventActionPage : ComponentBase, IDisposable
         _eventRepository = new(ContextFactory);
         _attendeeRepository = new(ContextFactory);
 
-        EventListDto? entity = await _eventRepository.GetListDto(
+        Entity = await _eventRepository.GetListDto(
             Id);
-
-        Entity = entity;
         Loaded = true;
 
         await base.OnInitializedAsync();
@@ -637,8 +634,7 @@ public class EventActionPage : ComponentBase, IDisposable
             throw new InvalidOperationException("The PersonId cannot be null.");
         }
 
-        PersonBlockStatus result = await BlockService.GetPersonBlockState(attendee.PersonId.Value);
-        return result;
+        return await BlockService.GetPersonBlockState(attendee.PersonId.Value);
 
     }
 

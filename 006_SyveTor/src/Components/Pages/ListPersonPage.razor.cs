@@ -64,8 +64,7 @@ public class ListPersonPage : ComponentBase, IDisposable
     {
         var state = await AuthState.GetAuthenticationStateAsync();
         _identity = state.User;
-        var c = await Service.CountActivePersons();
-        _personCount = c;
+        _personCount = await Service.CountActivePersons();
     }
 
     ApplicationDbContext _dbContext;
