@@ -78,7 +78,7 @@ public class SaltoPlugin : IAccessPlugin
 			Type = access.Flag,
 			ExtId = access.RefNo
 		}).ToList();
-		int num = 0;
+		int grantedCount = 0;
 		foreach (BadgeReferenceDto badgeReference in data.BadgeReferences)
 		{
 			// With exportOnBooking set, only visitors marked Present are granted; others are
@@ -100,10 +100,10 @@ public class SaltoPlugin : IAccessPlugin
 				{
 					throw new SaltoException(res);
 				}
-				num++;
+				grantedCount++;
 			}
 		}
-		return num;
+		return grantedCount;
 	}
 
 	public IEnumerable<PersonSaltoDto> GetPersons(out string? res, string attendeeFlag = "BES_")

@@ -380,7 +380,7 @@ namespace SyveTor.Data
 
             (var type, var id) = GetReferenceData(entry.Entity);
 
-            Type tEntity = entry.Entity.GetType();
+            Type entityType = entry.Entity.GetType();
 
             foreach (var prop in entry.Properties)
             {
@@ -399,9 +399,9 @@ namespace SyveTor.Data
 
                 // This is null when the model property has no matching CLR property, and such a
                 // property is then always logged.
-                var prop2 = tEntity.GetProperty(prop.Metadata.Name);
+                var clrProperty = entityType.GetProperty(prop.Metadata.Name);
 
-                if (prop2 != null && Attribute.IsDefined(prop2, typeof(Shared.Attributes.IgnoreChangeLogAttribute)))
+                if (clrProperty != null && Attribute.IsDefined(clrProperty, typeof(Shared.Attributes.IgnoreChangeLogAttribute)))
                 {
                     continue;
                 }
@@ -461,7 +461,7 @@ namespace SyveTor.Data
 
                 // The display name is used when one is defined; otherwise the raw property name is
                 // used.
-                var fieldName = prop.Metadata.Name.GetDisplayName(tEntity) ?? prop.Metadata.Name;
+                var fieldName = prop.Metadata.Name.GetDisplayName(entityType) ?? prop.Metadata.Name;
 
                 // For types other than Person, Company and Event, GetReferenceData yields Person
                 // and 0. Only IsAdded entries get a real reference afterwards.

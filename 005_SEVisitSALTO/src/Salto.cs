@@ -59,7 +59,7 @@ namespace SE_Visit.SALTO
         {
             try
             {
-                string extuuserid = string.Empty;
+                string lastExtUserId = string.Empty;
                 List<KeyValuePair<string, string>> prm = new List<KeyValuePair<string, string>>();
                 // An empty filter requests the list from the start. Otherwise the server continues
                 // after the given external user ID.
@@ -103,7 +103,7 @@ namespace SE_Visit.SALTO
                                 }
                                 // Updated even for duplicates, so the next page always starts
                                 // after the last record of this page.
-                                extuuserid = itemUser.SelectSingleNode("pcodpers").InnerText;
+                                lastExtUserId = itemUser.SelectSingleNode("pcodpers").InnerText;
                             }
                         }
 
@@ -111,7 +111,7 @@ namespace SE_Visit.SALTO
                         // A missing nomof element ends paging. A missing ploseq child throws and
                         // is reported through the catch.
                         if ((nodePlus != null) && (nodePlus.Count > 0) && (nodePlus[0].SelectSingleNode("ploseq").InnerText != "1"))
-                            if (!GetUsersList(extuuserid, ref persons, ref res))
+                            if (!GetUsersList(lastExtUserId, ref persons, ref res))
                                 return false;
                         return true;
                     }
@@ -407,22 +407,22 @@ namespace SE_Visit.SALTO
         /// Builds one right element for the document xResp. It must be created from the same
         /// document it is appended to, or AppendChild throws.
         /// </summary>
-        private static XmlElement SoapVisitorRight(string extUserId, string idx, bool bVisitor, DateTime startTime, DateTime endTime, XmlDocument xResp, string fldType, string perm, string stateType)
+        private static XmlElement SoapVisitorRight(string extUserId, string permissionId, bool bVisitor, DateTime startTime, DateTime endTime, XmlDocument xResp, string fldType, string perm, string stateType)
         {
             XmlElement xRet = xResp.CreateElement(perm);
             XmlElement hlp;
 
             hlp = xResp.CreateElement(fldType);
-            hlp.InnerText = idx;
+            hlp.InnerText = permissionId;
 
             XmlElement hlpCode = xResp.CreateElement("pcodpers");
             hlpCode.InnerText = extUserId;
             xRet.AppendChild(hlp);
             xRet.AppendChild(hlpCode);
 
-            XmlElement plouucre = xResp.CreateElement("ptgstate");
-            plouucre.InnerText = stateType;
-            xRet.AppendChild(plouucre);
+            XmlElement stateElement = xResp.CreateElement("ptgstate");
+            stateElement.InnerText = stateType;
+            xRet.AppendChild(stateElement);
 
             if (bVisitor)
             {
@@ -569,8 +569,8 @@ namespace SE_Visit.SALTO
 
         private XmlDocument SOAP_Response_Document(string anXmlContent, ref string res)
         {
-            XmlDocument gdt = new XmlDocument();
-            gdt.XmlResolver = null;
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
 
             if (anXmlContent == string.Empty)
             {
@@ -586,8 +586,8 @@ namespace SE_Visit.SALTO
 
             try
             {
-                gdt.LoadXml(noSOAPHeader);
-                return gdt;
+                doc.LoadXml(noSOAPHeader);
+                return doc;
             }
             catch (Exception e)
             {
@@ -707,8 +707,8 @@ namespace SE_Visit.SALTO
         /// </summary>
         private bool CheckRetCode(string anXmlContent, ref string res, ref int errorCode)
         {
-            XmlDocument gdt = new XmlDocument();
-            gdt.XmlResolver = null;
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
 
             if (anXmlContent == string.Empty)
             {
@@ -727,8 +727,8 @@ namespace SE_Visit.SALTO
 
             try
             {
-                gdt.LoadXml(noSOAPHeader);
-                foreach (XmlNode itemFunction in gdt.DocumentElement.ChildNodes)
+                doc.LoadXml(noSOAPHeader);
+                foreach (XmlNode itemFunction in doc.DocumentElement.ChildNodes)
                 {
                     foreach (XmlNode itemLine in itemFunction)
                     {

@@ -43,7 +43,7 @@ public class AccessImportHostedService : IHostedService, IDisposable
     public void Dispose()
     {
         _timer?.Dispose();
-        _stateProvider.ExportStarted -= OnImportNow;
+        _stateProvider.StartRequested -= OnImportNow;
         SettingsService.SettingsChanged -= OnSettingsChanged;
         _serviceScope.Dispose();
     }
@@ -76,7 +76,7 @@ public class AccessImportHostedService : IHostedService, IDisposable
     private void InitService()
     {
         // Until this flag is set, InvokeImport ignores both timer ticks and manual requests.
-        _stateProvider.ExportStarted += OnImportNow;
+        _stateProvider.StartRequested += OnImportNow;
         SettingsService.SettingsChanged += OnSettingsChanged;
         _isInitialized = true;
     }
@@ -191,9 +191,9 @@ public class AccessImportHostedService : IHostedService, IDisposable
         if (!saltoPlugin.IsConnected())
             throw new ServiceException("Salto is not connected! Disabling periodic import.");
 
-        var extPersons = saltoPlugin.GetPersons(out var exception, _accessSettings.Value.AttendeeFlag);
-        if (!string.IsNullOrEmpty(exception))
-            throw new ServiceException("Salto Import Exception: " + exception);
+        var extPersons = saltoPlugin.GetPersons(out var error, _accessSettings.Value.AttendeeFlag);
+        if (!string.IsNullOrEmpty(error))
+            throw new ServiceException("Salto Import Exception: " + error);
 
         var personService = scope.ServiceProvider.GetRequiredService<PersonService>();
         var badgeService = scope.ServiceProvider.GetRequiredService<BadgeService>();

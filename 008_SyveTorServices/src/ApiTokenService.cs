@@ -106,7 +106,7 @@ public class ApiTokenService
 
     public Task UpdateUseAsync(string token)
     {
-        return _repository.UpdateUserAsync(token);
+        return _repository.UpdateUseDateAsync(token);
     }
     
     /// <summary>

@@ -287,7 +287,7 @@ public class BadgeService
             throw new InvalidOperationException($"While creating a new badge for the attendee {{id: {attendeeId}}}, the attendee had already a badge.");
         }
 
-        var type =
+        var badge =
             new EditBadgeDto
             {
                 AttendeeId = attendeeId,
@@ -295,10 +295,10 @@ public class BadgeService
                 PrintLayoutId = await _attendeeTypeRepository.GetLayoutIdAsync(typeId, ct)
             };
 
-        int badgeId = await _badgeRepository.SaveEditDto(0, type, ct);
+        int badgeId = await _badgeRepository.SaveEditDto(0, badge, ct);
 
-        // The log uses type.Id, which is the value on the DTO, not the returned badgeId.
-        await _activityLogService.AddBadgeEntryAsync(type.Id, Activity.BadgeAssigned, string.Empty, string.Empty, ct);
+        // The log uses badge.Id, which is the value on the DTO, not the returned badgeId.
+        await _activityLogService.AddBadgeEntryAsync(badge.Id, Activity.BadgeAssigned, string.Empty, string.Empty, ct);
 
         return badgeId;
     }

@@ -142,13 +142,13 @@ public class BlockService
     /// <summary>
     /// The id given is matched against ObjectReferenceId of company (Firma) entries.
     /// </summary>
-    public async Task<string> GetCompanyBlockCommentAsync(int personId, bool blockedState, CancellationToken cancellationToken = default)
+    public async Task<string> GetCompanyBlockCommentAsync(int companyId, bool blockedState, CancellationToken cancellationToken = default)
     {
         var action = blockedState ? Activity.Blocked : Activity.Unblocked;
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
 
         var comment = await context.ActivityLog
-            .Where(p => p.ObjectType == ObjectType.Company && p.ObjectReferenceId == personId && p.Action == action)
+            .Where(p => p.ObjectType == ObjectType.Company && p.ObjectReferenceId == companyId && p.Action == action)
             .OrderByDescending(p => p.DateTime)
             .Select(p => p.Message)
             .FirstOrDefaultAsync(cancellationToken);

@@ -101,14 +101,14 @@ public class CleanUpHostedService : IHostedService, IDisposable
         _isInitialized = true; // Enable timer!
     }
 
-    private DateTime CalculateNextImportDate(TimeSpan timeOfDay)
+    private DateTime CalculateNextRunDate(TimeSpan timeOfDay)
     {
         // Example: StartTime 03:00 at 02:59 runs today at 03:00; at 03:00 or later it runs
         // tomorrow at 03:00.
         var execDate = DateTime.Now.TimeOfDay < timeOfDay
             ? DateTime.Today.Add(timeOfDay)
             : DateTime.Today.AddDays(1).Add(timeOfDay);
-        _stateProvider.NextImport = execDate;
+        _stateProvider.NextRun = execDate;
         _logger.LogDebug("Next cleanup run at {0}", execDate);
         return execDate;
     }
@@ -121,10 +121,10 @@ public class CleanUpHostedService : IHostedService, IDisposable
         _timer?.Dispose();
         // Unlike the access import, every SystemSettings change reschedules the timer and no
         // setting turns cleanup off.
-        _timer = GenerateImportTimer(CalculateNextImportDate(_settingsContainer.Value.StartTime));
+        _timer = GenerateCleanUpTimer(CalculateNextRunDate(_settingsContainer.Value.StartTime));
     }
 
-    private Timer GenerateImportTimer(DateTime execDateTime)
+    private Timer GenerateCleanUpTimer(DateTime execDateTime)
     {
         // A period of -1 milliseconds means a single tick; OnTimerElapsed sets up the next one.
         var periodTimeSpan = new TimeSpan(0, 0, 0, 0, -1); // Run once.
@@ -133,7 +133,7 @@ public class CleanUpHostedService : IHostedService, IDisposable
     }
 
 
-    private void InvokeImport()
+    private void InvokeCleanUp()
     {
         if (!_isInitialized) return;
 
@@ -148,9 +148,9 @@ public class CleanUpHostedService : IHostedService, IDisposable
     private void OnTimerElapsed(object? o)
     {
         _timer?.Dispose();
-        InvokeImport();
+        InvokeCleanUp();
         // Set next clean up!
-        _timer = GenerateImportTimer(CalculateNextImportDate(_settingsContainer.Value.StartTime));
+        _timer = GenerateCleanUpTimer(CalculateNextRunDate(_settingsContainer.Value.StartTime));
     }
 
 
@@ -160,7 +160,7 @@ public class CleanUpHostedService : IHostedService, IDisposable
     private async Task DoWork(CancellationToken ct = default)
     {
         _stateProvider.IsRunning = true;
-        _stateProvider.LastImport = DateTime.Now;
+        _stateProvider.LastRun = DateTime.Now;
         using var scope = _serviceProvider.CreateScope();
         var jobService = scope.ServiceProvider.GetRequiredService<JobService>();
         var jobId = 0;

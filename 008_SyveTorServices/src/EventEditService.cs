@@ -529,11 +529,11 @@ public class EventEditService
 
         return true;
     }
-    public static bool SetStartTime(EditEventDto value, DateTime starTime)
+    public static bool SetStartTime(EditEventDto value, DateTime startTime)
     {
         // Only the time of day changes. After that the end is adjusted in the same way as in
         // SetStartDate.
-        value.StartDate = value.StartDate.SetTime(starTime);
+        value.StartDate = value.StartDate.SetTime(startTime);
         if (value.EndDate > value.StartDate)
             return false;
         
@@ -561,11 +561,11 @@ public class EventEditService
 
         return true;
     }
-    public static bool SetEndTime(EditEventDto value, DateTime endDate)
+    public static bool SetEndTime(EditEventDto value, DateTime endTime)
     {
         // Only the time of day changes. After that the start is adjusted in the same way as in
         // SetEndDate.
-        value.EndDate = value.EndDate.SetTime(endDate);
+        value.EndDate = value.EndDate.SetTime(endTime);
 
         if (value.EndDate > value.StartDate)
             return false;

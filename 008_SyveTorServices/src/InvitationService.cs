@@ -168,7 +168,7 @@ public class InvitationService(IDbContextFactory<ApplicationDbContext> contextFa
     var contactPerson = await FindOrCreatePerson(context, eventEntry.Organizer, ct);
     dto.ContactPersonId=contactPerson.Id;
     // FirstAsync throws if no attendee type is marked as default, so import needs one to exist.
-    var attId = await context
+    var defaultAttendeeTypeId = await context
       .AttendeeTypes.Where(p => p.IsDefault)
       .Select(p => p.Id)
       .FirstAsync(ct);
@@ -218,7 +218,7 @@ public class InvitationService(IDbContextFactory<ApplicationDbContext> contextFa
         PersonId = person.Id,
         FirstName = person.FirstName,
         LastName = person.LastName,
-        AttendeeTypeId = attId,
+        AttendeeTypeId = defaultAttendeeTypeId,
         CompanyName = person.Company?.Name
       };
       // A person not yet saved is attached to the attendee so saving the event also creates that
@@ -348,7 +348,7 @@ public class InvitationService(IDbContextFactory<ApplicationDbContext> contextFa
 
     foreach (var attendee in data.Attendees)
     {
-      var att2 = new Attendee
+      var eventAttendee = new Attendee
       {
         CommonName = attendee.FullName,
         ParticipationStatus = "ACCEPTED",
@@ -358,10 +358,10 @@ public class InvitationService(IDbContextFactory<ApplicationDbContext> contextFa
       // Attendees without a linked person get no address in the calendar.
       if (attendee.Person is not null)
       {
-        att2.Value = new Uri($"mailto:{attendee.Person.EmailAddress}");
+        eventAttendee.Value = new Uri($"mailto:{attendee.Person.EmailAddress}");
       }
 
-      ce.Attendees.Add(att2);
+      ce.Attendees.Add(eventAttendee);
     }
 
 

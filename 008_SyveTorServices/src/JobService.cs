@@ -75,10 +75,10 @@ public class JobService
     /// </summary>
     public async Task<int> AddBadgeJob(int badgeId, int printerId, int layoutId = 0, ClaimsPrincipal? identity = null, CancellationToken ct = default)
     {
-        var badges = await _badgeRepository.GetBadgeAsync(badgeId, false, ct);
+        var badge = await _badgeRepository.GetBadgeAsync(badgeId, false, ct);
         // Badges without an attendee get 0 here, which skips the attendee status updates and the
         // activity entry below.
-        var attendeeId = badges.AttendeeId ?? 0;
+        var attendeeId = badge.AttendeeId ?? 0;
         // The activity log needs a name even for calls without a user.
         var identityName = identity?.Identity?.Name ?? "Unbekannt";
 

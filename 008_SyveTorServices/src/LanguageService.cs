@@ -36,7 +36,7 @@ public class LanguageService
 
     public Task<int> GetIdByLocaleAsync(string locale, CancellationToken ct = default)
     {
-        return _repository.GetIdByLocalAsync(locale, ct);
+        return _repository.GetIdByLocaleAsync(locale, ct);
     }
 
     public Task<int> GetIdByLocaleAsync(CultureInfo cultureInfo, CancellationToken ct = default)

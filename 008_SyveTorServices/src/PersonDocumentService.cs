@@ -45,13 +45,13 @@ public class PersonDocumentService
         IList<AssignPersonDocumentDto> docs = [];
 
         // A type id of 0 or less means no attendee type, and the result is an empty list.
-        var attendeeType = _eventRepository.GetAttendeeTypeId(attendee.EventId);
+        var attendeeTypeId = _eventRepository.GetAttendeeTypeId(attendee.EventId);
 
-        if (attendeeType <= 0)
+        if (attendeeTypeId <= 0)
             return docs;
 
 
-        var neededDocs = await _documentRepository.GetNecessaryDocuments(attendeeType, null);
+        var neededDocs = await _documentRepository.GetNecessaryDocuments(attendeeTypeId, null);
 
         foreach (var d in neededDocs)
             docs.Add(new AssignPersonDocumentDto

@@ -57,7 +57,7 @@ namespace SyveTor.Services
                 userName = "Unknown";
             }
 
-            var rows = await _personRepository.SaveEditDto(id, data, userName, ct);
+            var personId = await _personRepository.SaveEditDto(id, data, userName, ct);
 
             // Logs data.Id rather than id, so the entry refers to the id held in the DTO after
             // saving; id == 0 marks the save as an addition.
@@ -67,7 +67,7 @@ namespace SyveTor.Services
                 string.Empty,
                 ct);
 
-            return rows;
+            return personId;
         }
 
         public async Task<int> ImportExternalPersonAsync(PersonSaltoDto data, CancellationToken ct = default(CancellationToken))
@@ -88,8 +88,8 @@ namespace SyveTor.Services
             personData.CanHost = id > 0 ? personData.CanHost : _accessSettings.Value.ImportedCanHost;
             // Importing an existing but soft-deleted person brings them back as active.
             personData.IsDeleted = false;
-            // The repository result replaces id and is returned as the person's id, unlike
-            // SaveEditDto here which returns it as a row count.
+            // The repository result replaces id and is returned as the person's id, as
+            // SaveEditDto here returns it too.
             id = await _personRepository.SaveEditDto(id, personData, "Importer", ct);
 
             return id;

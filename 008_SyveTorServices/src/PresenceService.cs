@@ -394,14 +394,14 @@ GROUP BY LocationId")
                 throw new ServiceException($"No Event was given for Attendee {attendee.Id}");
             }
 
-            var isLocal = false;
+            var alreadyInState = false;
             PresenceDto entry;
             var bookingDate = attendee.LastBooking ?? DateTime.Now;
 
             if (attendee.PersonId.HasValue)
             {
                 // Reuse the entry already in State so a second booking joins it instead of
-                // creating a duplicate. isLocal records that it must not be added again.
+                // creating a duplicate. alreadyInState records that it must not be added again.
                 entry = State.GetEntryByPerson(attendee.PersonId.Value);
                 if (entry == null)
                 {
@@ -409,7 +409,7 @@ GROUP BY LocationId")
                 }
                 else
                 {
-                    isLocal = true;
+                    alreadyInState = true;
                 }
             }
             else
@@ -425,7 +425,7 @@ GROUP BY LocationId")
             entry.Events.Add(attendee.Id, ev);
             entry.LocationId = ev.LocationId;
 
-            if (!isLocal)
+            if (!alreadyInState)
             {
                 AddToState(entry);
             }
@@ -446,7 +446,7 @@ GROUP BY LocationId")
         private async Task<DataSet> GetLocationData(int locationId)
         {
             var dataSet = new DataSet("SMARTentry");
-            var tablePerson = dataSet.Tables.Add("Location");
+            var locationTable = dataSet.Tables.Add("Location");
 
             Location location;
             if (locationId > 0)
@@ -466,7 +466,7 @@ GROUP BY LocationId")
             foreach (var propertyInfo in properties)
             {
                 // BaseType is used as the column type here.
-                tablePerson.Columns.Add(new DataColumn(propertyInfo.Name, propertyInfo.PropertyType.BaseType));
+                locationTable.Columns.Add(new DataColumn(propertyInfo.Name, propertyInfo.PropertyType.BaseType));
             }
 
             var values = new object[properties.Count];
@@ -475,8 +475,8 @@ GROUP BY LocationId")
                 values[i] = properties[i].GetValue(location);
             }
 
-            tablePerson.Rows.Add(values);
-            tablePerson.AcceptChanges();
+            locationTable.Rows.Add(values);
+            locationTable.AcceptChanges();
             return dataSet;
         }
 

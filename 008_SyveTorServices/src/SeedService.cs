@@ -25,7 +25,7 @@ public partial class SeedService
     /// <summary>
     /// Roles go in before the admin role claims that refer to them.
     /// </summary>
-    public async Task SeeBaseData(CancellationToken ct)
+    public async Task SeedBaseData(CancellationToken ct)
     {
         await _roleService.AddDefaultRoles();
         await _roleService.AddDefaultAdminRoleClaims();

@@ -99,8 +99,8 @@ public sealed class StateInitializer : IDisposable
     {
         _logger.LogInformation("Database seeding started ...");
         var seedService = _scope.ServiceProvider.GetRequiredService<SeedService>();
-        await seedService.SeeBaseData(token);
-        // Seed calls run after SeeBaseData so base rows exist before dependent seed data.
+        await seedService.SeedBaseData(token);
+        // Seed calls run after SeedBaseData so base rows exist before dependent seed data.
         seedService.Seed(PrintLayout.GetSeedData);
         seedService.Seed(Language.GetSeedData);
         seedService.Seed(AttendeeType.GetSeedData);
@@ -228,14 +228,14 @@ public sealed class StateInitializer : IDisposable
             // Printer job still need to be processed eventually -> don't set to error
             if (job.Type is JobType.PrintJob) continue; 
             
-            var oldSate = job.Status;
+            var oldState = job.Status;
             job.Status = JobStatus.Failed;
 
             // Persists the error status; the in-memory assignment above only affects the logged
             // old and new values.
             await jobService.UpdateJobAsync(job.Id, JobStatus.Failed, string.Empty, token);
             _logger.LogWarning( 
-                $"Job Status for Job {{Id: {job.Id}, Type: {job.Type}}} set to '{JobStatus.Failed}', was '{oldSate}'.");
+                $"Job Status for Job {{Id: {job.Id}, Type: {job.Type}}} set to '{JobStatus.Failed}', was '{oldState}'.");
         }
         _logger.LogInformation("Init Job Status finished.");
     }
@@ -328,9 +328,9 @@ public sealed class StateInitializer : IDisposable
         
         // 2. Cleanup  unused directories
         var subDirs = Directory.GetDirectories(baseDir);
-        foreach (var file in subDirs)
+        foreach (var dir in subDirs)
         {
-            var dirName = Path.GetFileName(file);
+            var dirName = Path.GetFileName(dir);
             // The "Signed" folder is never removed.
             if (dirName == "Signed") continue;
             
@@ -343,7 +343,7 @@ public sealed class StateInitializer : IDisposable
                 if (!dbExists)
                 {
                     // Deletes recursively when no DocumentFiles row has this id.
-                    Directory.Delete(file, true);
+                    Directory.Delete(dir, true);
                 }
             }
         }

@@ -5,6 +5,6 @@ namespace SyveTor.Shared.States;
 /// </summary>
 public class CleanUpStateProvider : HostedServiceStateProviderBase
 {
-    public DateTime LastImport { get; set; }
-    public DateTime NextImport { get; set; }
+    public DateTime LastRun { get; set; }
+    public DateTime NextRun { get; set; }
 }

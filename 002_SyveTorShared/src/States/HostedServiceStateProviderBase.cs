@@ -18,11 +18,11 @@ namespace SyveTor.Shared.States
             }
         }
 
-        public event EventHandler ExportStarted;
+        public event EventHandler StartRequested;
         public event EventHandler<bool> RunningStateChanged;
 
         /// <summary>
-        /// ExportStarted fires before IsRunning becomes true, so handlers still see the job as not
+        /// StartRequested fires before IsRunning becomes true, so handlers still see the job as not
         /// running; a second Start while running does nothing.
         /// </summary>
         public void Start()
@@ -32,7 +32,7 @@ namespace SyveTor.Shared.States
                 return;
             }
 
-            ExportStarted?.Invoke(this, EventArgs.Empty);
+            StartRequested?.Invoke(this, EventArgs.Empty);
             IsRunning = true;
         }
     }

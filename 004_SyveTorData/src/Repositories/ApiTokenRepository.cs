@@ -75,7 +75,7 @@ public class ApiTokenRepository
         return updated;
     }
     
-    public async Task UpdateUserAsync(string token)
+    public async Task UpdateUseDateAsync(string token)
     {
         await using var context = await _contextFactory.CreateDbContextAsync();
         

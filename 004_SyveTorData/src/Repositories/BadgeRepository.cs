@@ -348,20 +348,20 @@ public class BadgeRepository
 
 
         {
-            var data = await context.Badges.Where(p => p.Id == badgeId)
+            var attendeeId = await context.Badges.Where(p => p.Id == badgeId)
                 .Select(p => p.AttendeeId)
                 .FirstAsync(cancellationToken: ct);
 
             // A badge tied to an attendee takes its layout from the attendee's type. A null or
             // non-positive AttendeeId falls back to the badge's own PrintLayoutId.
-            if (data is > 0)
+            if (attendeeId is > 0)
             {
                 
                 // FirstOrDefaultAsync yields null here if the attendee row is missing, and the
                 // check below then turns that into an exception.
                 badgeLayoutId = await context.Attendees
                     .Include(a => a.AttendeeType)
-                    .Where(p => p.Id == data)
+                    .Where(p => p.Id == attendeeId)
                     .Select(p => p.AttendeeType.DefaultLayoutId)
                     .FirstOrDefaultAsync(cancellationToken: ct);
 

@@ -12,12 +12,12 @@ namespace SyveTor.Data.Repositories;
         /// </summary>
         public static async Task<bool> AnyAsync(
             this DbSet<Company> source,
-            int personId,
+            int companyId,
             bool? isDeleted = null,
             bool? isBlocked = null,
             CancellationToken cancellationToken = default)
         {
-            var query = source.Where(p => p.Id == personId);
+            var query = source.Where(p => p.Id == companyId);
             if (isDeleted.HasValue)
                 query = query.Where(p => p.IsDeleted == isDeleted.Value);
             if (isBlocked.HasValue)

@@ -54,7 +54,7 @@ public class CompanyRepository
 	/// Returns true when another non-deleted company already uses the name; the company's own id is
 	/// ignored.
 	/// </summary>
-	public async Task<bool> IsNameUniqueAsync(int companyId, string companyName, CancellationToken ct = default)
+	public async Task<bool> IsNameTakenAsync(int companyId, string companyName, CancellationToken ct = default)
 	{
 		await using var context = _contextFactory.CreateDbContext();
 		return await context.Companies.AnyAsync(p => p.Name == companyName && p.Id != companyId && p.IsDeleted == false, ct);

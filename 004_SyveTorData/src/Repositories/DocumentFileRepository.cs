@@ -74,9 +74,9 @@ public class DocumentFileRepository
     {
         await using var context = await _contextFactory.CreateDbContextAsync(ct);
 
-        var fileExists = await context.DocumentFiles.Where(p => p.DocumentId == documentId && p.LanguageId == languageId)
+        var existingFile = await context.DocumentFiles.Where(p => p.DocumentId == documentId && p.LanguageId == languageId)
             .Select(p => new { p.Id, p.FileName }).FirstOrDefaultAsync(ct);
-        var deleted = fileExists is not null;
+        var deleted = existingFile is not null;
 
         if (deleted)
         {
@@ -88,6 +88,6 @@ public class DocumentFileRepository
 
         // Returns (0, "") when no row matched, so callers must treat id 0 as "nothing deleted";
         // the name is never null.
-        return (fileExists?.Id ?? 0, fileExists?.FileName ?? "");
+        return (existingFile?.Id ?? 0, existingFile?.FileName ?? "");
     }
 }

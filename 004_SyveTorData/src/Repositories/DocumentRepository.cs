@@ -200,7 +200,7 @@ public class DocumentRepository
         {
             // Nun ermittelt man die Dokumente, für die im Bedingungszeitpunkt bereits aktuell vorhandene PersonDocument Datensätze existieren
             // und entfernt so die bereits durchgeführten Dokumentationen.
-            var mandDocIds = context.PersonDocument
+            var validDocIds = context.PersonDocument
                                     .Where(p => typeDocIds.Contains(p.DocumentId)
                                                 && p.PersonId == personId
                                                 && p.State == PersonDocumentState.Valid
@@ -209,7 +209,7 @@ public class DocumentRepository
             // A document drops out only if the person has an OK record still valid now; an expired
             // or non-OK record leaves it needed. Example: type needs documents 3 and 7, the person
             // holds an OK record for 7 valid until tomorrow, so only 3 remains.
-            ids = typeDocIds.Except(mandDocIds);
+            ids = typeDocIds.Except(validDocIds);
         }
         // Nun kann man die eigentlichen Dokumente ermitteln - ggf. auch die zugehörigen Dokument-Dateien
         var query = context.Documents

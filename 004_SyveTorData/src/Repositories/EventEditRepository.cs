@@ -236,11 +236,11 @@ public class EventEditRepository(IDbContextFactory<ApplicationDbContext> context
             state.IsAttendeeChanged = true;
         }
 
-        var statusModified = eventEntry.Property(p => p.Status);
-        if (statusModified.IsModified)
+        var statusProperty = eventEntry.Property(p => p.Status);
+        if (statusProperty.IsModified)
         {
-            var statusOriginal = statusModified.OriginalValue;
-            var statusCurrent = statusModified.CurrentValue;
+            var statusOriginal = statusProperty.OriginalValue;
+            var statusCurrent = statusProperty.CurrentValue;
 
             // Only moves between the active group (New, Active) and the inactive group (Cancelled,
             // Postponed) count. New to Active, or Cancelled to Postponed, leaves IsStateChanged

@@ -152,14 +152,14 @@ namespace SyveTor.Data.Repositories
             return query.ToList();
         }
 
-        public async Task SetStatusAsync(int id, EventStatus es)
+        public async Task SetStatusAsync(int id, EventStatus status)
         {
             await using var context = await _contextFactory.CreateDbContextAsync();
             Event? entity = await context.Events.FirstOrDefaultAsync(a => a.Id == id);
             // An unknown id is ignored silently.
             if (entity != null)
             {
-                entity.Status = es;
+                entity.Status = status;
                 context.Update(entity);
                 await context.SaveChangesAsync();
             }
@@ -171,10 +171,10 @@ namespace SyveTor.Data.Repositories
             {
                 // Subquery of event ids whose attendee full name contains the text; it is composed
                 // into the outer query, so it runs in the same SQL statement.
-                IQueryable<int> attendees = context.Attendees
+                IQueryable<int> matchingEventIds = context.Attendees
                     .Where(p => (p.FirstName + " " + p.LastName).Contains(filter.FilterText))
                     .Select(p => p.EventId);
-                query = query.Where(p => attendees.Contains(p.Id) ||
+                query = query.Where(p => matchingEventIds.Contains(p.Id) ||
                                     p.Description.Contains(filter.FilterText) ||
                                     (p.ContactPerson.FirstName + " " + p.ContactPerson.LastName)
                                     .Contains(filter.FilterText));

@@ -39,10 +39,10 @@ public static class LanguageQueriesExtensions
 
         // Reads the current default through the cache, so a default changed outside this method is
         // not seen here.
-        var db = await query.GetDefaultLanguageIdAsync(ct);
+        var currentDefaultId = await query.GetDefaultLanguageIdAsync(ct);
         // The old flag is cleared before the new one is set so that only one language is default;
         // the two updates are separate statements with no transaction around them.
-        await query.Where(p => p.Id == db).ExecuteUpdateAsync(s => s.SetProperty(p => p.IsDefault, false), ct);
+        await query.Where(p => p.Id == currentDefaultId).ExecuteUpdateAsync(s => s.SetProperty(p => p.IsDefault, false), ct);
         await query.Where(p => p.Id == languageId).ExecuteUpdateAsync(s => s.SetProperty(p => p.IsDefault, true), ct);
         _defaultLangId = languageId;
     }

@@ -44,7 +44,7 @@ public class LanguageRepository
     /// Returns 0 when no active language has this locale, since ids are ints and FirstOrDefault
     /// yields the default.
     /// </summary>
-    public async Task<int> GetIdByLocalAsync(string locale, CancellationToken ct)
+    public async Task<int> GetIdByLocaleAsync(string locale, CancellationToken ct)
     {
         await using var context = await _contextFactory.CreateDbContextAsync(ct);
         var id = await context.Languages

@@ -53,7 +53,7 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
         await context.SaveChangesAsync(userName, ct);
 
         // Runs after the save so new persons already have their Id.
-        await UpdateAllFieldsAsync(context, person, ct);
+        await UpdateSearchFieldAsync(context, person, ct);
 
         return data.Id = person.Id;
     }
@@ -143,11 +143,11 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
 
         // Synchronous Single throws when the person is missing. The returned Attendee is not added
         // to the context or saved.
-        var data = context.Persons.Include(p => p.Company).Single(p => p.Id == personId);
-        returnValue.FirstName = data.FirstName;
-        returnValue.LastName = data.LastName;
+        var person = context.Persons.Include(p => p.Company).Single(p => p.Id == personId);
+        returnValue.FirstName = person.FirstName;
+        returnValue.LastName = person.LastName;
         // A person with no company gets an empty name rather than null.
-        returnValue.CompanyName = data.Company?.Name ?? string.Empty;
+        returnValue.CompanyName = person.Company?.Name ?? string.Empty;
         return returnValue;
     }
 
@@ -322,11 +322,11 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
         return result;
     }
 
-    public bool IsMailAddressUnique(int personId, string mailAddress)
+    public bool IsMailAddressTaken(int personId, string mailAddress)
     {
         using var context = contextFactory.CreateDbContext();
         // Soft-deleted persons are ignored, so their addresses may be reused. Returns true when
-        // another live person already has the address, despite the method name.
+        // another live person already has the address.
         return context.Persons.Any(p => !p.IsDeleted && p.EmailAddress == mailAddress && p.Id != personId);
     }
 
@@ -362,7 +362,7 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
     /// LastName. It needs the Id the save just assigned, so it must run after SaveChangesAsync. The
     /// {0} placeholder is sent as a parameter, not spliced into the text.
     /// </summary>
-    private async Task UpdateAllFieldsAsync(ApplicationDbContext context, Person person,
+    private async Task UpdateSearchFieldAsync(ApplicationDbContext context, Person person,
         CancellationToken ct = default)
     {
         await context.Database.ExecuteSqlRawAsync(

@@ -284,12 +284,12 @@ public class SettingsService
         MapSettings<T>(settings, typeInfo, values, context);
 
         // save to DB
-        var i = context.SaveChanges();
+        var changedCount = context.SaveChanges();
         _logger.LogInformation("Settings for Scope '{scope}' updated. {i} value(s) changed.",
-            settings.Scope, i);
+            settings.Scope, changedCount);
         // SaveChanges counts only rows EF actually changed, so an update that writes identical
         // values skips the cache refresh and the event.
-        if (i < 1)
+        if (changedCount < 1)
         {
             return;
         }
@@ -326,10 +326,10 @@ public class SettingsService
         MapSettings<T>(settings, typeInfo, values, context);
 
         // save to DB
-        var i = await context.SaveChangesAsync(cancellationToken);
+        var changedCount = await context.SaveChangesAsync(cancellationToken);
         _logger.LogInformation("Settings for Scope '{scope}' updated. {i} value(s) changed.",
-            settings.Scope, i);
-        if (i < 1)
+            settings.Scope, changedCount);
+        if (changedCount < 1)
         {
             return;
         }
@@ -364,12 +364,10 @@ public class SettingsService
                 values.Add(value);
             }
 
-            var val = prop.GetValue(settings.Value);
             // Stored through ToString with the current culture, so reading it back via
             // ConvertFromString must parse the same format; null stays null.
-            var vabbb = val?.ToString();
             // update config item
-            value.Value = vabbb;
+            value.Value = prop.GetValue(settings.Value)?.ToString();
         }
     }
 

@@ -10,6 +10,6 @@ public class ValidateCompanyName(IDbContextFactory<ApplicationDbContext> context
 
     public async Task<bool> CompanyNameIsUnique(int companyId, string companyName)
     {
-        return !await _companyRepository.IsNameUniqueAsync(companyId, companyName);
+        return !await _companyRepository.IsNameTakenAsync(companyId, companyName);
     }
 }

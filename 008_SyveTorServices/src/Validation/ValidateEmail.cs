@@ -10,6 +10,6 @@ public class ValidateEmail(IDbContextFactory<ApplicationDbContext> contextFactor
 
     public bool CheckIfUnique(int personId, string email)
     {
-        return !_personRepository.IsMailAddressUnique(personId, email);
+        return !_personRepository.IsMailAddressTaken(personId, email);
     }
 }

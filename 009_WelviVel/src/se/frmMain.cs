@@ -192,10 +192,10 @@ public partial class frmMain : Form
                 var port = AppSettings.Get("Kestrel:EndPoints:Http:Url");
                 if(port.Any() && port.Contains(':'))
                 {
-                    string[] arXPort = port.Split(':');
+                    string[] urlParts = port.Split(':');
                     // A non-numeric port becomes 0. SetTabIndexByStatus then opens the web app
                     // tab.
-                    edtAppHttpPort.Value = UAppSettings.StrToIntDef(arXPort[2],0);
+                    edtAppHttpPort.Value = UAppSettings.StrToIntDef(urlParts[2],0);
                 }
 
                 port = AppSettings.Get("Kestrel:EndPoints:Https:Url");
@@ -203,8 +203,8 @@ public partial class frmMain : Form
                 chbAppUseHttps.Checked = !string.IsNullOrEmpty(port);
                 if(!string.IsNullOrEmpty(port) && port.Contains(':'))
                 {
-                    string[] arXPort = port.Split(':');
-                    edtAppHttpsPort.Value = UAppSettings.StrToIntDef(arXPort[2], 0);
+                    string[] urlParts = port.Split(':');
+                    edtAppHttpsPort.Value = UAppSettings.StrToIntDef(urlParts[2], 0);
                 }
 
                 string certPath = AppSettings.Get("Kestrel:Certificates:Default:Path");
@@ -293,23 +293,23 @@ public partial class frmMain : Form
         {
             if(item.Contains('='))
             {
-                var xItem = item.Split('=')[0];
-                var xItem1 = item.Split('=')[1];
-                if(xItem.ToLower() == "server")
+                var key = item.Split('=')[0];
+                var value = item.Split('=')[1];
+                if(key.ToLower() == "server")
                 {
-                    edtServer.Text = xItem1.Replace(@"\",@"\");
+                    edtServer.Text = value.Replace(@"\",@"\");
                 }
-                else if(xItem.ToLower() == "database")
+                else if(key.ToLower() == "database")
                 {
-                    edtDatabase.Text = xItem1;
+                    edtDatabase.Text = value;
                 }
-                else if(xItem.ToLower() == "user id")
+                else if(key.ToLower() == "user id")
                 {
-                    edtUser.Text = xItem1;
+                    edtUser.Text = value;
                 }
-                else if(xItem.ToLower() == "password")
+                else if(key.ToLower() == "password")
                 {
-                    edtPass.Text = xItem1;
+                    edtPass.Text = value;
                 }
             }
         }
