@@ -39,7 +39,7 @@ namespace SyveTor.Services
 				throw new ServiceException($"Der Termin (Id: {id}) kann nicht gelöscht werden, da noch Personen anwesend sind.");
 			// Attendees are removed before the appointment itself, so no attendee is left pointing
 			// at a deleted appointment.
-			await _attendeeRepository.DeleteRangeAsync((IList<Attendee>)item.Attendees, ct);
+			await _attendeeRepository.DeleteRangeAsync(item.Attendees, ct);
 			var cnt = await _eventRepository.DeleteAsync(id, ct);
 			// The log entry is written only when a row was actually deleted; its result, not the
 			// delete count, is then returned.

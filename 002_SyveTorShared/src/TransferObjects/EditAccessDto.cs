@@ -45,6 +45,6 @@ public class EditAccessDto : BaseDto
         target.Name = source.Name;
         target.RefNo = source.RefNo;
         // Zero or negative means no location, stored as null.
-        target.LocationId = source.LocationId <= 0 ? (int?)null : source.LocationId;
+        target.LocationId = source.LocationId <= 0 ? null : source.LocationId;
     }
 }

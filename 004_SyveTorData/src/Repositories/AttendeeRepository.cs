@@ -144,10 +144,10 @@ namespace SyveTor.Data.Repositories
         {
             await using var _context = await _contextFactory.CreateDbContextAsync(ct);
 
-            // Projecting to int? makes a missing attendee come back as null instead of 0.
+            // PersonId is an int?, so a missing attendee comes back as null instead of 0.
             var personId = await _context.Attendees
                 .Where(p => p.Id == attendeeId)
-                .Select(p => (int?)p.PersonId)
+                .Select(p => p.PersonId)
                 .FirstOrDefaultAsync(ct);
 
             // An unknown attendee is a silent no-op, not an error.
