@@ -55,7 +55,7 @@ public static class EventQueries {
 
         // HasAccesses is true only when at least one access of the event lists the event's own
         // attendee type.
-        var result = eventsQuery.Select(p => new EventListDto {
+        return eventsQuery.Select(p => new EventListDto {
             Id = p.Id,
             Description = p.Description,
             Status = p.Status,
@@ -70,8 +70,6 @@ public static class EventQueries {
             LocationId = p.LocationId,
             LocationName = p.Location.Name
         });
-
-        return result;
     }
 
     /// <summary>
@@ -112,7 +110,7 @@ public static class EventQueries {
                     EF.Functions.Like(p.Event.ContactPerson.LastName, filterText));
         }
 
-        var result = query.Select(p => new AttendeeListDto {
+        return query.Select(p => new AttendeeListDto {
             AttendeeId = p.Id,
             EventId = p.EventId,
             FirstName = p.FirstName,
@@ -130,7 +128,5 @@ public static class EventQueries {
             LocationId = p.Event.LocationId,
             LocationName = p.Event.Location.Name
         });
-
-        return result;
     }
 }

@@ -619,8 +619,7 @@ namespace SE_Visit.SALTO
                     request = request + "";
             }
 
-            string finalRequest = prepareHTTPSend(request + "</int:global></int:request>");
-            return finalRequest;
+            return prepareHTTPSend(request + "</int:global></int:request>");
         }
 
         private string prepareHTTPSend(string anUTFSOAPRequest)

@@ -24,9 +24,7 @@ public class ClientService
         if (id <= 0)
             return new EditClientDto();
 
-        var client = await _repository.CreateEditDto(id, ct);
-
-        return client;
+        return await _repository.CreateEditDto(id, ct);
     }
 
     public Task<int> SaveEditDto(int id, EditClientDto data, CancellationToken ct = default)

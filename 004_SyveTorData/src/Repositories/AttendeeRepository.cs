@@ -21,7 +21,7 @@ namespace SyveTor.Data.Repositories
 
             // Split query keeps the two collection includes from multiplying rows. FirstAsync
             // throws when the attendee belongs to no event.
-            var result = await _context.Events
+            var model = await _context.Events
                 .AsSplitQuery()
                 .Include(p => p.Accesses)
                 .Include(p => p.Attendees)
@@ -29,7 +29,6 @@ namespace SyveTor.Data.Repositories
                 .Select(p => new AddPermissionsDto(p))
                 .FirstAsync(ct);
 
-            var model = result;
             // Holds at most this one attendee, and is empty when the badge is missing or not
             // reusable.
             model.BadgeReferences = await _context.Attendees

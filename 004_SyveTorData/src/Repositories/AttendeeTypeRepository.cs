@@ -13,10 +13,8 @@ public class AttendeeTypeRepository(IDbContextFactory<ApplicationDbContext> cont
     public async Task<AttendeeTypeEditDto> CreateEditDto(int id, CancellationToken ct = default)
     {
         await using ApplicationDbContext context = await _contextFactory.CreateDbContextAsync(ct);
-        AttendeeTypeEditDto dto = await context.AttendeeTypes.Include(p => p.Accesses).Include(p => p.Documents)
+        return await context.AttendeeTypes.Include(p => p.Accesses).Include(p => p.Documents)
             .Where(p => p.Id == id).Select(p => new AttendeeTypeEditDto(p)).AsSplitQuery().FirstAsync(ct);
-
-        return dto;
     }
     public async Task<int> SaveEditDto(int id, AttendeeTypeEditDto data, CancellationToken ct = default)
     {
@@ -53,9 +51,7 @@ public class AttendeeTypeRepository(IDbContextFactory<ApplicationDbContext> cont
     public async Task<int> GetLayoutIdAsync(int id, CancellationToken ct = default)
     {
         await using ApplicationDbContext context = await _contextFactory.CreateDbContextAsync(ct);
-        int dto = await context.AttendeeTypes.Where(p => p.Id == id).Select(p => p.DefaultLayoutId).FirstAsync(ct);
-
-        return dto;
+        return await context.AttendeeTypes.Where(p => p.Id == id).Select(p => p.DefaultLayoutId).FirstAsync(ct);
     }
     public async Task<int> GetDefaultIdAsync(int locationId, CancellationToken ct = default)
     {
@@ -74,23 +70,20 @@ public class AttendeeTypeRepository(IDbContextFactory<ApplicationDbContext> cont
             query = query.Where(p => p.LocationId == null || p.LocationId == 0 || p.LocationId == locationId)
                 .OrderByDescending(a => a.IsDefault);
         }
-        int id = await query.Select(p => p.Id).FirstAsync(ct);
-
-        return id;
+        return await query.Select(p => p.Id).FirstAsync(ct);
     }
     public async Task<List<SelectAttendeeTypeDto>> GetSelectAsync(int locationId, CancellationToken ct = default)
     {
         await using ApplicationDbContext context = await _contextFactory.CreateDbContextAsync(ct);
         // As in GetDefaultIdAsync and IsInLocationAsync, a LocationId of 0 is treated as
         // shared here.
-        List<SelectAttendeeTypeDto> list = await context.AttendeeTypes.Where(p => p.IsBlocked != true &&
+        return await context.AttendeeTypes.Where(p => p.IsBlocked != true &&
             (p.LocationId == locationId || p.LocationId == null || p.LocationId == 0))
             .Select(p => new SelectAttendeeTypeDto
             {
                 Id = p.Id,
                 Name = p.Name,
             }).ToListAsync(ct);
-        return list;
     }
     public async Task<bool> IsInLocationAsync(int attendeeTypeId, int locationId, CancellationToken ct)
     {
@@ -120,8 +113,7 @@ public class AttendeeTypeRepository(IDbContextFactory<ApplicationDbContext> cont
     {
         await using ApplicationDbContext context = await _contextFactory.CreateDbContextAsync(ct);
         // Returns the number of deleted rows, 0 when the id does not exist.
-        int num = await context.AttendeeTypes.Where(p => p.Id == id).ExecuteDeleteAsync(cancellationToken: ct);
-        return num;
+        return await context.AttendeeTypes.Where(p => p.Id == id).ExecuteDeleteAsync(cancellationToken: ct);
 
     }
 
@@ -129,15 +121,13 @@ public class AttendeeTypeRepository(IDbContextFactory<ApplicationDbContext> cont
     public async Task<List<AttendeeType>> LoadAllAsync(CancellationToken ct = default)
     {
         await using ApplicationDbContext context = await _contextFactory.CreateDbContextAsync(ct);
-        List<AttendeeType> list = await context.AttendeeTypes.ToListAsync(ct);
-        return list;
+        return await context.AttendeeTypes.ToListAsync(ct);
     }
 
     public async Task<List<Access>> GetDefaultAccessesAsync(int typeId, CancellationToken ct = default)
     {
         await using ApplicationDbContext context = await _contextFactory.CreateDbContextAsync(ct);
-        List<Access> accesses = await context.AttendeeTypes.Include(p => p.Accesses)
+        return await context.AttendeeTypes.Include(p => p.Accesses)
             .Where(p => p.Id == typeId).SelectMany(p => p.Accesses).ToListAsync(ct);
-        return accesses;
     }
 }

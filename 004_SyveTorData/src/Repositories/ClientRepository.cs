@@ -26,10 +26,8 @@ namespace SyveTor.Data.Repositories
             await using var context = _contextFactory.CreateDbContext();
             Expression<Func<Client, bool>> expression = p => p.Id == id;
 
-            var editDto = await context.Clients.Where(expression)
+            return await context.Clients.Where(expression)
                 .Select(Client => new EditClientDto(Client)).FirstAsync(ct);
-
-            return editDto;
         }
 
         /// <summary>

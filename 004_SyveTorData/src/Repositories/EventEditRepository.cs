@@ -41,14 +41,12 @@ public class EventEditRepository(IDbContextFactory<ApplicationDbContext> context
                 IsLocked = true
             }).ToListAsync(ct);
 
-        EditEventDto editData = new()
+        return new EditEventDto()
         {
             AttendeeTypeId = attendeeTypeId,
             LocationId = locationId,
             Accesses = data
         };
-
-        return editData;
     }
 
     public async Task<EditEventDto> CreateEditDto(int id, CancellationToken ct = default)

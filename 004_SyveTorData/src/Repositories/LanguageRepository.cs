@@ -31,13 +31,11 @@ public class LanguageRepository
         await using var context = _contextFactory.CreateDbContext();
 
         // Only active languages are listed, sorted by locale name.
-        var languages = await context.Languages
+        return await context.Languages
             .OrderBy(p => p.LocaleName)
             .Where(p => p.IsActive)
             .Select(p => new ListLanguageDto { Id = p.Id, Locale = p.LocaleName })
             .ToListAsync(ct);
-
-        return languages;
     }
 
     /// <summary>
@@ -47,12 +45,10 @@ public class LanguageRepository
     public async Task<int> GetIdByLocaleAsync(string locale, CancellationToken ct)
     {
         await using var context = await _contextFactory.CreateDbContextAsync(ct);
-        var id = await context.Languages
+        return await context.Languages
             .Where(p => p.IsActive && p.LocaleName == locale)
             .Select(p => p.Id)
             .FirstOrDefaultAsync(ct);
-
-        return id;
     }
 
     /// <summary>
@@ -62,11 +58,9 @@ public class LanguageRepository
     public async Task<int?> GetIdByPersonAsync(int personId, CancellationToken ct)
     {
         await using var context = await _contextFactory.CreateDbContextAsync(ct);
-        var id = await context.Persons
+        return await context.Persons
             .Where(p => p.Id == personId)
             .Select(p => p.LanguageId)
             .FirstOrDefaultAsync(ct);
-
-        return id;
     }
 }

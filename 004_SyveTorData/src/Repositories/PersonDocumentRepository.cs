@@ -94,8 +94,7 @@ public class PersonDocumentRepository
     {
       await using var context = await _contextFactory.CreateDbContextAsync(ct);
 
-      var result = context.PersonDocument.Where(p => p.ValidUntil < DateTime.Now.AddDays(expiredDays * -1)).Distinct().ToList();
-      return result;
+      return context.PersonDocument.Where(p => p.ValidUntil < DateTime.Now.AddDays(expiredDays * -1)).Distinct().ToList();
    }
 
     public async Task<int> DeleteAsync(int id, CancellationToken ct = default)

@@ -13,14 +13,12 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
     public async Task<PersonEditDto> CreateEditDto(int id, CancellationToken ct = default)
     {
         await using var context = contextFactory.CreateDbContext();
-        var returnValue = await context.Persons
+        return await context.Persons
             .Include(p => p.Company)
             .Include(a => a.PersonPhoto)
             .Where(p => p.Id == id)
             .Select(p => new PersonEditDto(p))
             .FirstAsync(ct);
-
-        return returnValue;
     }
 
     /// <summary>
@@ -78,10 +76,8 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
         await using var context = await contextFactory.CreateDbContextAsync(ct);
 
         // Null when no person has the id, despite the non-null return type.
-        var returnValue = await context.Persons.Include(p => p.Company).Where(p => p.Id == id)
-            .Select(p => new PersonBlockStatus(p)).FirstOrDefaultAsync(ct);
-
-        return returnValue!;
+        return (await context.Persons.Include(p => p.Company).Where(p => p.Id == id)
+            .Select(p => new PersonBlockStatus(p)).FirstOrDefaultAsync(ct))!;
     }
 
 

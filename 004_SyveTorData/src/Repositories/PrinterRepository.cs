@@ -64,12 +64,10 @@ public class PrinterRepository
     {
         await using ApplicationDbContext context = _contextFactory.CreateDbContext();
 
-        EditPrinterDto data = await context
+        return await context
             .Printer.Where(p => p.Id == id)
             .Select(p => new EditPrinterDto(p))
             .FirstAsync(ct);
-
-        return data;
     }
 
     /// <summary>
@@ -118,32 +116,26 @@ public class PrinterRepository
     {
         await using ApplicationDbContext context = _contextFactory.CreateDbContext();
 
-        string name = await context
+        return await context
             .Printer.Where(p => p.Id == id)
             .Select(p => p.PrinterName)
             .FirstAsync(ct);
-
-        return name;
     }
 
     public async Task<List<SelectPrinterDto>> LoadSelectAsync(CancellationToken ct = default)
     {
         await using ApplicationDbContext context = _contextFactory.CreateDbContext();
 
-        List<SelectPrinterDto> printers = await context
+        return await context
             .Printer.Select(p => new SelectPrinterDto { Id = p.Id, Name = p.Name })
             .ToListAsync(ct);
-
-        return printers;
     }
 
     public async Task<List<Printer>> LoadAllAsync(CancellationToken ct = default)
     {
         await using ApplicationDbContext context = _contextFactory.CreateDbContext();
 
-        List<Printer> printers = await context.Printer.ToListAsync(ct);
-
-        return printers;
+        return await context.Printer.ToListAsync(ct);
     }
 
     /// <summary>

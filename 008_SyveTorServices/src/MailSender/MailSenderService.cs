@@ -297,18 +297,14 @@ namespace SyveTor.Services.MailSender
         {
             var fileContent = File.ReadAllText(Path.Combine(AppHelpers.ServerTemplatesPath, "Invitation_mail.tmpl"));
 
-            string message = Smart.Format(fileContent, HtmlEncodeValues(messageData));
-
-            return message;
+            return Smart.Format(fileContent, HtmlEncodeValues(messageData));
         }
 
         private string BuildCheckInText(Attendee attendee, PersonListDto contactPerson, EditEventDto eventValue)
         {
             var fileContent = File.ReadAllText(Path.Combine(AppHelpers.ServerTemplatesPath, "CheckIn_mail.tmpl"));
 
-            string message = Smart.Format(fileContent, HtmlEncodeValues(new { Attendee = attendee, Contact = contactPerson, Event = eventValue }));
-
-            return message;
+            return Smart.Format(fileContent, HtmlEncodeValues(new { Attendee = attendee, Contact = contactPerson, Event = eventValue }));
         }
 
         private static object? HtmlEncodeValues(object? value, HashSet<object>? visited = null)
@@ -336,9 +332,7 @@ namespace SyveTor.Services.MailSender
         {
             var fileContent = File.ReadAllText(Path.Combine(AppHelpers.ServerTemplatesPath, "Evacuation_mail.tmpl"));
 
-            string message = fileContent;
-
-            return message;
+            return fileContent;
         }
     }
 }

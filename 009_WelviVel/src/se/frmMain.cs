@@ -380,8 +380,7 @@ public partial class frmMain : Form
                 }
                 // Writing happens only after the reader is disposed, since the file is still open
                 // while it is being read.
-                var arXFile = list.ToArray();
-                File.WriteAllLines(PATH_APPSETTINGS_JSON, arXFile);
+                File.WriteAllLines(PATH_APPSETTINGS_JSON, list.ToArray());
             }
             catch
             {

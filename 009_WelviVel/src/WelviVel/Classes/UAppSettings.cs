@@ -196,8 +196,7 @@ namespace WelviVel.Classes
             }
             private static string BuildKestrelUrl(bool isHttps, string port)
             {
-                string ret = $"http{(isHttps ? "s" : "" )}://*:{port}";
-                return ret;
+                return $"http{(isHttps ? "s" : "" )}://*:{port}";
             }
 
             private static bool IsValueLine(string line)
