@@ -113,7 +113,7 @@ public class AccessImportHostedService : IHostedService, IDisposable
     {
         // A period of -1 milliseconds disables periodic signalling; the timer fires once and
         // OnTimerElapsed schedules the next day.
-        var periodTimeSpan = new TimeSpan(0, 0, 0, 0, -1); // Run once.
+        var periodTimeSpan = Timeout.InfiniteTimeSpan; // Run once.
         var dueTimeSpan = execDateTime.Subtract(DateTime.Now);
         return new Timer(OnTimerElapsed, null, dueTimeSpan, periodTimeSpan);
     }

@@ -127,7 +127,7 @@ public class CleanUpHostedService : IHostedService, IDisposable
     private Timer GenerateCleanUpTimer(DateTime execDateTime)
     {
         // A period of -1 milliseconds means a single tick; OnTimerElapsed sets up the next one.
-        var periodTimeSpan = new TimeSpan(0, 0, 0, 0, -1); // Run once.
+        var periodTimeSpan = Timeout.InfiniteTimeSpan; // Run once.
         var dueTimeSpan = execDateTime.Subtract(DateTime.Now);
         return new Timer(OnTimerElapsed, null, dueTimeSpan, periodTimeSpan);
     }

@@ -101,33 +101,33 @@ public class Event : Entity, IAuditable, IFreeField
     /// The ten FreeField slots are generic values of up to 256 characters each. What each one means
     /// comes from the EventFreeField definitions.
     /// </summary>
-    [MaxLength(256)]
+    [MaxLength(IFreeField.MAX_FIELD_SIZE)]
     public string? FreeField1 { get; set; }
 
-    [MaxLength(256)]
+    [MaxLength(IFreeField.MAX_FIELD_SIZE)]
     public string? FreeField2 { get; set; }
 
-    [MaxLength(256)]
+    [MaxLength(IFreeField.MAX_FIELD_SIZE)]
     public string? FreeField3 { get; set; }
 
-    [MaxLength(256)]
+    [MaxLength(IFreeField.MAX_FIELD_SIZE)]
     public string? FreeField4 { get; set; }
 
-    [MaxLength(256)]
+    [MaxLength(IFreeField.MAX_FIELD_SIZE)]
     public string? FreeField5 { get; set; }
 
-    [MaxLength(256)]
+    [MaxLength(IFreeField.MAX_FIELD_SIZE)]
     public string? FreeField6 { get; set; }
 
-    [MaxLength(256)]
+    [MaxLength(IFreeField.MAX_FIELD_SIZE)]
     public string? FreeField7 { get; set; }
 
-    [MaxLength(256)]
+    [MaxLength(IFreeField.MAX_FIELD_SIZE)]
     public string? FreeField8 { get; set; }
 
-    [MaxLength(256)]
+    [MaxLength(IFreeField.MAX_FIELD_SIZE)]
     public string? FreeField9 { get; set; }
 
-    [MaxLength(256)]
+    [MaxLength(IFreeField.MAX_FIELD_SIZE)]
     public string? FreeField10 { get; set; }
 }

@@ -42,11 +42,11 @@ public class DeviceProcessItem
     public int AttendeeTypeId { get; set; }
     /// <summary>
     /// Session timeout applies only when the device enables it and the current step is not one of
-    /// the step values 0, 1, 10, 11 or 12. Changing DeviceProcessState numbering changes which
-    /// steps time out.
+    /// StartScreen, LanguageSelect, Finish, Canceled or Error.
     /// </summary>
     public bool UseTimeout => Device.EnableTimeout &&
-                              (int)CurrentStep is not (0 or 1 or 10 or 11 or 12);
+                              CurrentStep is not (DeviceProcessState.StartScreen or DeviceProcessState.LanguageSelect
+                                  or DeviceProcessState.Finish or DeviceProcessState.Canceled or DeviceProcessState.Error);
     public bool NeedsSignature { get; set; }
     public string? SignatureData { get; set; }
     public IList<Document> Documents { get; set; } = [];
