@@ -21,7 +21,7 @@ namespace SyveTor.Data.Repositories
 
             // Split query keeps the two collection includes from multiplying rows. FirstAsync
             // throws when the attendee belongs to no event.
-            var result = await _context.Events
+            var model = await _context.Events
                 .AsSplitQuery()
                 .Include(p => p.Accesses)
                 .Include(p => p.Attendees)
@@ -29,7 +29,6 @@ namespace SyveTor.Data.Repositories
                 .Select(p => new AddPermissionsDto(p))
                 .FirstAsync(ct);
 
-            var model = result;
             // Holds at most this one attendee, and is empty when the badge is missing or not
             // reusable.
             model.BadgeReferences = await _context.Attendees
@@ -144,10 +143,10 @@ namespace SyveTor.Data.Repositories
         {
             await using var _context = await _contextFactory.CreateDbContextAsync(ct);
 
-            // Projecting to int? makes a missing attendee come back as null instead of 0.
+            // PersonId is an int?, so a missing attendee comes back as null instead of 0.
             var personId = await _context.Attendees
                 .Where(p => p.Id == attendeeId)
-                .Select(p => (int?)p.PersonId)
+                .Select(p => p.PersonId)
                 .FirstOrDefaultAsync(ct);
 
             // An unknown attendee is a silent no-op, not an error.

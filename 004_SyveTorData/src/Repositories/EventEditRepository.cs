@@ -41,14 +41,12 @@ public class EventEditRepository(IDbContextFactory<ApplicationDbContext> context
                 IsLocked = true
             }).ToListAsync(ct);
 
-        EditEventDto editData = new()
+        return new EditEventDto()
         {
             AttendeeTypeId = attendeeTypeId,
             LocationId = locationId,
             Accesses = data
         };
-
-        return editData;
     }
 
     public async Task<EditEventDto> CreateEditDto(int id, CancellationToken ct = default)
@@ -236,11 +234,11 @@ public class EventEditRepository(IDbContextFactory<ApplicationDbContext> context
             state.IsAttendeeChanged = true;
         }
 
-        var statusModified = eventEntry.Property(p => p.Status);
-        if (statusModified.IsModified)
+        var statusProperty = eventEntry.Property(p => p.Status);
+        if (statusProperty.IsModified)
         {
-            var statusOriginal = statusModified.OriginalValue;
-            var statusCurrent = statusModified.CurrentValue;
+            var statusOriginal = statusProperty.OriginalValue;
+            var statusCurrent = statusProperty.CurrentValue;
 
             // Only moves between the active group (New, Active) and the inactive group (Cancelled,
             // Postponed) count. New to Active, or Cancelled to Postponed, leaves IsStateChanged

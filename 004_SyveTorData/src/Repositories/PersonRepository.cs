@@ -13,14 +13,12 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
     public async Task<PersonEditDto> CreateEditDto(int id, CancellationToken ct = default)
     {
         await using var context = contextFactory.CreateDbContext();
-        var returnValue = await context.Persons
+        return await context.Persons
             .Include(p => p.Company)
             .Include(a => a.PersonPhoto)
             .Where(p => p.Id == id)
             .Select(p => new PersonEditDto(p))
             .FirstAsync(ct);
-
-        return returnValue;
     }
 
     /// <summary>
@@ -53,7 +51,7 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
         await context.SaveChangesAsync(userName, ct);
 
         // Runs after the save so new persons already have their Id.
-        await UpdateAllFieldsAsync(context, person, ct);
+        await UpdateSearchFieldAsync(context, person, ct);
 
         return data.Id = person.Id;
     }
@@ -78,10 +76,8 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
         await using var context = await contextFactory.CreateDbContextAsync(ct);
 
         // Null when no person has the id, despite the non-null return type.
-        var returnValue = await context.Persons.Include(p => p.Company).Where(p => p.Id == id)
-            .Select(p => new PersonBlockStatus(p)).FirstOrDefaultAsync(ct);
-
-        return returnValue!;
+        return (await context.Persons.Include(p => p.Company).Where(p => p.Id == id)
+            .Select(p => new PersonBlockStatus(p)).FirstOrDefaultAsync(ct))!;
     }
 
 
@@ -143,11 +139,11 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
 
         // Synchronous Single throws when the person is missing. The returned Attendee is not added
         // to the context or saved.
-        var data = context.Persons.Include(p => p.Company).Single(p => p.Id == personId);
-        returnValue.FirstName = data.FirstName;
-        returnValue.LastName = data.LastName;
+        var person = context.Persons.Include(p => p.Company).Single(p => p.Id == personId);
+        returnValue.FirstName = person.FirstName;
+        returnValue.LastName = person.LastName;
         // A person with no company gets an empty name rather than null.
-        returnValue.CompanyName = data.Company?.Name ?? string.Empty;
+        returnValue.CompanyName = person.Company?.Name ?? string.Empty;
         return returnValue;
     }
 
@@ -322,11 +318,11 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
         return result;
     }
 
-    public bool IsMailAddressUnique(int personId, string mailAddress)
+    public bool IsMailAddressTaken(int personId, string mailAddress)
     {
         using var context = contextFactory.CreateDbContext();
         // Soft-deleted persons are ignored, so their addresses may be reused. Returns true when
-        // another live person already has the address, despite the method name.
+        // another live person already has the address.
         return context.Persons.Any(p => !p.IsDeleted && p.EmailAddress == mailAddress && p.Id != personId);
     }
 
@@ -362,7 +358,7 @@ public class PersonRepository(IDbContextFactory<ApplicationDbContext> contextFac
     /// LastName. It needs the Id the save just assigned, so it must run after SaveChangesAsync. The
     /// {0} placeholder is sent as a parameter, not spliced into the text.
     /// </summary>
-    private async Task UpdateAllFieldsAsync(ApplicationDbContext context, Person person,
+    private async Task UpdateSearchFieldAsync(ApplicationDbContext context, Person person,
         CancellationToken ct = default)
     {
         await context.Database.ExecuteSqlRawAsync(
