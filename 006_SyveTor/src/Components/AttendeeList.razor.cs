@@ -213,8 +213,8 @@ public class AttendeeList : ComponentBase
         // Rows are keyed by PersonId, so selection and row identity follow that field rather than
         // object position.
         __builder.AddComponentParameter(44, "KeyFieldName", "PersonId");
-        __builder.AddComponentParameter(45, "RowDoubleClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, (Action<GridRowClickEventArgs>)OnRowDoubleClick));
-        __builder.AddComponentParameter(46, "RowClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, (Action<GridRowClickEventArgs>)OnRowClick));
+        __builder.AddComponentParameter(45, "RowDoubleClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, OnRowDoubleClick));
+        __builder.AddComponentParameter(46, "RowClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, OnRowClick));
         __builder.AddComponentParameter(47, "CustomizeElement", (Action<GridCustomizeElementEventArgs>)OnRowDecoration);
         __builder.AddComponentParameter(48, "SelectedDataItems", SelectedRows);
         // Two-way binding: every selection change from the grid goes through the SelectedRows
