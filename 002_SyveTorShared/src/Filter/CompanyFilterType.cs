@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 
 namespace SyveTor.Shared.Filter;
@@ -32,20 +31,4 @@ public enum CompanyFilterType
     /// </summary>
     [Display(Name="Stadt")]
     City = 8
-}
-
-/// <summary>
-/// This is a base interface for filter-sets
-/// </summary>
-public interface IFilter
-{
-    /// <summary>
-    /// Raised when a filter value changes, so listeners can rerun the search.
-    /// </summary>
-    event PropertyChangedEventHandler PropertyChanged;
-    
-    /// <summary>
-    /// True once any filter value differs from its initial state.
-    /// </summary>
-    bool IsModified { get; }
 }
