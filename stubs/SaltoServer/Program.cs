@@ -1,4 +1,4 @@
-// Stand-in for the access-control (door lock) server the client in 005 talks to: console start.
+// Stand-in for the access-control (door lock) server the client in SE_Visit.SALTO talks to: console start.
 // Usage: SaltoServer [port, default 7700] [users.xml: <users><prs><pcodpers>..</pcodpers>..</prs>..</users>]
 using SyveTor.Stubs;
 

@@ -1,4 +1,4 @@
-// Stand-in for the access-control (door lock) server the client in 005 (SE_Visit.SALTO) talks to over TCP.
+// Stand-in for the access-control (door lock) server the client in SE_Visit.SALTO talks to over TCP.
 // It reads the client's frames ("SMSALTO" + length + "MIT0000  " + POST line + XML request), answers vsn,
 // salto_users and import_extuser_detail_put (what export and revoke send) from the users it keeps in memory.
 using System.Net;

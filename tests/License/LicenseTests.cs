@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SyveTor.Tests.License;
 
-/// <summary>Licence files signed with a key pair made here (not the product's key) and loaded back through 007.</summary>
+/// <summary>Licence files signed with a key pair made here (not the product's key) and loaded back through SyveTor.License.</summary>
 public class LicenseTests : IDisposable
 {
     private const string PassPhrase = "test-only";

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SyveTor.Tests.Salto;
 
-/// <summary>The access-control client (005) against the in-process server stand-in on a free loopback port.</summary>
+/// <summary>The access-control client (SE_Visit.SALTO) against the in-process server stand-in on a free loopback port.</summary>
 public class SaltoClientTests : IDisposable
 {
     private readonly SaltoServer _server = new() { PageSize = 3 };
