@@ -69,10 +69,7 @@ public class ApiTokenRepository
         
         // ExecuteUpdateAsync sends one UPDATE straight to the database without loading or tracking
         // the row. A missing id updates nothing and does not throw.
-        var updated = await context.ApiTokens.Where(p => p.Id == id).ExecuteUpdateAsync(setter => setter.SetProperty(p => p.IsActive, false), ct);
-        
-        await context.SaveChangesAsync(ct);
-        return updated;
+        return await context.ApiTokens.Where(p => p.Id == id).ExecuteUpdateAsync(setter => setter.SetProperty(p => p.IsActive, false), ct);
     }
     
     public async Task UpdateUseDateAsync(string token)

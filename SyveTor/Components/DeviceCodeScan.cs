@@ -71,11 +71,6 @@ namespace SyveTor.Components
             ResetInput();
         }
 
-        protected override async Task OnInitializedAsync()
-        {
-            await base.OnInitializedAsync();
-        }
-
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             // Puts the caret in the text box so a scan needs no tap first; the class passed
