@@ -90,9 +90,7 @@ namespace SyveTor.Services
             // templates for different languages do not collide.
             var newFile = InternalMoveUploadedFile(oldFile, doc.Id, languageId);
             var newFileName = Path.GetFileName(newFile);
-            if (string.Equals(file.FileName, newFileName, StringComparison.OrdinalIgnoreCase))
-                file.FileName = string.Empty;
-            DeleteDocumentFile(file);
+            DeleteReplacedDocumentFile(file, newFileName);
 
             // save filename
             file.FileName = newFileName;
@@ -123,9 +121,7 @@ namespace SyveTor.Services
 
             var newFile = InternalMoveUploadedFile(oldFile, doc.Id, localLanguageId);
             var newFileName = Path.GetFileName(newFile);
-            if (string.Equals(file.FileName, newFileName, StringComparison.OrdinalIgnoreCase))
-                file.FileName = string.Empty;
-            DeleteDocumentFile(file);
+            DeleteReplacedDocumentFile(file, newFileName);
 
             // save filename
             file.FileName = newFileName;
@@ -208,6 +204,16 @@ namespace SyveTor.Services
             if (!fullPath.StartsWith(prefix, StringComparison.Ordinal))
                 throw new ArgumentException("The file name is not valid.", nameof(fileName));
             return fullPath;
+        }
+
+        /// <summary>
+        /// Deletes the record's old files once the new one has been moved in; a file of the same
+        /// name was overwritten by the move and stays.
+        /// </summary>
+        private void DeleteReplacedDocumentFile(DocumentFile file, string newFileName)
+        {
+            if (!string.Equals(file.FileName, newFileName, StringComparison.OrdinalIgnoreCase))
+                DeleteDocumentFile(file);
         }
 
         private void DeleteDocumentFile(DocumentFile file)
