@@ -9,10 +9,10 @@ internal sealed class UserConfiguration : IEntityTypeConfiguration<ApplicationUs
 {
     public void Configure(EntityTypeBuilder<ApplicationUser> builder)
     {
-        // WithOne makes this a one-to-one link, so two users cannot share the same current
-        // location; Restrict blocks deleting a location still referenced.
+        // WithMany lets several users share the same current location; Restrict blocks deleting
+        // a location still referenced.
         builder.HasOne(p => p.CurrentLocation)
-            .WithOne()
+            .WithMany()
             .OnDelete(DeleteBehavior.Restrict);
 
         // Assigned locations use a many-to-many join table created by convention.

@@ -1422,9 +1422,7 @@ namespace SyveTor.Data.Migrations
             migrationBuilder.CreateIndex(
                 name: "IX_AspNetUsers_CurrentLocationId",
                 table: "AspNetUsers",
-                column: "CurrentLocationId",
-                unique: true,
-                filter: "[CurrentLocationId] IS NOT NULL");
+                column: "CurrentLocationId");
 
             migrationBuilder.CreateIndex(
                 name: "UserNameIndex",

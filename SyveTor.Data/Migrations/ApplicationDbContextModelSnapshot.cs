@@ -439,9 +439,7 @@ namespace SyveTor.Data.Migrations
 
                     b.HasKey("Id");
 
-                    b.HasIndex("CurrentLocationId")
-                        .IsUnique()
-                        .HasFilter("[CurrentLocationId] IS NOT NULL");
+                    b.HasIndex("CurrentLocationId");
 
                     b.HasIndex("NormalizedEmail")
                         .HasDatabaseName("EmailIndex");
@@ -3819,8 +3817,8 @@ namespace SyveTor.Data.Migrations
             modelBuilder.Entity("SyveTor.Shared.Entities.ApplicationUser", b =>
                 {
                     b.HasOne("SyveTor.Shared.Entities.Location", "CurrentLocation")
-                        .WithOne()
-                        .HasForeignKey("SyveTor.Shared.Entities.ApplicationUser", "CurrentLocationId")
+                        .WithMany()
+                        .HasForeignKey("CurrentLocationId")
                         .OnDelete(DeleteBehavior.Restrict);
 
                     b.Navigation("CurrentLocation");

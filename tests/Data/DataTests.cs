@@ -38,6 +38,17 @@ public class DataTests : IDisposable
     }
 
     [Fact]
+    public void Two_users_can_have_the_same_current_location()
+    {
+        var location = _db.Add(new Client { Name = "Site", Locations = { new Location { Name = "Main" } } }).Locations.Single();
+        _db.Add(new ApplicationUser { UserName = "ann", CurrentLocationId = location.Id });
+        _db.Add(new ApplicationUser { UserName = "bob", CurrentLocationId = location.Id });
+
+        using var context = _db.Factory.CreateDbContext();
+        Assert.Equal(2, context.Users.Count(u => u.CurrentLocationId == location.Id));
+    }
+
+    [Fact]
     public async Task A_soft_deleted_company_leaves_the_lists()
     {
         var kept = _db.Add(new Company { Name = "Kept" });
