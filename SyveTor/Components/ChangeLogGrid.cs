@@ -10,6 +10,7 @@ using SyveTor.Shared.Enums;
 using SyveTor.Shared.Filter;
 using SyveTor.Shared.Helpers;
 using SyveTor.Shared.States;
+using System.Text.Json;
 using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 
 namespace SyveTor.Components
@@ -75,19 +76,21 @@ namespace SyveTor.Components
         /// Saves the serialized layout, including sorting, widths and paging, after each user
         /// change so that RestoreLayout can bring it back when the grid is shown again.
         /// </summary>
-        void HandleLayoutChange(IDataGridLayout layout)
+        Task HandleLayoutChange(GridPersistentLayoutEventArgs layout)
         {
-            GridStateProvider.ChangeLogGridData.GridLayout = layout.SaveLayout();
+            GridStateProvider.ChangeLogGridData.GridLayout = JsonSerializer.Serialize(layout.Layout);
+            return Task.CompletedTask;
         }
 
-        void RestoreLayout(IDataGridLayout layout)
+        Task RestoreLayout(GridPersistentLayoutEventArgs layout)
         {
             // On first use nothing has been stored yet, and the column defaults, such as the
             // descending sort on Timestamp, stay in effect.
             if (!string.IsNullOrEmpty(GridStateProvider.ChangeLogGridData.GridLayout))
             {
-                layout.LoadLayout(GridStateProvider.ChangeLogGridData.GridLayout);
+                layout.Layout = JsonSerializer.Deserialize<GridPersistentLayout>(GridStateProvider.ChangeLogGridData.GridLayout);
             }
+            return Task.CompletedTask;
         }
 
         private void OnFilterChanged(object? sender, PropertyChangedEventArgs propertyChangedEventArgs)
@@ -171,6 +174,8 @@ namespace SyveTor.Components
             // "All rows" is hidden, so a page never loads the whole change log at once.
             __builder.AddComponentParameter(20, "PageSizeSelectorItems", ComponentsSettings.DefaultPageSizes);
             __builder.AddComponentParameter(21, "PageSize", 20);
+            __builder.AddComponentParameter(66, "LayoutAutoLoading", (Func<GridPersistentLayoutEventArgs, Task>)RestoreLayout);
+            __builder.AddComponentParameter(67, "LayoutAutoSaving", (Func<GridPersistentLayoutEventArgs, Task>)HandleLayoutChange);
             __builder.AddAttribute(22, "Columns", (RenderFragment)((__builder2) =>
             {
                 __builder2.OpenComponent<DxGridDataColumn>(23);

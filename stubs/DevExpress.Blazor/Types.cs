@@ -50,13 +50,6 @@ namespace DevExpress.Blazor
         object? GetDataItem(int visibleIndex);
     }
 
-    /// <summary>The old grid's layout API; nothing here produces one.</summary>
-    public interface IDataGridLayout
-    {
-        string SaveLayout();
-        void LoadLayout(string layout);
-    }
-
     public class DataGridHtmlRowDecorationEventArgs<T>(T dataItem)
     {
         public T DataItem { get; } = dataItem;

@@ -103,6 +103,22 @@ public class DashboardTests : PageTest
     }
 
     [Fact]
+    public async Task Change_log_keeps_the_users_sort_when_shown_again()
+    {
+        App.Add(new ChangeEntry { Timestamp = DateTime.Now, User = "admin", FieldName = _name + "B" });
+        App.Add(new ChangeEntry { Timestamp = DateTime.Now.AddMinutes(-1), User = "admin", FieldName = _name + "A" });
+        var page = Render<ChangeLogPage>();
+        page.Find(".card input[type=text]").Change(_name);
+        page.WaitForAssertion(() => Assert.Contains(_name + "B", page.Find("#archive-grid tbody tr").TextContent), Wait);
+        page.FindAll("#archive-grid th").First(th => th.TextContent.Trim() == "Feld").Click();
+        page.WaitForAssertion(() => Assert.Contains(_name + "A", page.Find("#archive-grid tbody tr").TextContent), Wait);
+        await DisposeComponentsAsync();
+
+        var again = Render<ChangeLogPage>();
+        again.WaitForAssertion(() => Assert.Contains(_name + "A", again.Find("#archive-grid tbody tr").TextContent), Wait);
+    }
+
+    [Fact]
     public async Task A_posted_door_event_shows_on_the_person_control_console()
     {
         // An earlier entry that fails (blocked person), before the posted one that books.
