@@ -165,6 +165,8 @@ public class PersonPageTests : PageTest
         var detail = Render<DetailCompanyPage>(p => p.Add(x => x.Id, company.Id));
         detail.WaitForAssertion(() => Assert.Contains(_name + " AG", detail.Markup));
         detail.WaitForAssertion(() => Assert.Contains("Hanna", detail.FindComponent<EmployeeList>().Markup));
+        var unknown = Render<DetailCompanyPage>(p => p.Add(x => x.Id, int.MaxValue));
+        unknown.WaitForAssertion(() => Assert.Contains("nicht laden!", unknown.Markup));
 
         var list = Render<CompanyListPage>();
         list.FindComponent<CompanyFilterBox>().Find("input").Change(_name + " A");

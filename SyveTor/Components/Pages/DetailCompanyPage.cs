@@ -112,12 +112,15 @@ public class DetailCompanyPage : OwningComponentBase<CompanyService>
 			// Only active definitions flagged as free fields are copied into the DTO next to the
 			// company's own values.
 			List<CompanyFreeField> list = await context.CompanyFreeFields.Where((CompanyFreeField p) => p.IsActive && p.IsFreeField).ToListAsync();
-			_value = new CompanyDetailsDto(company);
-			FreeFieldUtils.PopulateFreeFields(list, company, _value);
-			// Only CompanyDeleted and CompanyReEnabled entries count here, and the newest one by
-			// DateTime wins. Its message is shown as the reason in the "Sperre" tab. If the
-			// company was never blocked or unblocked, this is null and no reason is shown.
-			_entry = context.ActivityLog.Where((ActivityEntry p) => p.ObjectType == ObjectType.Company && p.ObjectReferenceId == _value.Id && (p.Action == Activity.Blocked || p.Action == Activity.Unblocked)).OrderByDescending((ActivityEntry p) => p.DateTime).FirstOrDefault();
+			if (company != null)
+			{
+				_value = new CompanyDetailsDto(company);
+				FreeFieldUtils.PopulateFreeFields(list, company, _value);
+				// Only CompanyDeleted and CompanyReEnabled entries count here, and the newest one by
+				// DateTime wins. Its message is shown as the reason in the "Sperre" tab. If the
+				// company was never blocked or unblocked, this is null and no reason is shown.
+				_entry = context.ActivityLog.Where((ActivityEntry p) => p.ObjectType == ObjectType.Company && p.ObjectReferenceId == _value.Id && (p.Action == Activity.Blocked || p.Action == Activity.Unblocked)).OrderByDescending((ActivityEntry p) => p.DateTime).FirstOrDefault();
+			}
 		}
 		// The filters are only built for a loaded company. The tabs that use them are only
 		// rendered when _value is non-null, so they never receive an unset filter.
