@@ -156,6 +156,18 @@ public class EventTests : PageTest
     }
 
     [Fact]
+    public async Task The_change_tab_follows_the_appointment_the_page_moves_to()
+    {
+        var first = await EventNow();
+        var second = await EventNow();
+        App.Add(new ChangeEntry { Timestamp = DateTime.Now, User = "admin", ObjectType = ObjectType.Event, ObjectReference = second, FieldName = _name + "2" });
+        var page = Render<EditEventPage>(p => p.Add(x => x.Id, first));
+        Click(page, "Änderungen");
+        page.Render(p => p.Add(x => x.Id, second));
+        page.WaitForAssertion(() => Assert.Contains(_name + "2", page.Find("#archive-grid tbody").TextContent));
+    }
+
+    [Fact]
     public async Task Form_saves_typed_start_and_end_times()
     {
         var day = DateTime.Today.AddDays(1);

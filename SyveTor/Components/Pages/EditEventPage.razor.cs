@@ -48,10 +48,10 @@ public class EditEventPage : ComponentBase
 	private readonly ChangeLogFilter _changeLogFilter = new ChangeLogFilter();
 
 	/// <summary>
-	/// Runs once per component instance, so the filters get the Id that is present at
-	/// initialization. A new appointment (Id 0) is given reference -1 instead of 0.
+	/// Runs on every parameter pass, so the filters follow the Id when the page moves to another
+	/// appointment. A new appointment (Id 0) is given reference -1 instead of 0.
 	/// </summary>
-	protected override void OnInitialized()
+	protected override void OnParametersSet()
 	{
 		_changeLogFilter.ObjectReference = Id == 0 ? -1 : Id;
 		_changeLogFilter.ObjectType = ObjectType.Event;
