@@ -46,14 +46,13 @@ namespace SyveTor.Components.Pages.PersonControl
 
         private async Task CheckEntry(ControlEntryDto item)
         {
-            // An entry without a badge cannot be booked. This throw sits before the try block, so
-            // the catch below does not handle it, and it reaches the event callback that invoked
-            // CheckEntry.
-            if (!item.BadgeId.HasValue)
-                throw new InvalidDataException();
-
             try
             {
+                // An entry without a badge cannot be booked. The catch below shows this as an
+                // error.
+                if (!item.BadgeId.HasValue)
+                    throw new InvalidDataException();
+
                 var res = await BookingService.CreateBookingAsync(item.BadgeId.Value, Id, item.Direction);
                 // Every unsuccessful booking result is recorded as Abgelaufen, whatever the
                 // messages say.
