@@ -22,8 +22,7 @@ public partial class ReportsPage : ComponentBase
     protected override void OnInitialized()
     {
         Items = this.ReportService.GetReports();
-        // With no reports this is null, and the markup reads CurrentReport.Description and Params
-        // on first render.
+        // With no reports this is null; the markup then shows no description and no parameters.
         CurrentReport = Items.FirstOrDefault()!;
         
         base.OnInitialized();
