@@ -667,9 +667,11 @@ namespace SE_Visit.SALTO
                         int sizeCnt = 0;
 
                         byte[] bytes = new byte[500 * 1000];
-                        // A single Receive is performed, so a response split across several TCP
-                        // segments is cut at the first chunk.
-                        sizeCnt = sock.Receive(bytes, sizeCnt, bytes.Length - sizeCnt, SocketFlags.None);
+                        // Receives until the server closes the connection, so a response split
+                        // across several TCP segments is read whole.
+                        int n;
+                        while ((n = sock.Receive(bytes, sizeCnt, bytes.Length - sizeCnt, SocketFlags.None)) > 0)
+                            sizeCnt += n;
 
                         //6. Beenden (close())
                         sock.Close();
