@@ -185,7 +185,7 @@ namespace SyveTor.Components
                     columns.CloseComponent();
                     columns.OpenComponent<DxGridDataColumn>(44);
                     columns.AddComponentParameter(45, "AllowSort", (bool?)false);
-                    columns.AddComponentParameter(46, "AllowFilter", "false");
+                    columns.AddComponentParameter(46, "AllowFilter", (bool?)false);
                     columns.AddComponentParameter(47, "AllowGroup", (bool?)false);
                     columns.AddComponentParameter(48, "Caption", "Name");
                     columns.AddAttribute(49, "CellDisplayTemplate", (RenderFragment<GridDataColumnCellDisplayTemplateContext>)(context => cell =>

@@ -23,10 +23,9 @@ public class DxGridDataColumn : ComponentBase, IDisposable
     [Parameter] public RenderFragment<GridDataColumnFilterMenuTemplateContext>? FilterMenuTemplate { get; set; }
     [Parameter] public RenderFragment<GridDataColumnFilterRowCellTemplateContext>? FilterRowCellTemplate { get; set; }
     [Parameter] public GridTextAlignment? TextAlignment { get; set; }
-    /// <summary>Passed by the app as the text "false".</summary>
-    [Parameter] public string? AllowFilter { get; set; }
+    [Parameter] public bool? AllowFilter { get; set; }
 
-    internal bool Filterable => !bool.FalseString.Equals(AllowFilter, StringComparison.OrdinalIgnoreCase);
+    internal bool Filterable => AllowFilter != false;
     private string? _state;
 
     protected override void OnInitialized() => Grid.AddColumn(this);
