@@ -134,9 +134,8 @@ public class BadgeService
             await RevokeBadge(oldBadge, true, identityName);
 
         // The target badge is revoked too, which detaches it from any other attendee it may still
-        // belong to. Because deleteIfNotReusable is true, a non-reusable target badge is deleted
-        // here, and the save below then writes to a removed row.
-        await RevokeBadge(newBadge, true, identityName);
+        // belong to. It is not deleted even when it is not reusable, as the save below assigns it.
+        await RevokeBadge(newBadge, false, identityName);
 
         // Ausweis zuweisen
         newBadge.AttendeeId = attendee.Id;
@@ -325,7 +324,7 @@ public class BadgeService
         }
 
         // Überprüft, ob der Ausweis bereits dem angegebenen Teilnehmer zugewiesen ist.
-        if (attendee.Badge == newBadge)
+        if (attendee.Badge?.Id == newBadge.Id)
         {
             return Result.Fail($"Der Ausweis ist {attendee.FullName} bereits zugewiesen.");
         }

@@ -190,6 +190,20 @@ public class ServiceTests
     }
 
     [Fact]
+    public async Task A_single_use_badge_of_a_guest_who_left_can_be_given_to_the_next_guest()
+    {
+        var (first, _) = NewAttendee();
+        var next = App.Add(new Attendee { EventId = first.EventId, AttendeeTypeId = first.AttendeeTypeId, FirstName = "Next", LastName = _p });
+        var badge = App.Add(new Badge { ExternalBadgeRef = _p, IsReusable = false, IsActive = true, PrintLayoutId = 1, AttendeeId = first.Id });
+
+        Assert.True((await App.Get<BadgeService>().AssignBadgeAsync(next.Id, _p)).IsSuccess);
+        // The same badge once more: refused, and it stays the guest's.
+        Assert.Contains("bereits zugewiesen", (await App.Get<BadgeService>().AssignBadgeAsync(next.Id, _p)).Message);
+        await using var db = Db();
+        Assert.Equal(next.Id, await db.Badges.Where(b => b.Id == badge.Id).Select(b => b.AttendeeId).SingleAsync());
+    }
+
+    [Fact]
     public async Task Merging_two_persons_keeps_the_target_with_the_sources_bookings()
     {
         var (attendee, _) = NewAttendee();
