@@ -64,7 +64,8 @@ public class CleanUpHostedService : IHostedService, IDisposable
     public void Dispose()
     {
         _timer?.Dispose();
-        _cleanupTask?.Dispose();
+        if (_cleanupTask is { IsCompleted: true })
+            _cleanupTask.Dispose();
         _scope.Dispose();
         SettingsService.SettingsChanged -= OnSettingsChanged;
     }
@@ -85,10 +86,11 @@ public class CleanUpHostedService : IHostedService, IDisposable
 
         // Also true when no cleanup task exists at all, so cancellation is then requested with
         // nothing running.
+        // A task can only be disposed once it has completed.
         if (_cleanupTask is not { IsCompleted: true })
             _cleanupTaskTokenSource.Cancel();
-
-        _cleanupTask?.Dispose();
+        else
+            _cleanupTask.Dispose();
         return Task.CompletedTask;
     }
 
