@@ -207,13 +207,17 @@ namespace WelviVel.Classes
             private static string ReplaceValue(string line, string value)
             {
                 // The value is the next-to-last quote-delimited piece: in `"Key": "old",` the
-                // pieces end with "old" and ",", so "old" is replaced. Unquoted values (numbers,
-                // booleans) have fewer pieces and the key name gets replaced instead.
+                // pieces end with "old" and ",", so "old" is replaced. An unquoted value (number,
+                // boolean) is the last piece, after the colon, and stays unquoted.
                 string[] items = line.Split('"');
 
-                if (items.Count() > 1)
+                if (items.Count() > 3)
                 {
                     items[items.Count() - 2] = value;
+                }
+                else if (items.Count() > 1)
+                {
+                    items[items.Count() - 1] = ": " + value + (line.EndsWith(",") ? "," : "");
                 }
 
                 return string.Join("\"", items);

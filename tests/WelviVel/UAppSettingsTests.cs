@@ -11,7 +11,7 @@ public class UAppSettingsTests
         "  \"ConnectionStrings\": {", "    \"DefaultConnection\": \"Server=db;Database=SyveTor;\"", "  },",
         "  \"Logging\": {", "    \"LogLevel\": {", "      \"Default\": \"Information\"", "    }", "  },",
         "  \"Kestrel\": {", "    \"EndPoints\": {", "      \"Http\": {", "        \"Url\": \"http://*:7000\"", "      }", "    }", "  },",
-        "  \"AllowedHosts\": \"*\"", "}", "");
+        "  \"Port\": 25,", "  \"AllowedHosts\": \"*\"", "}", "");
 
     public UAppSettingsTests() => File.WriteAllText(Json, Sample);
 
@@ -25,6 +25,7 @@ public class UAppSettingsTests
     [InlineData("Logging:LogLevel:Default", "Warning", "\"Information\"", "\"Warning\"")]
     [InlineData("ConnectionStrings:DefaultConnection", "Server=x;", "Server=db;Database=SyveTor;", "Server=x;")]
     [InlineData("AllowedHosts", "localhost", "\"*\"", "\"localhost\"")]
+    [InlineData("Port", "587", "\"Port\": 25,", "\"Port\": 587,")]
     [InlineData("Logging:Missing", "x", "", "")]
     public void Set_rewrites_only_the_keys_value(string key, string value, string old, string now)
     {
