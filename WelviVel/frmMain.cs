@@ -695,7 +695,7 @@ public partial class frmMain : Form
         {
             UService.Start(serviceName);
         }
-        catch(InvalidOperationException ex)
+        catch(Exception ex) when (ex is InvalidOperationException or System.ServiceProcess.TimeoutException)
         {
             Msg.Error(ex.Message);
         }
@@ -716,7 +716,7 @@ public partial class frmMain : Form
         {
             UService.Stop(serviceName);
         }
-        catch(InvalidOperationException ex)
+        catch(Exception ex) when (ex is InvalidOperationException or System.ServiceProcess.TimeoutException)
         {
             Msg.Error(ex.Message);
         }

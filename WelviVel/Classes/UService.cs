@@ -6,8 +6,13 @@ namespace WelviVel.Classes
     internal class UService
     {
         /// <summary>
+        /// Waits this long for the new status; a service that doesn't reach it throws
+        /// System.ServiceProcess.TimeoutException.
+        /// </summary>
+        private static readonly TimeSpan StatusTimeout = TimeSpan.FromSeconds(30);
+
+        /// <summary>
         /// Only a Stopped service is started; in any other state the call does nothing.
-        /// WaitForStatus has no timeout and can block indefinitely.
         /// </summary>
         public static void Start(string serviceName)
         {
@@ -19,7 +24,7 @@ namespace WelviVel.Classes
 
                 // Start the service, and wait until its status is "Running".
                 sc.Start();
-                sc.WaitForStatus(ServiceControllerStatus.Running);
+                sc.WaitForStatus(ServiceControllerStatus.Running, StatusTimeout);
             }
         }
         public static void Stop(string serviceName)
@@ -33,7 +38,7 @@ namespace WelviVel.Classes
 
                 // Stop the service, and wait until its status is "Stopped".
                 sc.Stop();
-                sc.WaitForStatus(ServiceControllerStatus.Stopped);
+                sc.WaitForStatus(ServiceControllerStatus.Stopped, StatusTimeout);
             }
         }
 
