@@ -33,7 +33,7 @@ public class PersonDocument : Entity
 
     /// <summary>
     /// This compares against local time with a strict less-than, so a document stops being valid at
-    /// exactly ValidUntil. A state other than Ok is never valid, whatever the date.
+    /// exactly ValidUntil. A state other than Valid is never valid, whatever the date.
     /// </summary>
     public bool IsValid => State == PersonDocumentState.Valid && DateTime.Now < ValidUntil;
 }
